@@ -30,7 +30,7 @@ namespace AroundMe
             // lock phone if running on tablet / large device
             if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
             {
-                RequestedOrientation = ScreenOrientation.Portrait;
+                RequestedOrientation = Android.Content.PM.ScreenOrientation.Portrait;
 
             }
             this.RequestWindowFeature(WindowFeatures.NoTitle);  // hide title bar

@@ -2,12 +2,11 @@ using System.Collections.Generic;
 
 namespace AroundMe
 {
-    class GlobalHelpers
+    static class GlobalHelpers
     {
         
-        public GlobalHelpers() { }
         
-        public static string GetStringFromList<T>(IList<T> items, string sep)
+        public static string GetStringFromList<T>(this IList<T> items, string sep)
         {
             var result = string.Empty;
             if(items.Count > 0)

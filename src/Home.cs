@@ -32,7 +32,7 @@ namespace AroundMe
             // the manifest and system allow.
             if ((int)Build.VERSION.SdkInt >= 19)
             {
-                this.RequestedOrientation = ScreenOrientation.Portrait;
+                this.RequestedOrientation = Android.Content.PM.ScreenOrientation.Portrait;
             }
 
             this.SetContentView(Resource.Layout.Home);
@@ -305,7 +305,7 @@ namespace AroundMe
 
             if ((int)Build.VERSION.SdkInt >= 19)
             {
-                this.RequestedOrientation = ScreenOrientation.Portrait;
+                this.RequestedOrientation = Android.Content.PM.ScreenOrientation.Portrait;
             }
 
             SetContentView (Resource.Layout.Info);

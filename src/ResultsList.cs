@@ -53,7 +53,7 @@ namespace AroundMe
 			// Hack to lock the orientation in KitKat and later...
 			if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.Kitkat)
 			{
-				this.RequestedOrientation = ScreenOrientation.Portrait;
+				this.RequestedOrientation = Android.Content.PM.ScreenOrientation.Portrait;
 			}
 
 			SetContentView(Resource.Layout.EntryList);
@@ -424,7 +424,7 @@ namespace AroundMe
 
 			// Location changes are used only for location searches, and are ignored for every
 			// other search type.
-			if (_dp.SearchType == SearchType.Location)
+			if (_dp.SearchType == LocationSearchType.MyLocation)
 			{
 				// Only update the location if it has changed by at least 100 metres
 				if (_dp.CurrentLocation == null || location.DistanceTo(_dp.CurrentLocation) >= 100)

@@ -46,7 +46,7 @@ namespace AroundMe
             base.OnCreate (bundle);
 
             if ((int)Build.VERSION.SdkInt >= 19)
-                RequestedOrientation = ScreenOrientation.Portrait;
+                RequestedOrientation = Android.Content.PM.ScreenOrientation.Portrait;
 
             SetContentView (Resource.Layout.ResultsMap);
             _dp = DataProvider.GetInstance ();

@@ -56,7 +56,7 @@ namespace AroundMe
 
             // Portrait is locked only on API 19 and above.
             if ((int)Build.VERSION.SdkInt >= 19) {
-                RequestedOrientation = ScreenOrientation.SensorPortrait;
+                RequestedOrientation = Android.Content.PM.ScreenOrientation.SensorPortrait;
             }
 
             SetContentView (Resource.Layout.ResultsMapEvents);

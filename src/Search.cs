@@ -41,7 +41,7 @@ namespace AroundMe
             // The screen is locked to portrait only on API level 19 and above.
             if ((int)Build.VERSION.SdkInt >= 19)
             {
-                RequestedOrientation = ScreenOrientation.Portrait;
+                RequestedOrientation = Android.Content.PM.ScreenOrientation.Portrait;
             }
 
             SetContentView(Resource.Layout.Search);
@@ -252,7 +252,7 @@ namespace AroundMe
                     var flistImage = (ImageView)flistView.FindViewById(Resource.Id.imageViewFilterSubItemIcon);
                     if (!string.IsNullOrEmpty(filterSub.BlobUrl))
                     {
-                        flistImage.SetImageDrawable(AroundMe.Classes.ImageManager.Instance.GetImage(filterSub.BlobUrl, null));
+                        flistImage.SetImageDrawable(ImageManager.Instance.GetImage(filterSub.BlobUrl, null));
                     }
 
                     var flistContainer = flistView.FindViewById(Resource.Id.linearLayoutFilterSubItem);

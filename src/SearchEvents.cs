@@ -43,7 +43,7 @@ namespace AroundMe
             // lock phone if running on tablet / large device
              if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
             {
-            RequestedOrientation = ScreenOrientation.Portrait;
+            RequestedOrientation = Android.Content.PM.ScreenOrientation.Portrait;
             }
             // portrait only
             // set our layout to be the filter view

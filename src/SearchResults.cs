@@ -47,7 +47,7 @@ namespace AroundMe
 
             // Orientation is locked to portrait only on API 19 and above.
             if ((int)Build.VERSION.SdkInt >= 19)
-                RequestedOrientation = ScreenOrientation.Portrait;
+                RequestedOrientation = Android.Content.PM.ScreenOrientation.Portrait;
 
             SetContentView(Resource.Layout.search_results);
 

@@ -1,0 +1,10 @@
+namespace AroundMe
+{
+	/// <summary>
+	/// A stored row, keyed by its string Id.
+	/// </summary>
+	public interface IEntity
+	{
+		string Id { get; set; }
+	}
+}

@@ -1,0 +1,121 @@
+// Stand-in of the Android host (Mono.Android) for the AroundMe app: an ARGB colour.
+using System;
+using System.Globalization;
+
+namespace Android.Graphics
+{
+	public struct Color
+	{
+		readonly uint argb;
+
+		public Color (int argb)
+		{
+			this.argb = (uint)argb;
+		}
+
+		public Color (byte r, byte g, byte b, byte a)
+		{
+			argb = (uint)(a << 24 | r << 16 | g << 8 | b);
+		}
+
+		public byte A { get { return (byte)(argb >> 24); } }
+		public byte R { get { return (byte)(argb >> 16); } }
+		public byte G { get { return (byte)(argb >> 8); } }
+		public byte B { get { return (byte)argb; } }
+
+		public int ToArgb ()
+		{
+			return (int)argb;
+		}
+
+		public static Color White { get { return new Color (unchecked((int)0xFFFFFFFF)); } }
+		public static Color Black { get { return new Color (unchecked((int)0xFF000000)); } }
+		public static Color Transparent { get { return new Color (0); } }
+
+		// Parses #RRGGBB or #AARRGGBB; anything else is an error, as on Android.
+		public static Color ParseColor (string colorString)
+		{
+			uint v;
+			if (colorString == null || colorString.Length < 1 || colorString [0] != '#'
+				|| (colorString.Length != 7 && colorString.Length != 9)
+				|| !uint.TryParse (colorString.Substring (1), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out v))
+				throw new ArgumentException ("Unknown color");
+			if (colorString.Length == 7)
+				v |= 0xFF000000;
+			return new Color ((int)v);
+		}
+
+		public override string ToString ()
+		{
+			return "#" + argb.ToString ("X8");
+		}
+	}
+
+	public class ColorFilter : Java.Lang.Object
+	{
+	}
+
+	public class PorterDuff : Java.Lang.Object
+	{
+		public enum Mode
+		{
+			SrcIn = 5,
+			Multiply = 13,
+		}
+	}
+
+	public class Point : Java.Lang.Object
+	{
+		public Point ()
+		{
+		}
+
+		public Point (int x, int y)
+		{
+			X = x;
+			Y = y;
+		}
+
+		public int X { get; set; }
+		public int Y { get; set; }
+
+		public void Set (int x, int y)
+		{
+			X = x;
+			Y = y;
+		}
+	}
+
+	public class Rect : Java.Lang.Object
+	{
+		public Rect ()
+		{
+		}
+
+		public Rect (int left, int top, int right, int bottom)
+		{
+			Set (left, top, right, bottom);
+		}
+
+		public int Left { get; set; }
+		public int Top { get; set; }
+		public int Right { get; set; }
+		public int Bottom { get; set; }
+
+		public int Width () { return Right - Left; }
+		public int Height () { return Bottom - Top; }
+
+		public void Set (int left, int top, int right, int bottom)
+		{
+			Left = left;
+			Top = top;
+			Right = right;
+			Bottom = bottom;
+		}
+
+		public bool Contains (int x, int y)
+		{
+			return Left < Right && Top < Bottom && x >= Left && x < Right && y >= Top && y < Bottom;
+		}
+	}
+}

@@ -1,0 +1,23 @@
+// Stand-in of the Android host (Mono.Android) for the AroundMe app: a file path.
+namespace Java.IO
+{
+	public class File : Java.Lang.Object
+	{
+		public File (string path)
+		{
+			Path = path;
+		}
+
+		public File (File dir, string name) : this (System.IO.Path.Combine (dir.Path, name))
+		{
+		}
+
+		public string Path { get; private set; }
+		public string AbsolutePath { get { return System.IO.Path.GetFullPath (Path); } }
+
+		public override string ToString ()
+		{
+			return Path;
+		}
+	}
+}

@@ -1,0 +1,36 @@
+// Stand-in of the Android host (Mono.Android) for the AroundMe app: a touch event.
+namespace Android.Views
+{
+	public enum MotionEventActions
+	{
+		Down = 0,
+		Up = 1,
+		Move = 2,
+		Cancel = 3,
+	}
+
+	public sealed class MotionEvent : Java.Lang.Object
+	{
+		public MotionEventActions Action { get; private set; }
+		public long DownTime { get; private set; }
+		public long EventTime { get; private set; }
+		public float X { get; private set; }
+		public float Y { get; private set; }
+		public int MetaState { get; private set; }
+
+		public static MotionEvent Obtain (long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState)
+		{
+			return new MotionEvent { DownTime = downTime, EventTime = eventTime, Action = action, X = x, Y = y, MetaState = metaState };
+		}
+
+		public float GetX ()
+		{
+			return X;
+		}
+
+		public float GetY ()
+		{
+			return Y;
+		}
+	}
+}
