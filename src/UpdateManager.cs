@@ -206,6 +206,7 @@ namespace AroundMe
             _expirationDate = DateTime.Now;
             // -1 means "not yet known", which is different from 0 changed entries.
             _entriesToUpdateCount = -1;
+            _webserviceFails = 0;
             _configItemsComplete = 0;
             _primaryDataItemsComplete = 0;
             _secondaryDataItemsComplete = 0;
@@ -375,7 +376,6 @@ namespace AroundMe
                         
                         //in priority order for application functional availablility
                         case UpdateStatus.GetConfiguration:
-                            _webserviceFails = 0;
                             _configurationWebService = new WebService("dmsXiPhoneGetAppConfig", "Getting configuration", "");
                             _configurationWebService.OnWebserviceOperationComplete += WebServiceComplete;
                             _configurationWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
@@ -447,7 +447,6 @@ namespace AroundMe
                             break;
                         case UpdateStatus.GetPrimaryData:
                             AndroidHelpers.LogDebug(_logTag, "Getting Primary Data");
-                            _webserviceFails = 0;
                             //home data
                             _areaWebService = new WebService("dmsXiPhoneGetAreas", "Getting areas", string.Empty);
                             _areaWebService.OnWebserviceOperationComplete += WebServiceComplete;
@@ -640,8 +639,7 @@ namespace AroundMe
                         _webserviceFails++;
                         // One web service may fail three times and is retried each time by
                         // re-entering the state machine. The fourth failure ends the update. The
-                        // counter is reset when the configuration or primary stage starts, not for
-                        // each call.
+                        // counter is reset once per update, not for each call or stage.
                         if (_webserviceFails < 4)
                         {
                             sender = null;

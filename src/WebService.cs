@@ -73,7 +73,7 @@ namespace AroundMe
 
             wc.DownloadDataCompleted -=  OnDownloadComplete;
             AndroidHelpers.LogDebug("Webservice", string.Format("Repsonse recieved a :{0}", NiceName));
-            if (RecievedData == null && e.Result != null)
+            if (RecievedData == null)
             {
                 if (e.Error == null)
                 {

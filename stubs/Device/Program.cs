@@ -121,7 +121,6 @@ namespace AroundMe.Device
 				Android.Host.Device.GpsFix = new Android.Locations.Location (Android.Locations.LocationManager.GpsProvider) {
 					Latitude = double.Parse (w [1], CultureInfo.InvariantCulture),
 					Longitude = double.Parse (w [2], CultureInfo.InvariantCulture),
-					Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds (),
 				};
 				return true;
 			case "network":
@@ -294,7 +293,8 @@ namespace AroundMe.Device
 			var d = Android.Host.Device.TopDialog;
 			if (d != null)
 				lines.Add ("DIALOG: " + d.Describe ());
-			Android.Host.Device.Print (string.Join (Environment.NewLine, lines));
+			foreach (var l in lines)
+				Android.Host.Device.Print (l);
 		}
 	}
 }

@@ -11,10 +11,7 @@ namespace Android.App
 	{
 		public Dialog (Context context)
 		{
-			Context = context;
 		}
-
-		public Context Context { get; private set; }
 		public bool IsShowing { get; private set; }
 
 		public void Show ()

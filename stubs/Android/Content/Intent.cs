@@ -8,9 +8,7 @@ namespace Android.Content
 	[Flags]
 	public enum ActivityFlags
 	{
-		NoHistory = 0x40000000,
 		SingleTop = 0x20000000,
-		NewTask = 0x10000000,
 		ClearTop = 0x04000000,
 	}
 
@@ -19,7 +17,6 @@ namespace Android.Content
 		public const string ActionView = "android.intent.action.VIEW";
 		public const string ActionDial = "android.intent.action.DIAL";
 		public const string ActionEdit = "android.intent.action.EDIT";
-		public const string ActionMain = "android.intent.action.MAIN";
 
 		Bundle extras;
 
@@ -64,7 +61,6 @@ namespace Android.Content
 		public Intent PutExtra (string name, string value) { Put (name, value); return this; }
 		public Intent PutExtra (string name, int value) { Put (name, value); return this; }
 		public Intent PutExtra (string name, long value) { Put (name, value); return this; }
-		public Intent PutExtra (string name, bool value) { Put (name, value); return this; }
 
 		public string GetStringExtra (string name)
 		{
@@ -76,20 +72,9 @@ namespace Android.Content
 			return extras == null ? defaultValue : extras.GetInt (name, defaultValue);
 		}
 
-		public long GetLongExtra (string name, long defaultValue)
-		{
-			return extras == null ? defaultValue : extras.GetLong (name, defaultValue);
-		}
-
 		public Intent AddFlags (ActivityFlags flags)
 		{
 			Flags |= flags;
-			return this;
-		}
-
-		public Intent SetFlags (ActivityFlags flags)
-		{
-			Flags = flags;
 			return this;
 		}
 

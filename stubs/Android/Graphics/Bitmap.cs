@@ -46,8 +46,6 @@ namespace Android.Graphics
 
 		public enum Config
 		{
-			Alpha8 = 1,
-			Rgb565 = 3,
 			Argb8888 = 5,
 		}
 	}
@@ -79,24 +77,11 @@ namespace Android.Graphics
 			return Bitmap.OfSize (Math.Max (1, w / sample), Math.Max (1, h / sample));
 		}
 
-		public static Bitmap DecodeByteArray (byte[] data, int offset, int length)
-		{
-			return DecodeByteArray (data, offset, length, null);
-		}
-
 		public static Bitmap DecodeFile (string pathName)
 		{
 			if (!System.IO.File.Exists (pathName))
 				return null;
 			var data = System.IO.File.ReadAllBytes (pathName);
-			return DecodeByteArray (data, 0, data.Length, null);
-		}
-
-		public static Bitmap DecodeStream (System.IO.Stream stream)
-		{
-			var ms = new System.IO.MemoryStream ();
-			stream.CopyTo (ms);
-			var data = ms.ToArray ();
 			return DecodeByteArray (data, 0, data.Length, null);
 		}
 

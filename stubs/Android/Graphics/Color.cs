@@ -13,21 +13,6 @@ namespace Android.Graphics
 			this.argb = (uint)argb;
 		}
 
-		public Color (byte r, byte g, byte b, byte a)
-		{
-			argb = (uint)(a << 24 | r << 16 | g << 8 | b);
-		}
-
-		public byte A { get { return (byte)(argb >> 24); } }
-		public byte R { get { return (byte)(argb >> 16); } }
-		public byte G { get { return (byte)(argb >> 8); } }
-		public byte B { get { return (byte)argb; } }
-
-		public int ToArgb ()
-		{
-			return (int)argb;
-		}
-
 		public static Color White { get { return new Color (unchecked((int)0xFFFFFFFF)); } }
 		public static Color Black { get { return new Color (unchecked((int)0xFF000000)); } }
 		public static Color Transparent { get { return new Color (0); } }

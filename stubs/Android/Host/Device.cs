@@ -149,11 +149,11 @@ namespace Android.Host
 			get { return Volatile.Read (ref running); }
 		}
 
-		// One line of the device's output (toasts, dialogs, intents, screen).
+		// One line of the device's output (toasts, dialogs, intents, screen); line breaks inside are written as \n.
 		public static void Print (string line)
 		{
 			lock (printLock) {
-				Console.Out.WriteLine (line);
+				Console.Out.WriteLine (line.Replace ("\r", "").Replace ("\n", "\\n"));
 				Console.Out.Flush ();
 			}
 		}

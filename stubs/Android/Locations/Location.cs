@@ -14,13 +14,11 @@ namespace Android.Locations
 		{
 			Latitude = other.Latitude;
 			Longitude = other.Longitude;
-			Time = other.Time;
 		}
 
 		public string Provider { get; set; }
 		public double Latitude { get; set; }
 		public double Longitude { get; set; }
-		public long Time { get; set; }
 
 		public float DistanceTo (Location dest)
 		{

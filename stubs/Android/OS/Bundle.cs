@@ -40,20 +40,12 @@ namespace Android.OS
 			var v = Get (key);
 			return v is int ? (int)v : defaultValue;
 		}
-
-		public long GetLong (string key, long defaultValue)
-		{
-			var v = Get (key);
-			return v is long ? (long)v : defaultValue;
-		}
 	}
 
 	public enum BuildVersionCodes
 	{
 		IceCreamSandwich = 14,
-		JellyBean = 16,
 		Kitkat = 19,
-		Lollipop = 21,
 		M = 23,
 	}
 

@@ -6,7 +6,6 @@ namespace Android.Views
 		Down = 0,
 		Up = 1,
 		Move = 2,
-		Cancel = 3,
 	}
 
 	public sealed class MotionEvent : Java.Lang.Object

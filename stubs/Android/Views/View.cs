@@ -79,10 +79,6 @@ namespace Android.Views
 		public int MeasuredWidth { get { return Width; } }
 		public int MeasuredHeight { get { return Height; } }
 		public int MinimumHeight { get; private set; }
-		public int PaddingLeft { get; private set; }
-		public int PaddingTop { get; private set; }
-		public int PaddingRight { get; private set; }
-		public int PaddingBottom { get; private set; }
 
 		ViewGroup.LayoutParams layoutParameters;
 
@@ -102,10 +98,6 @@ namespace Android.Views
 
 		public void SetPadding (int left, int top, int right, int bottom)
 		{
-			PaddingLeft = left;
-			PaddingTop = top;
-			PaddingRight = right;
-			PaddingBottom = bottom;
 		}
 
 		public void SetMinimumHeight (int minHeight)

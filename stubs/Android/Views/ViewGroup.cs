@@ -37,11 +37,6 @@ namespace Android.Views
 			AddView (child, -1, child.LayoutParameters);
 		}
 
-		public void AddView (View child, int index)
-		{
-			AddView (child, index, child.LayoutParameters);
-		}
-
 		public void AddView (View child, LayoutParams parameters)
 		{
 			AddView (child, -1, parameters);

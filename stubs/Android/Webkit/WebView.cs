@@ -58,7 +58,7 @@ namespace Android.Webkit
 
 		protected internal override string DescribeDetails ()
 		{
-			return "\"" + Text.Replace ("\n", "\\n") + "\"";
+			return "\"" + Text + "\"";
 		}
 	}
 }

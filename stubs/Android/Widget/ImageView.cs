@@ -58,13 +58,7 @@ namespace Android.Widget
 
 		public enum ScaleType
 		{
-			Matrix = 0,
-			FitXy = 1,
-			FitStart = 2,
 			FitCenter = 3,
-			FitEnd = 4,
-			Center = 5,
-			CenterCrop = 6,
 			CenterInside = 7,
 		}
 	}

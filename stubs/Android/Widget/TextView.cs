@@ -42,14 +42,12 @@ namespace Android.Widget
 
 		protected internal override string DescribeDetails ()
 		{
-			return "\"" + (Text ?? "").Replace ("\n", "\\n") + "\"";
+			return "\"" + (Text ?? "") + "\"";
 		}
 
 		public enum BufferType
 		{
 			Normal = 0,
-			Spannable = 1,
-			Editable = 2,
 		}
 	}
 

@@ -25,11 +25,6 @@ namespace Android.Widget
 			displayed = ChildCount == 0 ? 0 : (displayed + 1) % ChildCount;
 		}
 
-		public void ShowPrevious ()
-		{
-			displayed = ChildCount == 0 ? 0 : (displayed + ChildCount - 1) % ChildCount;
-		}
-
 		// Only the child on show can be seen.
 		public override void Describe (List<string> lines, string indent)
 		{

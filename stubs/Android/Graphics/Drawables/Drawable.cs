@@ -14,8 +14,6 @@ namespace Android.Graphics.Drawables
 		// Where the drawable came from, for the device's screen command (e.g. "drawable/pin").
 		internal string Source { get; set; }
 
-		public Color? TintColor { get; private set; }
-
 		public void SetBounds (int left, int top, int right, int bottom)
 		{
 			Bounds = new Rect (left, top, right, bottom);
@@ -27,12 +25,10 @@ namespace Android.Graphics.Drawables
 
 		public void SetColorFilter (Color color, PorterDuff.Mode mode)
 		{
-			TintColor = color;
 		}
 
 		public void SetColorFilter (ColorFilter cf)
 		{
-			TintColor = null;
 		}
 
 		public virtual ConstantState GetConstantState ()

@@ -8,10 +8,6 @@ namespace Java.IO
 			Path = path;
 		}
 
-		public File (File dir, string name) : this (System.IO.Path.Combine (dir.Path, name))
-		{
-		}
-
 		public string Path { get; private set; }
 		public string AbsolutePath { get { return System.IO.Path.GetFullPath (Path); } }
 

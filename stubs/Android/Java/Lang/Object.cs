@@ -5,7 +5,7 @@ namespace Java.Lang
 {
 	public class Object : IDisposable
 	{
-		// A boxed int, long, bool or string when the object came from an implicit conversion.
+		// A boxed int or string when the object came from an implicit conversion.
 		object boxed;
 
 		public Object ()
@@ -44,13 +44,9 @@ namespace Java.Lang
 		}
 
 		public static implicit operator Object (int value) { return new Object { boxed = value }; }
-		public static implicit operator Object (long value) { return new Object { boxed = value }; }
-		public static implicit operator Object (bool value) { return new Object { boxed = value }; }
 		public static implicit operator Object (string value) { return value == null ? null : new Object { boxed = value }; }
 
 		public static explicit operator int (Object value) { return Convert.ToInt32 (Unbox (value)); }
-		public static explicit operator long (Object value) { return Convert.ToInt64 (Unbox (value)); }
-		public static explicit operator bool (Object value) { return (bool)Unbox (value); }
 		public static explicit operator string (Object value) { return value == null ? null : value.ToString (); }
 
 		static object Unbox (Object value)
