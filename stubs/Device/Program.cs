@@ -64,6 +64,9 @@ namespace AroundMe.Device
 				var words = line.Trim ().Split ((char[])null, StringSplitOptions.RemoveEmptyEntries);
 				if (words.Length == 0 || words [0].StartsWith ("#"))
 					continue;
+				// As on a phone, a touch lands after the UI thread has done what is queued.
+				for (int i = 0; i < 200 && Android.Host.Device.PendingUiActions > 0; i++)
+					System.Threading.Thread.Sleep (5);
 				try {
 					if (!Command (words))
 						return 0;
