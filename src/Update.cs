@@ -50,6 +50,11 @@ namespace AroundMe
 			_updateManager.onUpdateProgressChanged += new UpdateManager.UpdateProgressChanged(UpdateProgress);
 			_updateManager.onUpdateComplete += new UpdateManager.UpdateComplete(UpdateComplete);
 			_updateManager.onShowDialog += new UpdateManager.ShowDialog(ShowDialog);
+			// A check that failed before this screen listened (no network) is made again, so its
+			// dialog reaches the user.
+			if (_updateManager.DataUpdateStatus == UpdateManager.UpdateStatus.Failed) {
+				_updateManager.CheckCacheAge();
+			}
 
 			// cancelUpdate runs on a pool thread so a blocking cancel does not freeze the UI. The
 			// button stays disabled afterwards, even if the cancel fails.

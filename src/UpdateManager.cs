@@ -628,7 +628,7 @@ namespace AroundMe
             {
                 AndroidHelpers.LogDebug(_logTag, string.Format("webservice {0} returned.", ((WebService)sender).NiceName));
                 if (_updateStatus != UpdateStatus.CancellingUpdate
-                    || _updateStatus != UpdateStatus.Failed)
+                    && _updateStatus != UpdateStatus.Failed)
                 {
                     if (e.Cancelled)
                     {

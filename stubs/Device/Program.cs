@@ -1,7 +1,8 @@
 // Stand-in of the phone that runs the AroundMe app: loads the app, starts it, and reads one typed command a line from stdin.
 //
-// Usage: dotnet Device.dll [--data DIR]
+// Usage: dotnet Device.dll [--data DIR] [--network off]
 //   --data DIR   the app's data folder (database, preferences, image cache); default ./device-data.
+//   --network off   the phone starts with its network switched off.
 // Commands: screen | tap ID [N] | item ID N | select ID N | seek ID N | date Y M D | maptap ID OVERLAY ITEM
 //   | touch ID down|move|up X Y | gps LAT LNG | network on|off | dialog BUTTON | back | start ACTIVITY
 //   | wait [SECONDS] | quit
@@ -34,6 +35,8 @@ namespace AroundMe.Device
 			for (int i = 0; i < args.Length - 1; i++)
 				if (args [i] == "--data")
 					data = args [i + 1];
+				else if (args [i] == "--network")
+					Android.Host.Device.NetworkOn = args [i + 1] != "off";
 			Android.Host.Device.DataFolder = Path.GetFullPath (data);
 			Directory.CreateDirectory (Android.Host.Device.DataFolder);
 

@@ -189,6 +189,9 @@ namespace Android.App
 				top.pendingResults.Clear ();
 				foreach (var r in results)
 					r ();
+				// An activity that a result finished is not resumed; its destroy is on the way.
+				if (top.finishing)
+					return;
 				top.resumed = true;
 				top.OnResume ();
 			}
