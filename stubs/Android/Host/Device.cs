@@ -141,7 +141,7 @@ namespace Android.Host
 				done.Wait ();
 			}
 			if (error != null)
-				throw error;
+				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Throw (error);
 		}
 
 		// Actions queued or running on the UI thread.
