@@ -312,7 +312,7 @@ namespace AroundMe
             UpdateSearchResults ();
 
             // Add the overlays to the map
-			_entriesOverlay = new EntryItemizedOverlay (this, _dp.LocationSearchResultList, pin, _mvSearchResults);
+			_entriesOverlay = new EntryItemizedOverlay (this, _dp.LocationSearchResultList.ToList (), pin, _mvSearchResults);
             RunOnUiThread (() => {
                 try {
                     // Inserted at index 0 so the entries draw beneath the location and pin
