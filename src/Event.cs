@@ -21,8 +21,11 @@ namespace AroundMe
 		public string Email { get; set; }
 		public string EntryID { get; set; }
 
+		Entry entry;
+
+		// Read once, so that a change made through it (the favourite star) is the one saved.
 		public Entry Entry {
-			get { return Repository.GetById<Entry> (EntryID); }
+			get { return entry ?? (entry = Repository.GetById<Entry> (EntryID)); }
 		}
 
 		public IEnumerable<EventDetail> Details {
