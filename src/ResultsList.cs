@@ -147,9 +147,8 @@ namespace AroundMe
 
 		protected override void OnDestroy()
 		{
-			// The entries are cleared before disposal so the adapter's list does not keep the
-			// entry objects alive.
-			_entriesListAdapter.Entries.Clear();
+			// The adapter's list is the shared result list, which the map may still show, so it is
+			// not cleared.
 			_entriesListAdapter.Dispose();
 			GC.Collect();
 			base.OnDestroy();
