@@ -428,7 +428,7 @@ namespace AroundMe
 
         /// <summary>
         /// With trackLocation false, the first fix becomes CurrentLocation and the zoom is refitted
-        /// once. With true, a LocationManager is created so OnResume starts continuous updates.
+        /// once. With true, continuous location updates start, and OnResume restarts them.
         /// </summary>
         protected void SetMyLocation (bool trackLocation)
             {
@@ -446,7 +446,7 @@ namespace AroundMe
                             }
                         });
                 else if (trackLocation && _locationManger == null)
-                    _locationManger = (LocationManager)GetSystemService ("location");
+                    StartLocationUpdates ();
                 }
             // Added on every call, including when the overlay already exists.
             _mvSearchResults.Overlays.Add (_myLocationOverlay);
