@@ -32,6 +32,7 @@ namespace AroundMe
 		{
 			//Set up defaults
 			SearchDistance = 8;			
+			LocationSearchResultList = new List<Entry>();
 			_dbHelper = new DatabaseHelper();
 		}
 		
