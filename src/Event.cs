@@ -21,8 +21,11 @@ namespace AroundMe
 		public string Email { get; set; }
 		public string EntryID { get; set; }
 
+		private Entry _entry;
+
+		// Kept once read, so a change made through it (the venue's favourite star) is the one saved.
 		public Entry Entry {
-			get { return Repository.GetById<Entry> (EntryID); }
+			get { return _entry ?? (_entry = Repository.GetById<Entry> (EntryID)); }
 		}
 
 		public IEnumerable<EventDetail> Details {
