@@ -21,11 +21,11 @@ namespace AroundMe
 		public string Email { get; set; }
 		public string EntryID { get; set; }
 
-		Entry entry;
+		private Entry _entry;
 
-		// Read once, so that a change made through it (the favourite star) is the one saved.
+		// Kept once read, so a change made through it (the venue's favourite star) is the one saved.
 		public Entry Entry {
-			get { return entry ?? (entry = Repository.GetById<Entry> (EntryID)); }
+			get { return _entry ?? (_entry = Repository.GetById<Entry> (EntryID)); }
 		}
 
 		public IEnumerable<EventDetail> Details {
