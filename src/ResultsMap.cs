@@ -210,16 +210,17 @@ namespace AroundMe
             }
 
         /// <summary>
-        /// Rebuilds the result list under the lock and then redraws. Passing true also reloads the
-        /// entries list, while false only recomputes results for a new position.
+        /// Rebuilds the result list and redraws it under the lock, so a second load can't change
+        /// the list while the overlay reads it. Passing true also reloads the entries list, while
+        /// false only recomputes results for a new position.
         /// </summary>
         protected void RefreshSearchResults (bool refreshEntriesList)
             {
             lock (_resultLocker)
                 {
                 _dp.PopulateSearchResults (refreshEntriesList);
+                RefreshMap ();
                 }
-            RefreshMap ();
             }
 
         protected void RefreshMap ()

@@ -2,6 +2,8 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 
+[assembly: Xunit.CollectionBehavior (DisableTestParallelization = true)]
+
 namespace AroundMe.Tests
 {
 	/// <summary>
