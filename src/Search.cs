@@ -233,6 +233,7 @@ namespace AroundMe
                         }
                         // Rebuilding calls RemoveAllViews and inflates every row again, so the
                         // tick states always come straight from the saved data.
+                        _dp.PopulateFilterSubs();
                         SetUpFilters();
                     }
                 };
