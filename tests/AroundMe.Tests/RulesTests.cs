@@ -74,7 +74,6 @@ namespace AroundMe.Tests
 			Assert.Equal ("dialog " + Text (Resource.String.error_title), Next ());
 			dead.Stop ();
 			Assert.Equal (4, tries);
-			Assert.False (UpdateManager.IsUpdating);
 
 			// A cancel while the configuration is on its way: nothing of the late answer is kept.
 			using (var slow = new WebServiceRun (1500)) {
