@@ -14,7 +14,7 @@ namespace AroundMe
 
 		public DatabaseHelper ()
 		{
-			var unused = Connection;
+			_ = Connection;
 		}
 
 		public static SQLiteConnection Connection {
