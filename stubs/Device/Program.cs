@@ -96,8 +96,7 @@ namespace AroundMe.Device
 		{
 			if (e is TargetInvocationException && e.InnerException != null)
 				e = e.InnerException;
-			if (Android.Runtime.AndroidEnvironment.RaiseUnhandled (e))
-				return;
+			Android.Runtime.AndroidEnvironment.RaiseUnhandled (e);
 			Console.Error.WriteLine (e);
 			Android.Host.Device.Print ("CRASH: " + e.GetType ().Name + ": " + e.Message);
 			Environment.Exit (1);
@@ -191,7 +190,7 @@ namespace AroundMe.Device
 					else if (n < 0 || n >= av.ChildCount)
 						Error (w [1] + " has no item " + n);
 					else
-						av.PerformItemClick (av.GetChildAt (n), n, n);
+						av.PerformItemClick (n);
 				});
 				return true;
 			case "select":
@@ -230,19 +229,12 @@ namespace AroundMe.Device
 				var action = w [2] == "down" ? MotionEventActions.Down : w [2] == "move" ? MotionEventActions.Move
 					: w [2] == "up" ? MotionEventActions.Up : throw new FormatException ();
 				float x = float.Parse (w [3], CultureInfo.InvariantCulture), y = float.Parse (w [4], CultureInfo.InvariantCulture);
-				OnView (w [1], 0, v => {
-					long now = Environment.TickCount64;
-					if (action == MotionEventActions.Down)
-						touchDown = now;
-					v.DispatchTouchEvent (MotionEvent.Obtain (touchDown, now, action, x, y, 0));
-				});
+				OnView (w [1], 0, v => v.DispatchTouchEvent (MotionEvent.Obtain (Environment.TickCount64, action, x, y)));
 				return true;
 			}
 			Error ("unknown command " + w [0]);
 			return true;
 		}
-
-		static long touchDown;
 
 		// Runs an action on the N-th view with that id name in the foreground activity, if it can be seen.
 		static void OnView (string idName, int index, Action<View> action)

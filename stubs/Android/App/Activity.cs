@@ -20,7 +20,7 @@ namespace Android.App
 	public class Activity : Context
 	{
 		View content;
-		bool created, started, resumed, finishing;
+		bool started, resumed, finishing;
 		Activity caller;
 		int requestCode = -1;
 		Result resultCode = Result.Canceled;
@@ -33,7 +33,6 @@ namespace Android.App
 
 		public Intent Intent { get; set; }
 		public ScreenOrientation RequestedOrientation { get; set; }
-		public bool IsFinishing { get { return finishing; } }
 
 		public LayoutInflater LayoutInflater {
 			get { return LayoutInflater.From (this); }
@@ -234,7 +233,6 @@ namespace Android.App
 			}
 			lock (Device.Activities)
 				Device.Activities.Add (activity);
-			activity.created = true;
 			activity.OnCreate (null);
 			if (activity.finishing)
 				return;
@@ -262,8 +260,7 @@ namespace Android.App
 			}
 			foreach (var d in a.managedDialogs.Values)
 				d.Dismiss ();
-			if (a.created)
-				a.OnDestroy ();
+			a.OnDestroy ();
 			lock (Device.Activities)
 				Device.Activities.Remove (a);
 			var c = a.caller;

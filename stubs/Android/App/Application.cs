@@ -30,6 +30,5 @@ namespace Android.App
 	[AttributeUsage (AttributeTargets.Class)]
 	public sealed class ApplicationAttribute : Attribute
 	{
-		public string Label { get; set; }
 	}
 }

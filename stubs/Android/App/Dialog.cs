@@ -52,7 +52,7 @@ namespace Android.App
 	public class AlertDialog : Dialog
 	{
 		internal string title, message;
-		// "positive", "negative", "neutral" -> text and handler.
+		// "positive" or "negative" -> text and handler.
 		internal readonly List<Tuple<string, string, EventHandler<DialogClickEventArgs>>> buttons = new List<Tuple<string, string, EventHandler<DialogClickEventArgs>>> ();
 
 		protected AlertDialog (Context context) : base (context)
@@ -62,11 +62,6 @@ namespace Android.App
 		public void SetMessage (string message)
 		{
 			this.message = message;
-		}
-
-		public void SetTitle (string title)
-		{
-			this.title = title;
 		}
 
 		public override string Describe ()
@@ -81,7 +76,7 @@ namespace Android.App
 				return base.Answer (button);
 			Dismiss ();
 			if (b.Item3 != null)
-				b.Item3 (this, new DialogClickEventArgs (b.Item1 == "positive" ? -1 : b.Item1 == "negative" ? -2 : -3));
+				b.Item3 (this, new DialogClickEventArgs ());
 			return true;
 		}
 
@@ -114,16 +109,10 @@ namespace Android.App
 				return this;
 			}
 
-			public AlertDialog Create ()
+			public AlertDialog Show ()
 			{
 				var d = new AlertDialog (context) { title = title, message = message };
 				d.buttons.AddRange (buttons);
-				return d;
-			}
-
-			public AlertDialog Show ()
-			{
-				var d = Create ();
 				d.Show ();
 				return d;
 			}
@@ -132,12 +121,9 @@ namespace Android.App
 
 	public class DialogClickEventArgs : EventArgs
 	{
-		internal DialogClickEventArgs (int which)
+		internal DialogClickEventArgs ()
 		{
-			Which = which;
 		}
-
-		public int Which { get; private set; }
 	}
 
 	public class ProgressDialog : AlertDialog

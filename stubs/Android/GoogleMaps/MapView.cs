@@ -143,14 +143,10 @@ namespace Android.GoogleMaps
 		public new class LayoutParams : ViewGroup.LayoutParams
 		{
 			public GeoPoint Point;
-			public int X, Y, Alignment;
 
 			public LayoutParams (int width, int height, GeoPoint point, int x, int y, int alignment) : base (width, height)
 			{
 				Point = point;
-				X = x;
-				Y = y;
-				Alignment = alignment;
 			}
 		}
 	}

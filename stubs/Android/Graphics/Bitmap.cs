@@ -5,7 +5,7 @@ namespace Android.Graphics
 {
 	public sealed class Bitmap : Java.Lang.Object
 	{
-		Bitmap (int width, int height)
+		internal Bitmap (int width, int height)
 		{
 			Width = width;
 			Height = height;
@@ -34,11 +34,6 @@ namespace Android.Graphics
 			return CreateBitmap (dstWidth, dstHeight, Config.Argb8888);
 		}
 
-		internal static Bitmap OfSize (int width, int height)
-		{
-			return new Bitmap (width, height);
-		}
-
 		public override string ToString ()
 		{
 			return "bitmap " + Width + "x" + Height;
@@ -54,10 +49,7 @@ namespace Android.Graphics
 	{
 		public Canvas (Bitmap bitmap)
 		{
-			Bitmap = bitmap;
 		}
-
-		internal Bitmap Bitmap { get; private set; }
 	}
 
 	public static class BitmapFactory
@@ -74,7 +66,7 @@ namespace Android.Graphics
 				if (opts.InJustDecodeBounds)
 					return null;
 			}
-			return Bitmap.OfSize (Math.Max (1, w / sample), Math.Max (1, h / sample));
+			return new Bitmap (Math.Max (1, w / sample), Math.Max (1, h / sample));
 		}
 
 		public static Bitmap DecodeFile (string pathName)

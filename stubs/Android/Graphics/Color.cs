@@ -63,12 +63,6 @@ namespace Android.Graphics
 
 		public int X { get; set; }
 		public int Y { get; set; }
-
-		public void Set (int x, int y)
-		{
-			X = x;
-			Y = y;
-		}
 	}
 
 	public class Rect : Java.Lang.Object
@@ -79,24 +73,16 @@ namespace Android.Graphics
 
 		public Rect (int left, int top, int right, int bottom)
 		{
-			Set (left, top, right, bottom);
-		}
-
-		public int Left { get; set; }
-		public int Top { get; set; }
-		public int Right { get; set; }
-		public int Bottom { get; set; }
-
-		public int Width () { return Right - Left; }
-		public int Height () { return Bottom - Top; }
-
-		public void Set (int left, int top, int right, int bottom)
-		{
 			Left = left;
 			Top = top;
 			Right = right;
 			Bottom = bottom;
 		}
+
+		public int Left { get; private set; }
+		public int Top { get; private set; }
+		public int Right { get; private set; }
+		public int Bottom { get; private set; }
 
 		public bool Contains (int x, int y)
 		{

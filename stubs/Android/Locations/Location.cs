@@ -27,8 +27,7 @@ namespace Android.Locations
 			return results [0];
 		}
 
-		// Metres between two points by the Vincenty inverse formula on WGS84, in results[0]; with a longer
-		// array the initial bearing (degrees) in results[1] and the final bearing in results[2].
+		// Metres between two points by the Vincenty inverse formula on WGS84, in results[0].
 		public static void DistanceBetween (double startLatitude, double startLongitude, double endLatitude, double endLongitude, float[] results)
 		{
 			if (results == null || results.Length < 1)
@@ -38,10 +37,9 @@ namespace Android.Locations
 			double L = ToRad (endLongitude) - ToRad (startLongitude);
 			double U1 = Math.Atan ((1 - f) * Math.Tan (phi1)), U2 = Math.Atan ((1 - f) * Math.Tan (phi2));
 			double sinU1 = Math.Sin (U1), cosU1 = Math.Cos (U1), sinU2 = Math.Sin (U2), cosU2 = Math.Cos (U2);
-			double lambda = L, sinSigma = 0, cosSigma = 1, sigma = 0, cosSqAlpha = 1, cos2SigmaM = 0, sinLambda = 0, cosLambda = 1;
+			double lambda = L, sinSigma = 0, cosSigma = 1, sigma = 0, cosSqAlpha = 1, cos2SigmaM = 0;
 			for (int i = 0; i < 20; i++) {
-				sinLambda = Math.Sin (lambda);
-				cosLambda = Math.Cos (lambda);
+				double sinLambda = Math.Sin (lambda), cosLambda = Math.Cos (lambda);
 				double t1 = cosU2 * sinLambda, t2 = cosU1 * sinU2 - sinU1 * cosU2 * cosLambda;
 				sinSigma = Math.Sqrt (t1 * t1 + t2 * t2);
 				if (sinSigma == 0)
@@ -63,20 +61,11 @@ namespace Android.Locations
 			double deltaSigma = B * sinSigma * (cos2SigmaM + B / 4 * (cosSigma * (-1 + 2 * cos2SigmaM * cos2SigmaM)
 				- B / 6 * cos2SigmaM * (-3 + 4 * sinSigma * sinSigma) * (-3 + 4 * cos2SigmaM * cos2SigmaM)));
 			results [0] = (float)(b * A * (sigma - deltaSigma));
-			if (results.Length > 1)
-				results [1] = (float)ToDeg (Math.Atan2 (cosU2 * sinLambda, cosU1 * sinU2 - sinU1 * cosU2 * cosLambda));
-			if (results.Length > 2)
-				results [2] = (float)ToDeg (Math.Atan2 (cosU1 * sinLambda, -sinU1 * cosU2 + cosU1 * sinU2 * cosLambda));
 		}
 
 		static double ToRad (double deg)
 		{
 			return deg * Math.PI / 180.0;
-		}
-
-		static double ToDeg (double rad)
-		{
-			return rad * 180.0 / Math.PI;
 		}
 
 		public override string ToString ()

@@ -7,9 +7,6 @@ namespace Android.Locations
 {
 	public enum Availability
 	{
-		OutOfService = 0,
-		TemporarilyUnavailable = 1,
-		Available = 2,
 	}
 
 	public interface ILocationListener
@@ -68,12 +65,6 @@ namespace Android.Locations
 		{
 			lock (requests)
 				requests.RemoveAll (x => x.Listener == listener);
-		}
-
-		public Location GetLastKnownLocation (string provider)
-		{
-			var fix = Device.GpsFix;
-			return fix == null ? null : new Location (fix) { Provider = provider };
 		}
 
 		void Deliver (Request r, Location fix)

@@ -8,11 +8,6 @@ namespace Android.Runtime
 		DoNotTransfer = 0,
 	}
 
-	public interface IJavaObject : IDisposable
-	{
-		IntPtr Handle { get; }
-	}
-
 	public class RaiseThrowableEventArgs : EventArgs
 	{
 		public RaiseThrowableEventArgs (Exception e)
@@ -21,22 +16,18 @@ namespace Android.Runtime
 		}
 
 		public Exception Exception { get; private set; }
-		public bool Handled { get; set; }
 	}
 
 	public static class AndroidEnvironment
 	{
 		public static event EventHandler<RaiseThrowableEventArgs> UnhandledExceptionRaiser;
 
-		// The device reports an exception nobody caught; true when a handler marked it handled.
-		public static bool RaiseUnhandled (Exception e)
+		// The device reports an exception nobody caught to the app's handlers.
+		public static void RaiseUnhandled (Exception e)
 		{
 			var h = UnhandledExceptionRaiser;
-			if (h == null)
-				return false;
-			var args = new RaiseThrowableEventArgs (e);
-			h (null, args);
-			return args.Handled;
+			if (h != null)
+				h (null, new RaiseThrowableEventArgs (e));
 		}
 	}
 

@@ -11,15 +11,13 @@ namespace Android.Views
 	public sealed class MotionEvent : Java.Lang.Object
 	{
 		public MotionEventActions Action { get; private set; }
-		public long DownTime { get; private set; }
 		public long EventTime { get; private set; }
 		public float X { get; private set; }
 		public float Y { get; private set; }
-		public int MetaState { get; private set; }
 
-		public static MotionEvent Obtain (long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState)
+		public static MotionEvent Obtain (long eventTime, MotionEventActions action, float x, float y)
 		{
-			return new MotionEvent { DownTime = downTime, EventTime = eventTime, Action = action, X = x, Y = y, MetaState = metaState };
+			return new MotionEvent { EventTime = eventTime, Action = action, X = x, Y = y };
 		}
 
 		public float GetX ()

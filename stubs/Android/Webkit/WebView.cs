@@ -20,13 +20,11 @@ namespace Android.Webkit
 		}
 
 		public string Html { get; private set; }
-		public string BaseUrl { get; private set; }
 
 		// The page loads after the call returns, as on Android: until then ContentHeight is 0.
 		public void LoadDataWithBaseURL (string baseUrl, string data, string mimeType, string encoding, string historyUrl)
 		{
 			Html = data;
-			BaseUrl = baseUrl;
 			loaded = false;
 			Device.Post (() => loaded = Html == data);
 		}

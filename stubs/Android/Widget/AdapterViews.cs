@@ -109,13 +109,11 @@ namespace Android.Widget
 		}
 
 		// The device's item command: a click on a row.
-		public bool PerformItemClick (View view, int position, long id)
+		public void PerformItemClick (int position)
 		{
 			var h = ItemClick;
-			if (h == null)
-				return false;
-			h (this, new ItemClickEventArgs (this, view, position, id));
-			return true;
+			if (h != null)
+				h (this, new ItemClickEventArgs (position));
 		}
 
 		// The device's select command.
@@ -129,39 +127,25 @@ namespace Android.Widget
 		{
 			var h = ItemSelected;
 			if (h != null)
-				h (this, new ItemSelectedEventArgs (this, GetChildAt (position), position, adapter.GetItemId (position)));
+				h (this, new ItemSelectedEventArgs (position));
 		}
 
 		public class ItemClickEventArgs : EventArgs
 		{
-			public ItemClickEventArgs (AdapterView parent, View view, int position, long id)
+			internal ItemClickEventArgs (int position)
 			{
-				Parent = parent;
-				View = view;
 				Position = position;
-				Id = id;
 			}
 
-			public AdapterView Parent { get; private set; }
-			public View View { get; private set; }
 			public int Position { get; private set; }
-			public long Id { get; private set; }
 		}
 
-		public class ItemSelectedEventArgs : EventArgs
+		// The same position, for a selection.
+		public class ItemSelectedEventArgs : ItemClickEventArgs
 		{
-			public ItemSelectedEventArgs (AdapterView parent, View view, int position, long id)
+			internal ItemSelectedEventArgs (int position) : base (position)
 			{
-				Parent = parent;
-				View = view;
-				Position = position;
-				Id = id;
 			}
-
-			public AdapterView Parent { get; private set; }
-			public View View { get; private set; }
-			public int Position { get; private set; }
-			public long Id { get; private set; }
 		}
 	}
 

@@ -19,7 +19,6 @@ namespace Android.Widget
 		}
 
 		public string Text { get; set; }
-		public Color TextColor { get; private set; }
 
 		public void SetText (string text, BufferType type)
 		{
@@ -28,7 +27,6 @@ namespace Android.Widget
 
 		public void SetTextColor (Color color)
 		{
-			TextColor = color;
 		}
 
 		// About 8dp a character, 24dp a line.

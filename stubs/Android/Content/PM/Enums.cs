@@ -3,13 +3,11 @@ namespace Android.Content.PM
 {
 	public enum LaunchMode
 	{
-		Multiple = 0,
 		SingleTop = 1,
 	}
 
 	public enum ScreenOrientation
 	{
-		Landscape = 0,
 		Portrait = 1,
 		Sensor = 4,
 		Nosensor = 5,

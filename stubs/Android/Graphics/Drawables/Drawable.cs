@@ -123,8 +123,6 @@ namespace Android.Graphics.Drawables
 			this.layers = new List<Drawable> (layers);
 		}
 
-		public int NumberOfLayers { get { return layers.Count; } }
-
 		public Drawable GetDrawable (int index)
 		{
 			return layers [index];

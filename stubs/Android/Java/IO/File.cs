@@ -10,10 +10,5 @@ namespace Java.IO
 
 		public string Path { get; private set; }
 		public string AbsolutePath { get { return System.IO.Path.GetFullPath (Path); } }
-
-		public override string ToString ()
-		{
-			return Path;
-		}
 	}
 }
