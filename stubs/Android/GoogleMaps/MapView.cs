@@ -46,11 +46,11 @@ namespace Android.GoogleMaps
 
 		// The laid-out size, or the screen's before layout.
 		internal int ViewWidth {
-			get { return Width > 0 ? Width : MeasuredWidth > 0 ? MeasuredWidth : Android.Host.Device.ScreenWidth; }
+			get { return Width > 0 ? Width : Android.Host.Device.ScreenWidth; }
 		}
 
 		internal int ViewHeight {
-			get { return Height > 0 ? Height : MeasuredHeight > 0 ? MeasuredHeight : Android.Host.Device.ScreenHeight; }
+			get { return Height > 0 ? Height : Android.Host.Device.ScreenHeight; }
 		}
 
 		// Touches go to the overlays, topmost first; one that nobody takes and that stays put is a tap.

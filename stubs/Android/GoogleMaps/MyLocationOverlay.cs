@@ -70,7 +70,7 @@ namespace Android.GoogleMaps
 
 		internal override void Describe (List<string> lines, string indent)
 		{
-			lines.Add (indent + "my location " + (MyLocation != null ? MyLocation.ToString () : "none"));
+			lines.Add (indent + "my location " + (MyLocation ?? (object)"none"));
 		}
 	}
 }

@@ -86,7 +86,7 @@ namespace Android.Graphics
 		}
 	}
 
-	// Reads the pixel size from a PNG, JPEG or GIF header.
+	// Reads the pixel size from a PNG or JPEG header.
 	static class ImageHeader
 	{
 		public static bool TryReadSize (byte[] d, int off, int len, out int width, out int height)
@@ -96,11 +96,6 @@ namespace Android.Graphics
 			if (len >= 24 && d [off] == 0x89 && d [off + 1] == 'P' && d [off + 2] == 'N' && d [off + 3] == 'G') {
 				width = BigEndian (d, off + 16);
 				height = BigEndian (d, off + 20);
-				return width > 0 && height > 0;
-			}
-			if (len >= 10 && d [off] == 'G' && d [off + 1] == 'I' && d [off + 2] == 'F') {
-				width = d [off + 6] | d [off + 7] << 8;
-				height = d [off + 8] | d [off + 9] << 8;
 				return width > 0 && height > 0;
 			}
 			if (len < 4 || d [off] != 0xFF || d [off + 1] != 0xD8)

@@ -15,7 +15,6 @@ namespace Android.Graphics
 
 		public static Color White { get { return new Color (unchecked((int)0xFFFFFFFF)); } }
 		public static Color Black { get { return new Color (unchecked((int)0xFF000000)); } }
-		public static Color Transparent { get { return new Color (0); } }
 
 		// Parses #RRGGBB or #AARRGGBB; anything else is an error, as on Android.
 		public static Color ParseColor (string colorString)

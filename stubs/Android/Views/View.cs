@@ -40,10 +40,6 @@ namespace Android.Views
 				Visibility = v == "gone" ? ViewStates.Gone : v == "invisible" ? ViewStates.Invisible : ViewStates.Visible;
 			if ((v = Attr (attrs, "background")) != null)
 				Background = context.Resources.ResolveDrawable (v);
-			if (Attr (attrs, "enabled") == "false")
-				Enabled = false;
-			if ((v = Attr (attrs, "clickable")) != null)
-				Clickable = v == "true";
 		}
 
 		// An android: attribute of a layout element, or null.
@@ -115,19 +111,12 @@ namespace Android.Views
 		{
 		}
 
-		// Queues an action on the UI thread.
-		public bool Post (Action action)
-		{
-			Device.Post (action);
-			return true;
-		}
-
 		public void SetOnClickListener (IOnClickListener l)
 		{
 			clickListener = l;
 		}
 
-		public bool HasClickHandlers {
+		bool HasClickHandlers {
 			get { return Click != null || clickListener != null; }
 		}
 
@@ -152,9 +141,7 @@ namespace Android.Views
 
 		public virtual bool OnTouchEvent (MotionEvent e)
 		{
-			if (!Enabled)
-				return Clickable || HasClickHandlers;
-			if (e.Action == MotionEventActions.Up)
+			if (Enabled && e.Action == MotionEventActions.Up)
 				return PerformClick ();
 			return Clickable || HasClickHandlers;
 		}

@@ -34,24 +34,15 @@ namespace Android.Views
 
 		public void AddView (View child)
 		{
-			AddView (child, -1, child.LayoutParameters);
+			AddView (child, child.LayoutParameters);
 		}
 
 		public void AddView (View child, LayoutParams parameters)
 		{
-			AddView (child, -1, parameters);
-		}
-
-		public virtual void AddView (View child, int index, LayoutParams parameters)
-		{
 			if (child.Parent != null)
 				throw new Java.Lang.IllegalStateException ("The specified child already has a parent.");
-			lock (children) {
-				if (index < 0 || index > children.Count)
-					children.Add (child);
-				else
-					children.Insert (index, child);
-			}
+			lock (children)
+				children.Add (child);
 			child.Parent = this;
 			child.LayoutParameters = parameters == null ? GenerateLayoutParams (LayoutParams.WrapContent, LayoutParams.WrapContent)
 				: CheckLayoutParams (parameters) ? parameters : GenerateLayoutParams (parameters.Width, parameters.Height);

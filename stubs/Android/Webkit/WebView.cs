@@ -11,10 +11,6 @@ namespace Android.Webkit
 	{
 		bool loaded;
 
-		public WebView (Context context) : base (context)
-		{
-		}
-
 		public WebView (Context context, IAttributeSet attrs) : base (context, attrs)
 		{
 		}

@@ -151,10 +151,6 @@ namespace Android.Widget
 
 	public class ListView : AdapterView
 	{
-		public ListView (Context context) : base (context)
-		{
-		}
-
 		public ListView (Context context, IAttributeSet attrs) : base (context, attrs)
 		{
 		}
@@ -173,10 +169,6 @@ namespace Android.Widget
 
 	public class Spinner : AdapterView
 	{
-		public Spinner (Context context) : base (context)
-		{
-		}
-
 		public Spinner (Context context, IAttributeSet attrs) : base (context, attrs)
 		{
 		}

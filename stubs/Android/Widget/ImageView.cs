@@ -65,10 +65,6 @@ namespace Android.Widget
 
 	public class ImageButton : ImageView
 	{
-		public ImageButton (Context context) : base (context)
-		{
-		}
-
 		public ImageButton (Context context, IAttributeSet attrs) : base (context, attrs)
 		{
 		}

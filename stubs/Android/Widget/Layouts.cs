@@ -7,10 +7,6 @@ namespace Android.Widget
 {
 	public class RelativeLayout : ViewGroup
 	{
-		public RelativeLayout (Context context) : base (context)
-		{
-		}
-
 		public RelativeLayout (Context context, IAttributeSet attrs) : base (context, attrs)
 		{
 		}
@@ -36,10 +32,6 @@ namespace Android.Widget
 	public class LinearLayout : ViewGroup
 	{
 		bool vertical;
-
-		public LinearLayout (Context context) : base (context)
-		{
-		}
 
 		public LinearLayout (Context context, IAttributeSet attrs) : base (context, attrs)
 		{
@@ -108,10 +100,6 @@ namespace Android.Widget
 
 	public class FrameLayout : ViewGroup
 	{
-		public FrameLayout (Context context) : base (context)
-		{
-		}
-
 		public FrameLayout (Context context, IAttributeSet attrs) : base (context, attrs)
 		{
 		}

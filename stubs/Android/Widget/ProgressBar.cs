@@ -8,17 +8,11 @@ namespace Android.Widget
 	{
 		int progress, max = 100;
 
-		public ProgressBar (Context context) : base (context)
-		{
-		}
-
 		public ProgressBar (Context context, IAttributeSet attrs) : base (context, attrs)
 		{
 			int v;
 			if (int.TryParse (Attr (attrs, "max"), out v))
 				max = v;
-			if (int.TryParse (Attr (attrs, "progress"), out v))
-				progress = Clamp (v);
 		}
 
 		public int Max {
@@ -62,10 +56,6 @@ namespace Android.Widget
 	public class SeekBar : ProgressBar
 	{
 		IOnSeekBarChangeListener listener;
-
-		public SeekBar (Context context) : base (context)
-		{
-		}
 
 		public SeekBar (Context context, IAttributeSet attrs) : base (context, attrs)
 		{

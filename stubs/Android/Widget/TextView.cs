@@ -13,9 +13,7 @@ namespace Android.Widget
 
 		public TextView (Context context, IAttributeSet attrs) : base (context, attrs)
 		{
-			var text = Attr (attrs, "text");
-			if (text != null)
-				Text = context.Resources.ResolveString (text);
+			Text = Attr (attrs, "text");
 		}
 
 		public string Text { get; set; }
@@ -51,10 +49,6 @@ namespace Android.Widget
 
 	public class Button : TextView
 	{
-		public Button (Context context) : base (context)
-		{
-		}
-
 		public Button (Context context, IAttributeSet attrs) : base (context, attrs)
 		{
 		}

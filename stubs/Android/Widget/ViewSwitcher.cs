@@ -10,10 +10,6 @@ namespace Android.Widget
 	{
 		int displayed;
 
-		public ViewSwitcher (Context context) : base (context)
-		{
-		}
-
 		public ViewSwitcher (Context context, IAttributeSet attrs) : base (context, attrs)
 		{
 		}

@@ -73,102 +73,49 @@ namespace Android.Content.Res
 			string text;
 			if (!Values.TryGetValue ("string/" + name, out text))
 				throw new NotFoundException ("String resource " + name);
-			return Unescape (text);
-		}
-
-		// A string as aapt stores it: outer quotes dropped, \n \t \' \" \\ \@ decoded.
-		static string Unescape (string s)
-		{
-			s = s.Trim ();
-			if (s.Length >= 2 && s [0] == '"' && s [s.Length - 1] == '"')
-				s = s.Substring (1, s.Length - 2);
-			var sb = new System.Text.StringBuilder ();
-			for (int i = 0; i < s.Length; i++) {
-				if (s [i] == '\\' && i + 1 < s.Length) {
-					char c = s [++i];
-					sb.Append (c == 'n' ? '\n' : c == 't' ? '\t' : c);
-				} else
-					sb.Append (s [i]);
-			}
-			return sb.ToString ();
+			return text;
 		}
 
 		Color ColorNamed (string name)
 		{
 			string text;
-			if (!Values.TryGetValue ("color/" + name, out text) && !Values.TryGetValue ("drawable/" + name, out text))
+			if (!Values.TryGetValue ("color/" + name, out text))
 				throw new NotFoundException ("Color resource " + name);
-			return ResolveColor (text.Trim ());
+			return Color.ParseColor (text.Trim ());
 		}
 
+		// A PNG, or a drawable XML.
 		Drawable DrawableNamed (string name)
 		{
-			var dir = Path.Combine (Device.ResourcesFolder, "drawable");
-			foreach (var ext in new [] { ".png", ".jpg", ".gif", ".xml" }) {
-				var file = Path.Combine (dir, name + ext);
-				if (!File.Exists (file))
-					continue;
-				var d = ext == ".xml" ? FromXml (XDocument.Load (file).Root) : new BitmapDrawable (this, BitmapFactory.DecodeFile (file));
-				d.Source = "drawable/" + name;
-				return d;
-			}
-			string text;
-			if (Values.TryGetValue ("drawable/" + name, out text) || Values.TryGetValue ("color/" + name, out text))
-				return new ColorDrawable (ResolveColor (text.Trim ())) { Source = "drawable/" + name };
-			throw new NotFoundException ("Drawable resource " + name);
+			var file = Path.Combine (Device.ResourcesFolder, "drawable", name + ".png");
+			Drawable d;
+			if (File.Exists (file))
+				d = new BitmapDrawable (this, BitmapFactory.DecodeFile (file));
+			else if (File.Exists (file = Path.ChangeExtension (file, ".xml")))
+				d = FromXml (XDocument.Load (file).Root);
+			else
+				throw new NotFoundException ("Drawable resource " + name);
+			d.Source = "drawable/" + name;
+			return d;
 		}
 
-		// A drawable XML: layer-list, shape, selector, bitmap, or an element pointing at another drawable.
+		// A drawable XML: a layer-list of items, each holding a shape filled with a solid colour.
 		Drawable FromXml (XElement e)
 		{
-			var src = (string)e.Attribute (XName.Get ("drawable", AndroidNs)) ?? (string)e.Attribute (XName.Get ("src", AndroidNs));
 			switch (e.Name.LocalName) {
 			case "layer-list":
 				return new LayerDrawable (e.Elements ().Select (FromXml).ToArray ());
-			case "selector":
-				var items = e.Elements ().ToList ();
-				var plain = items.LastOrDefault (i => !i.Attributes ().Any (a => a.Name.LocalName.StartsWith ("state_"))) ?? items.FirstOrDefault ();
-				return plain == null ? new ColorDrawable (Color.Transparent) : FromXml (plain);
 			case "shape":
-				var solid = e.Element (XName.Get ("solid", e.Name.NamespaceName)) ?? e.Elements ().FirstOrDefault (x => x.Name.LocalName == "solid");
-				var color = solid == null ? null : (string)solid.Attribute (XName.Get ("color", AndroidNs));
-				return new ColorDrawable (color == null ? Color.Transparent : ResolveColor (color));
+				var solid = e.Elements ().First (x => x.Name.LocalName == "solid");
+				return new ColorDrawable (Color.ParseColor ((string)solid.Attribute (XName.Get ("color", AndroidNs))));
 			}
-			if (src != null)
-				return ResolveDrawable (src);
-			var child = e.Elements ().FirstOrDefault ();
-			return child != null ? FromXml (child) : new ColorDrawable (Color.Transparent);
+			return FromXml (e.Elements ().First ());
 		}
 
-		// A layout attribute's text: "@string/x" or a literal.
-		internal string ResolveString (string value)
-		{
-			if (value != null && value.StartsWith ("@string/"))
-				return StringNamed (value.Substring (8));
-			return value == null ? null : Unescape (value);
-		}
-
-		// A layout attribute's colour: "#hex", "@color/x", "@android:color/x".
-		internal Color ResolveColor (string value)
-		{
-			if (value.StartsWith ("#")) {
-				if (value.Length == 4 || value.Length == 5)
-					value = "#" + string.Concat (value.Substring (1).Select (c => new string (c, 2)));
-				return Color.ParseColor (value);
-			}
-			if (value.StartsWith ("@android:color/"))
-				return value.EndsWith ("white") ? Color.White : value.EndsWith ("black") ? Color.Black : Color.Transparent;
-			return ColorNamed (value.Substring (value.IndexOf ('/') + 1));
-		}
-
-		// A layout attribute's drawable: "@drawable/x", "@color/x", "#hex".
+		// A layout attribute's drawable: "@drawable/x".
 		internal Drawable ResolveDrawable (string value)
 		{
-			if (value.StartsWith ("@drawable/"))
-				return DrawableNamed (value.Substring (10));
-			if (value.StartsWith ("@android:drawable/"))
-				return new ColorDrawable (Color.Transparent) { Source = value.Substring (1) };
-			return new ColorDrawable (ResolveColor (value));
+			return DrawableNamed (value.Substring (value.IndexOf ('/') + 1));
 		}
 
 		public class NotFoundException : Exception

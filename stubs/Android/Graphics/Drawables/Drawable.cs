@@ -128,16 +128,9 @@ namespace Android.Graphics.Drawables
 			return layers [index];
 		}
 
-		public override int IntrinsicWidth { get { return layers.Count == 0 ? -1 : layers.Max (l => l.IntrinsicWidth); } }
-		public override int IntrinsicHeight { get { return layers.Count == 0 ? -1 : layers.Max (l => l.IntrinsicHeight); } }
-
 		protected internal override Drawable Copy ()
 		{
-			return new LayerDrawable (layers.Select (l => {
-				var c = l.Copy ();
-				c.Source = l.Source;
-				return c;
-			}).ToArray ());
+			return new LayerDrawable (layers.Select (l => l.GetConstantState ().NewDrawable ()).ToArray ());
 		}
 	}
 }
