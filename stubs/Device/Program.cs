@@ -182,17 +182,6 @@ namespace AroundMe.Device
 				});
 				return true;
 			case "item":
-				OnView (w [1], 0, v => {
-					var av = v as AdapterView;
-					int n = Int (w [2]);
-					if (av == null)
-						Error (w [1] + " is not a list");
-					else if (n < 0 || n >= av.ChildCount)
-						Error (w [1] + " has no item " + n);
-					else
-						av.PerformItemClick (n);
-				});
-				return true;
 			case "select":
 				OnView (w [1], 0, v => {
 					var av = v as AdapterView;
@@ -201,6 +190,8 @@ namespace AroundMe.Device
 						Error (w [1] + " is not a list");
 					else if (n < 0 || n >= av.ChildCount)
 						Error (w [1] + " has no item " + n);
+					else if (w [0] == "item")
+						av.PerformItemClick (n);
 					else
 						av.Select (n);
 				});

@@ -136,13 +136,10 @@ namespace Android.App
 		// Starts the activity an intent names, or hands an outside app's intent to the device.
 		internal static void Launch (Intent intent, Activity from, int requestCode)
 		{
-			if (intent.ComponentType == null) {
+			if (intent.ComponentType == null)
 				Device.Print ("INTENT: " + intent.Describe ());
-				if (from != null && requestCode >= 0)
-					Schedule (() => from.pendingResults.Add (() => from.OnActivityResult (requestCode, Result.Canceled, null)));
-				return;
-			}
-			Schedule (() => Create (intent, from, requestCode));
+			else
+				Schedule (() => Create (intent, from, requestCode));
 		}
 
 		static void Schedule (Action transition)
@@ -227,7 +224,7 @@ namespace Android.App
 			}
 			var activity = (Activity)Activator.CreateInstance (type, true);
 			activity.Intent = intent;
-			if (requestCode >= 0 && from != null) {
+			if (requestCode >= 0) {
 				activity.caller = from;
 				activity.requestCode = requestCode;
 			}

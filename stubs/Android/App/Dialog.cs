@@ -33,7 +33,7 @@ namespace Android.App
 				Device.Dialogs.Remove (this);
 		}
 
-		// "title | message | buttons", for the device.
+		// What the device shows of the dialog.
 		public virtual string Describe ()
 		{
 			return GetType ().Name;
@@ -64,6 +64,7 @@ namespace Android.App
 			this.message = message;
 		}
 
+		// "title | message | buttons".
 		public override string Describe ()
 		{
 			return string.Format ("{0} | {1} | {2}", title, message, string.Join (", ", buttons.Select (b => b.Item1 + "=" + b.Item2)));

@@ -1,7 +1,6 @@
 // Stand-in of the Android host (Mono.Android) for the AroundMe app: builds view trees from the app's layout files.
 using System;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
 using Android.Content;
@@ -38,10 +37,7 @@ namespace Android.Views
 				var name = AppResources.Name ("Layout", resource);
 				if (name == null)
 					throw new Android.Content.Res.Resources.NotFoundException ("Resource ID #0x" + resource.ToString ("x"));
-				var file = Path.Combine (Device.ResourcesFolder, "layout", name + ".axml");
-				if (!File.Exists (file))
-					file = Path.ChangeExtension (file, ".xml");
-				var e = XDocument.Load (file).Root;
+				var e = XDocument.Load (Path.Combine (Device.ResourcesFolder, "layout", name + ".axml")).Root;
 				view = Create (e);
 				var attrs = new ElementAttributes (e);
 				view.LayoutParameters = root != null ? root.GenerateLayoutParams (attrs)
@@ -73,13 +69,7 @@ namespace Android.Views
 			foreach (var child in e.Elements ()) {
 				if (group == null)
 					throw new InvalidOperationException (e.Name.LocalName + " can't hold child views");
-				if (child.Name.LocalName == "include") {
-					var layout = AppResources.Value ("Layout", child.Attribute ("layout").Value.Split ('/').Last ());
-					Inflate (layout, group, true);
-				} else {
-					var v = Create (child);
-					group.AddView (v, group.GenerateLayoutParams (new ElementAttributes (child)));
-				}
+				group.AddView (Create (child), group.GenerateLayoutParams (new ElementAttributes (child)));
 			}
 			return view;
 		}
@@ -88,22 +78,15 @@ namespace Android.Views
 		static Type ViewType (string name)
 		{
 			if (name == "com.google.android.maps.MapView")
-				return FindType ("Android.GoogleMaps.MapView", typeof (View).Assembly);
+				return typeof (Android.GoogleMaps.MapView);
 			if (name.Contains ("."))
-				return FindType (name, Device.AppAssembly)
-					?? Device.AppAssembly.GetTypes ().FirstOrDefault (t => string.Equals (t.FullName, name, StringComparison.OrdinalIgnoreCase))
-					?? throw new InvalidOperationException ("Binary XML: Error inflating class " + name);
+				return Device.AppAssembly.GetType (name) ?? throw new InvalidOperationException ("Binary XML: Error inflating class " + name);
 			foreach (var ns in new [] { "Android.Widget.", "Android.Views.", "Android.Webkit." }) {
-				var t = FindType (ns + name, typeof (View).Assembly);
+				var t = typeof (View).Assembly.GetType (ns + name);
 				if (t != null)
 					return t;
 			}
 			throw new InvalidOperationException ("Binary XML: Error inflating class " + name);
-		}
-
-		static Type FindType (string fullName, Assembly assembly)
-		{
-			return assembly.GetType (fullName);
 		}
 
 		sealed class ElementAttributes : IAttributeSet
