@@ -20,7 +20,7 @@ namespace Android.App
 	public class Activity : Context
 	{
 		View content;
-		bool created, started, resumed, finishing;
+		bool started, resumed, finishing;
 		Activity caller;
 		int requestCode = -1;
 		Result resultCode = Result.Canceled;
@@ -33,7 +33,6 @@ namespace Android.App
 
 		public Intent Intent { get; set; }
 		public ScreenOrientation RequestedOrientation { get; set; }
-		public bool IsFinishing { get { return finishing; } }
 
 		public LayoutInflater LayoutInflater {
 			get { return LayoutInflater.From (this); }
@@ -137,13 +136,10 @@ namespace Android.App
 		// Starts the activity an intent names, or hands an outside app's intent to the device.
 		internal static void Launch (Intent intent, Activity from, int requestCode)
 		{
-			if (intent.ComponentType == null) {
+			if (intent.ComponentType == null)
 				Device.Print ("INTENT: " + intent.Describe ());
-				if (from != null && requestCode >= 0)
-					Schedule (() => from.pendingResults.Add (() => from.OnActivityResult (requestCode, Result.Canceled, null)));
-				return;
-			}
-			Schedule (() => Create (intent, from, requestCode));
+			else
+				Schedule (() => Create (intent, from, requestCode));
 		}
 
 		static void Schedule (Action transition)
@@ -228,13 +224,12 @@ namespace Android.App
 			}
 			var activity = (Activity)Activator.CreateInstance (type, true);
 			activity.Intent = intent;
-			if (requestCode >= 0 && from != null) {
+			if (requestCode >= 0) {
 				activity.caller = from;
 				activity.requestCode = requestCode;
 			}
 			lock (Device.Activities)
 				Device.Activities.Add (activity);
-			activity.created = true;
 			activity.OnCreate (null);
 			if (activity.finishing)
 				return;
@@ -262,8 +257,7 @@ namespace Android.App
 			}
 			foreach (var d in a.managedDialogs.Values)
 				d.Dismiss ();
-			if (a.created)
-				a.OnDestroy ();
+			a.OnDestroy ();
 			lock (Device.Activities)
 				Device.Activities.Remove (a);
 			var c = a.caller;

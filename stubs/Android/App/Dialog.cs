@@ -33,7 +33,7 @@ namespace Android.App
 				Device.Dialogs.Remove (this);
 		}
 
-		// "title | message | buttons", for the device.
+		// What the device shows of the dialog.
 		public virtual string Describe ()
 		{
 			return GetType ().Name;
@@ -52,7 +52,7 @@ namespace Android.App
 	public class AlertDialog : Dialog
 	{
 		internal string title, message;
-		// "positive", "negative", "neutral" -> text and handler.
+		// "positive" or "negative" -> text and handler.
 		internal readonly List<Tuple<string, string, EventHandler<DialogClickEventArgs>>> buttons = new List<Tuple<string, string, EventHandler<DialogClickEventArgs>>> ();
 
 		protected AlertDialog (Context context) : base (context)
@@ -64,11 +64,7 @@ namespace Android.App
 			this.message = message;
 		}
 
-		public void SetTitle (string title)
-		{
-			this.title = title;
-		}
-
+		// "title | message | buttons".
 		public override string Describe ()
 		{
 			return string.Format ("{0} | {1} | {2}", title, message, string.Join (", ", buttons.Select (b => b.Item1 + "=" + b.Item2)));
@@ -81,7 +77,7 @@ namespace Android.App
 				return base.Answer (button);
 			Dismiss ();
 			if (b.Item3 != null)
-				b.Item3 (this, new DialogClickEventArgs (b.Item1 == "positive" ? -1 : b.Item1 == "negative" ? -2 : -3));
+				b.Item3 (this, new DialogClickEventArgs ());
 			return true;
 		}
 
@@ -114,16 +110,10 @@ namespace Android.App
 				return this;
 			}
 
-			public AlertDialog Create ()
+			public AlertDialog Show ()
 			{
 				var d = new AlertDialog (context) { title = title, message = message };
 				d.buttons.AddRange (buttons);
-				return d;
-			}
-
-			public AlertDialog Show ()
-			{
-				var d = Create ();
 				d.Show ();
 				return d;
 			}
@@ -132,12 +122,9 @@ namespace Android.App
 
 	public class DialogClickEventArgs : EventArgs
 	{
-		internal DialogClickEventArgs (int which)
+		internal DialogClickEventArgs ()
 		{
-			Which = which;
 		}
-
-		public int Which { get; private set; }
 	}
 
 	public class ProgressDialog : AlertDialog

@@ -5,7 +5,7 @@ namespace Android.Graphics
 {
 	public sealed class Bitmap : Java.Lang.Object
 	{
-		Bitmap (int width, int height)
+		internal Bitmap (int width, int height)
 		{
 			Width = width;
 			Height = height;
@@ -34,11 +34,6 @@ namespace Android.Graphics
 			return CreateBitmap (dstWidth, dstHeight, Config.Argb8888);
 		}
 
-		internal static Bitmap OfSize (int width, int height)
-		{
-			return new Bitmap (width, height);
-		}
-
 		public override string ToString ()
 		{
 			return "bitmap " + Width + "x" + Height;
@@ -54,10 +49,7 @@ namespace Android.Graphics
 	{
 		public Canvas (Bitmap bitmap)
 		{
-			Bitmap = bitmap;
 		}
-
-		internal Bitmap Bitmap { get; private set; }
 	}
 
 	public static class BitmapFactory
@@ -74,7 +66,7 @@ namespace Android.Graphics
 				if (opts.InJustDecodeBounds)
 					return null;
 			}
-			return Bitmap.OfSize (Math.Max (1, w / sample), Math.Max (1, h / sample));
+			return new Bitmap (Math.Max (1, w / sample), Math.Max (1, h / sample));
 		}
 
 		public static Bitmap DecodeFile (string pathName)
@@ -94,7 +86,7 @@ namespace Android.Graphics
 		}
 	}
 
-	// Reads the pixel size from a PNG, JPEG or GIF header.
+	// Reads the pixel size from a PNG or JPEG header.
 	static class ImageHeader
 	{
 		public static bool TryReadSize (byte[] d, int off, int len, out int width, out int height)
@@ -104,11 +96,6 @@ namespace Android.Graphics
 			if (len >= 24 && d [off] == 0x89 && d [off + 1] == 'P' && d [off + 2] == 'N' && d [off + 3] == 'G') {
 				width = BigEndian (d, off + 16);
 				height = BigEndian (d, off + 20);
-				return width > 0 && height > 0;
-			}
-			if (len >= 10 && d [off] == 'G' && d [off + 1] == 'I' && d [off + 2] == 'F') {
-				width = d [off + 6] | d [off + 7] << 8;
-				height = d [off + 8] | d [off + 9] << 8;
 				return width > 0 && height > 0;
 			}
 			if (len < 4 || d [off] != 0xFF || d [off + 1] != 0xD8)

@@ -34,24 +34,15 @@ namespace Android.Views
 
 		public void AddView (View child)
 		{
-			AddView (child, -1, child.LayoutParameters);
+			AddView (child, child.LayoutParameters);
 		}
 
 		public void AddView (View child, LayoutParams parameters)
 		{
-			AddView (child, -1, parameters);
-		}
-
-		public virtual void AddView (View child, int index, LayoutParams parameters)
-		{
 			if (child.Parent != null)
 				throw new Java.Lang.IllegalStateException ("The specified child already has a parent.");
-			lock (children) {
-				if (index < 0 || index > children.Count)
-					children.Add (child);
-				else
-					children.Insert (index, child);
-			}
+			lock (children)
+				children.Add (child);
 			child.Parent = this;
 			child.LayoutParameters = parameters == null ? GenerateLayoutParams (LayoutParams.WrapContent, LayoutParams.WrapContent)
 				: CheckLayoutParams (parameters) ? parameters : GenerateLayoutParams (parameters.Width, parameters.Height);
@@ -150,7 +141,6 @@ namespace Android.Views
 		public class LayoutParams : Java.Lang.Object
 		{
 			public const int MatchParent = -1;
-			public const int FillParent = -1;
 			public const int WrapContent = -2;
 
 			public LayoutParams (int width, int height)
@@ -169,17 +159,9 @@ namespace Android.Views
 			{
 			}
 
-			public int LeftMargin { get; set; }
-			public int TopMargin { get; set; }
-			public int RightMargin { get; set; }
-			public int BottomMargin { get; set; }
-
+			// No view is placed by its margins.
 			public void SetMargins (int left, int top, int right, int bottom)
 			{
-				LeftMargin = left;
-				TopMargin = top;
-				RightMargin = right;
-				BottomMargin = bottom;
 			}
 		}
 	}

@@ -11,22 +11,16 @@ namespace Android.Webkit
 	{
 		bool loaded;
 
-		public WebView (Context context) : base (context)
-		{
-		}
-
 		public WebView (Context context, IAttributeSet attrs) : base (context, attrs)
 		{
 		}
 
 		public string Html { get; private set; }
-		public string BaseUrl { get; private set; }
 
 		// The page loads after the call returns, as on Android: until then ContentHeight is 0.
 		public void LoadDataWithBaseURL (string baseUrl, string data, string mimeType, string encoding, string historyUrl)
 		{
 			Html = data;
-			BaseUrl = baseUrl;
 			loaded = false;
 			Device.Post (() => loaded = Html == data);
 		}

@@ -13,13 +13,10 @@ namespace Android.Widget
 
 		public TextView (Context context, IAttributeSet attrs) : base (context, attrs)
 		{
-			var text = Attr (attrs, "text");
-			if (text != null)
-				Text = context.Resources.ResolveString (text);
+			Text = Attr (attrs, "text");
 		}
 
 		public string Text { get; set; }
-		public Color TextColor { get; private set; }
 
 		public void SetText (string text, BufferType type)
 		{
@@ -28,7 +25,6 @@ namespace Android.Widget
 
 		public void SetTextColor (Color color)
 		{
-			TextColor = color;
 		}
 
 		// About 8dp a character, 24dp a line.
@@ -53,10 +49,6 @@ namespace Android.Widget
 
 	public class Button : TextView
 	{
-		public Button (Context context) : base (context)
-		{
-		}
-
 		public Button (Context context, IAttributeSet attrs) : base (context, attrs)
 		{
 		}
