@@ -62,6 +62,12 @@ namespace AroundMe.Tests
 			return output.Result;
 		}
 
+		// The screens printed by one device run, each from its "SCREEN:" line on.
+		public static string[] Screens (string output)
+		{
+			return output.Split ("SCREEN: ").Skip (1).ToArray ();
+		}
+
 		public static string NewDataFolder ()
 		{
 			return Directory.CreateTempSubdirectory ("aroundme-").FullName;

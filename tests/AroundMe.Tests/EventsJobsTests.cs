@@ -7,12 +7,12 @@ namespace AroundMe.Tests
 	{
 		static string Day (int days) => DateTime.Today.AddDays (days).ToShortDateString ();
 
-		// The device's output after opening the E slide with the given commands, cut at each "SCREEN: ".
+		// The screens printed after opening the E slide with the given commands.
 		static string[] Events (params string[] commands)
 		{
 			using var ws = new WebServiceRun ();
 			var all = new[] { "wait", "item gHomeSliders 6", "wait" }.Concat (commands).ToArray ();
-			return WebServiceRun.Device (ws, WebServiceRun.NewDataFolder (), all).Split ("SCREEN: ");
+			return WebServiceRun.Screens (WebServiceRun.Device (ws, WebServiceRun.NewDataFolder (), all));
 		}
 
 		[Fact]
@@ -23,7 +23,7 @@ namespace AroundMe.Tests
 				"tap EventsList_rowEntryImageFavourite 0", "tap btnFavourites", "screen", "tap btnFavourites",
 				"tap btnDate", $"date {d1.Year} {d1.Month} {d1.Day}", "select ddWithin 2", "screen",
 				"select ddWithin 0", "screen");
-			string list = s [1];
+			string list = s [0];
 			Assert.StartsWith ("EventsScreen", list);
 			Assert.Contains ("rows=3", list);
 			int jazz = list.IndexOf ("\"Jazz Night\""), fair = list.IndexOf ("\"Harvest Fair\"");
@@ -35,13 +35,13 @@ namespace AroundMe.Tests
 			Assert.DoesNotContain ("Winter Lights", list);
 			Assert.Matches ("INTENT: action=android.intent.action.EDIT .*type=vnd.android.cursor.item/event .*description=Stalls and tractor rides.*title=Harvest Fair", list);
 
-			Assert.Contains ("rows=2", s [2]);
-			Assert.DoesNotContain ("Harvest Fair", s [2]);
+			Assert.Contains ("rows=2", s [1]);
+			Assert.DoesNotContain ("Harvest Fair", s [1]);
 
-			Assert.Contains ($"btnDate Button \"{d1.Day} {d1.ToString ("MMMM", CultureInfo.InvariantCulture)}\"", s [3]);
-			Assert.Contains ("rows=1", s [3]);
-			Assert.Contains ("Jazz Night", s [3]);
-			Assert.Contains ("rows=0", s [4]);
+			Assert.Contains ($"btnDate Button \"{d1.Day} {d1.ToString ("MMMM", CultureInfo.InvariantCulture)}\"", s [2]);
+			Assert.Contains ("rows=1", s [2]);
+			Assert.Contains ("Jazz Night", s [2]);
+			Assert.Contains ("rows=0", s [3]);
 		}
 
 		[Fact]
@@ -50,20 +50,20 @@ namespace AroundMe.Tests
 			var s = Events ("item eventsList 0", "wait", "screen", "tap btnWebsiteGo", "tap btnPhone", "tap btnWebsite",
 				"tap btnShare", "tap btnAddToCal", "tap imgEntryFavourite", "screen", "tap btnBookNow", "wait", "screen",
 				"back", "tap btnBackto", "screen", "item eventsList 1", "wait", "screen");
-			Assert.StartsWith ("EventsDetail", s [1]);
-			Assert.Contains ("webView1 WebView \"Jazz Night\\nAbout\\nLive jazz\\nFree entry\"", s [1]);
-			Assert.Contains ("INTENT: action=android.intent.action.VIEW data=http://www.alphainn.example ", s [1]);
-			Assert.Contains ("INTENT: action=android.intent.action.DIAL data=tel:01234 567890 ", s [1]);
-			Assert.Contains ("data=mailto:?subject=Alpha Inn looks like a good place to stay&body=", s [1]);
-			Assert.Contains ("data=http://maps.google.com/?daddr=51.505,-0.125 ", s [1]);
-			Assert.Matches ("INTENT: action=android.intent.action.EDIT .*title=Jazz Night", s [1]);
-			Assert.Contains ("imgEntryFavourite ImageView image=drawable/favourite_star_full", s [2]);
-			Assert.StartsWith ("ItemDetail", s [3]);
-			Assert.Contains ("txtBarHeading TextView \"Alpha Inn\"", s [3]);
-			Assert.StartsWith ("EventsScreen", s [4]);
-			Assert.Contains ("image=drawable/icon_Favourites\n", s [4]);
-			Assert.Contains ("webView1 WebView \"Harvest Fair\"", s [5]);
-			Assert.Contains ("btnPhone ImageButton [disabled]", s [5]);
+			Assert.StartsWith ("EventsDetail", s [0]);
+			Assert.Contains ("webView1 WebView \"Jazz Night\\nAbout\\nLive jazz\\nFree entry\"", s [0]);
+			Assert.Contains ("INTENT: action=android.intent.action.VIEW data=http://www.alphainn.example ", s [0]);
+			Assert.Contains ("INTENT: action=android.intent.action.DIAL data=tel:01234 567890 ", s [0]);
+			Assert.Contains ("data=mailto:?subject=Alpha Inn looks like a good place to stay&body=", s [0]);
+			Assert.Contains ("data=http://maps.google.com/?daddr=51.505,-0.125 ", s [0]);
+			Assert.Matches ("INTENT: action=android.intent.action.EDIT .*title=Jazz Night", s [0]);
+			Assert.Contains ("imgEntryFavourite ImageView image=drawable/favourite_star_full", s [1]);
+			Assert.StartsWith ("ItemDetail", s [2]);
+			Assert.Contains ("txtBarHeading TextView \"Alpha Inn\"", s [2]);
+			Assert.StartsWith ("EventsScreen", s [3]);
+			Assert.Contains ("image=drawable/icon_Favourites\n", s [3]);
+			Assert.Contains ("webView1 WebView \"Harvest Fair\"", s [4]);
+			Assert.Contains ("btnPhone ImageButton [disabled]", s [4]);
 		}
 
 		[Fact]
@@ -72,13 +72,13 @@ namespace AroundMe.Tests
 			var s = Events ("tap btnListSearchMany", "wait", "tap btnSrchArea", "select sAreaSelector 1", "tap btnGo", "wait", "screen",
 				"tap btnListSearchMany", "wait", "tap btnSrchAll", "tap llSFI 2", "tap btnGo", "wait", "screen",
 				"tap btnListSearchMany", "wait", "tap btnRefresh", "wait", "screen", "tap btnGo", "wait", "screen");
+			Assert.Contains ("rows=1", s [0]);
+			Assert.Contains ("Harvest Fair", s [0]);
 			Assert.Contains ("rows=1", s [1]);
-			Assert.Contains ("Harvest Fair", s [1]);
-			Assert.Contains ("rows=1", s [2]);
-			Assert.DoesNotContain ("Jazz Night", s [2]);
-			Assert.StartsWith ("SearchEvents", s [3]);
-			Assert.DoesNotContain ("ivFilterSelect", s [3]);
-			Assert.Contains ("rows=0", s [4]);
+			Assert.DoesNotContain ("Jazz Night", s [1]);
+			Assert.StartsWith ("SearchEvents", s [2]);
+			Assert.DoesNotContain ("ivFilterSelect", s [2]);
+			Assert.Contains ("rows=0", s [3]);
 		}
 
 		[Fact]
@@ -87,11 +87,11 @@ namespace AroundMe.Tests
 			var s = Events ("tap btnListVenues", "wait", "screen", "maptap srLocationMap 0 1", "tap rlSearchLocationMap", "wait", "screen",
 				"back", "wait", "maptap srLocationMap 0 2", "tap rlSearchLocationMap", "wait", "screen", "back", "wait",
 				"tap btnMaximize", "wait", "screen");
-			Assert.Matches ("item 0 \"Alpha Inn \".*\n.*item 1 \"Charlie Farm \".*\n.*item 2 \"Alpha Inn \"", s [1]);
-			Assert.Contains ("txtBarHeading TextView \"Charlie Farm\"", s [2]);
-			Assert.Contains ("txtBarHeading TextView \"Alpha Inn\"", s [3]);
-			Assert.StartsWith ("EventsScreen", s [4]);
-			Assert.Contains ("rows=3", s [4]);
+			Assert.Matches ("item 0 \"Alpha Inn \".*\n.*item 1 \"Charlie Farm \".*\n.*item 2 \"Alpha Inn \"", s [0]);
+			Assert.Contains ("txtBarHeading TextView \"Charlie Farm\"", s [1]);
+			Assert.Contains ("txtBarHeading TextView \"Alpha Inn\"", s [2]);
+			Assert.StartsWith ("EventsScreen", s [3]);
+			Assert.Contains ("rows=3", s [3]);
 		}
 	}
 }

@@ -6,12 +6,6 @@ namespace AroundMe.Tests
 {
 	public class HomeJobsTests
 	{
-		// The screens printed by one device run, each from its "SCREEN:" line on.
-		static string[] Screens (string output)
-		{
-			return output.Split ("SCREEN: ").Skip (1).ToArray ();
-		}
-
 		static int SelectedDot (string screen)
 		{
 			var dots = screen.Split ('\n').Where (l => l.Contains ("image=drawable/pager_")).ToList ();
@@ -23,7 +17,7 @@ namespace AroundMe.Tests
 		public void ASelectedSlideMarksItsDotAndIsKeptAfterComingBackHome ()
 		{
 			using var ws = new WebServiceRun ();
-			var s = Screens (WebServiceRun.Device (ws, WebServiceRun.NewDataFolder (), "wait", "select gHomeSliders 3", "screen",
+			var s = WebServiceRun.Screens (WebServiceRun.Device (ws, WebServiceRun.NewDataFolder (), "wait", "select gHomeSliders 3", "screen",
 				"item gHomeSliders 3", "wait", "back", "wait", "screen", "select gHomeSliders 5", "item gHomeSliders 0", "wait", "back", "wait", "screen"));
 			Assert.Equal (3, s.Length);
 			Assert.All (s, x => Assert.StartsWith ("Home", x));
@@ -37,7 +31,7 @@ namespace AroundMe.Tests
 			using var ws = new WebServiceRun ();
 			string data = WebServiceRun.NewDataFolder ();
 			string output = WebServiceRun.Device (ws, data, "wait", "item gHomeSliders 0", "wait", "screen", "tap btnMoreInfo");
-			string info = Screens (output).Single ();
+			string info = WebServiceRun.Screens (output).Single ();
 			Assert.StartsWith ("GeneralInfo", info);
 			Assert.Contains ("About My Region\\nPlaces to stay and visit.\\nApp statistics\\nEntries: 7 Areas: 2 Towns: 2 Thumbnail images (cached): 5 (5) "
 				+ "Detail images (cached): 10 (0) Last update check: " + DateTime.Now.ToString ("dd MMM yy") + "\"", info);
@@ -60,7 +54,7 @@ namespace AroundMe.Tests
 			string none = WebServiceRun.Device (ws, data, "wait", "item gHomeSliders 5", "wait", "screen");
 			Assert.Contains ("extraText TextView \"You have no favourites yet\"", none);
 
-			var s = Screens (WebServiceRun.Device (ws, data, "wait", "item gHomeSliders 1", "wait", "maptap mvSearchResults 0 0",
+			var s = WebServiceRun.Screens (WebServiceRun.Device (ws, data, "wait", "item gHomeSliders 1", "wait", "maptap mvSearchResults 0 0",
 				"tap rlSearchLocationMap", "wait", "tap imgFavourite", "screen", "back", "wait", "tap btnListView", "wait",
 				"tap imgFavourite 1", "tap btnFavourites", "wait", "screen", "tap btnFavourites", "wait", "tap btnHome", "wait", "item gHomeSliders 6", "wait",
 				"tap EventsList_rowEntryImageFavourite 1", "screen", "item eventsList 1", "wait", "screen", "tap imgEntryFavourite", "screen"));
@@ -74,7 +68,7 @@ namespace AroundMe.Tests
 			Assert.Contains ("favourite_star_empty", s [4]);
 
 			// Started again: Alpha Inn and Bravo Museum are still favourites, Charlie Farm no longer is.
-			s = Screens (WebServiceRun.Device (ws, data, "wait", "item gHomeSliders 6", "wait", "tap btnFavourites", "wait", "screen",
+			s = WebServiceRun.Screens (WebServiceRun.Device (ws, data, "wait", "item gHomeSliders 6", "wait", "tap btnFavourites", "wait", "screen",
 				"tap btnHome", "wait", "item gHomeSliders 5", "wait", "screen"));
 			Assert.Contains ("rows=2", s [0]);
 			Assert.DoesNotContain ("Charlie Farm", s [0]);
@@ -94,7 +88,7 @@ namespace AroundMe.Tests
 				"item gHomeSliders 6", "wait", "tap btnListVenues", "wait", "screen", "back", "wait", "screen",
 				"item gHomeSliders 6", "wait", "tap btnHome", "wait", "screen", "item gHomeSliders 0", "wait", "back", "wait", "screen", "back");
 			Assert.Equal (new[] { "Update", "Home", "ResultsList", "Home", "ResultsMapEvents", "Home", "Home", "Home" },
-				Screens (output).Select (x => x.Split ('\n') [0]));
+				WebServiceRun.Screens (output).Select (x => x.Split ('\n') [0]));
 			Assert.EndsWith ("APP: finished", output.TrimEnd ());
 		}
 
@@ -114,7 +108,7 @@ namespace AroundMe.Tests
 				Directory.GetFiles (images).Select (Path.GetFileName).Order ());
 
 			Directory.Delete (images, true);
-			var s = Screens (WebServiceRun.Device (ws, data, "wait", "screen", "item gHomeSliders 1", "wait", "tap btnListView", "wait", "screen"));
+			var s = WebServiceRun.Screens (WebServiceRun.Device (ws, data, "wait", "screen", "item gHomeSliders 1", "wait", "tap btnListView", "wait", "screen"));
 			Assert.Equal (7, s [0].Split ("ImageView image=bitmap").Length - 1);
 			Assert.Equal (5, s [1].Split ("imgEntryImage ImageView image=bitmap").Length - 1);
 		}

@@ -11,7 +11,7 @@ namespace AroundMe.Tests
 			using var ws = new WebServiceRun ();
 			string output = WebServiceRun.Device (ws, WebServiceRun.NewDataFolder (), new[] { "wait" }.Concat (commands).ToArray ());
 			Assert.DoesNotContain ("CRASH:", output);
-			return output.Split ("SCREEN: ").Skip (1).ToArray ();
+			return WebServiceRun.Screens (output);
 		}
 
 		// The map items' titles on a screen.
@@ -125,7 +125,7 @@ namespace AroundMe.Tests
 			using var ws = new WebServiceRun ();
 			string output = WebServiceRun.Device (ws, WebServiceRun.NewDataFolder (), new[] { "wait", "item gHomeSliders 1", "wait" }
 				.Concat (open ("0")).Concat (new[] { "tap btnCall", "tap btnBook", "tap btnDirections", "tap btnEmail", "back" }).Concat (open ("2")).ToArray ());
-			var s = output.Split ("SCREEN: ").Skip (1).ToArray ();
+			var s = WebServiceRun.Screens (output);
 			Assert.Contains ("txtBarHeading TextView \"Alpha Inn\"", s [0]);
 			Assert.Contains ("wbDescription WebView \"Rooms\\nSix rooms.\"", s [0]);
 			Assert.Matches ("pmLayGalleryPageImages LinearLayout\\s+ImageView image=drawable/ball_image\\s+ImageView image=drawable/rounded_edges_circle\\s+LinearLayout", s [0]);
@@ -146,7 +146,7 @@ namespace AroundMe.Tests
 			WebServiceRun.Device (ws, data, "wait", "item gHomeSliders 1", "wait");
 			string output = WebServiceRun.Device (ws, data, "wait", "start SearchResults", "wait", "screen", "tap btnRight", "wait", "screen",
 				"item lvResults 3", "wait", "screen", "back", "wait", "tap btnLeft", "wait", "screen");
-			var s = output.Split ("SCREEN: ").Skip (1).ToArray ();
+			var s = WebServiceRun.Screens (output);
 			Assert.Equal (new[] { "Alpha Inn", "Bravo Museum", "Charlie Farm", "Delta Hotel", "Echo Lodge" }, Items (s [0]));
 			Assert.Contains ("lvResults ListView rows=5", s [1]);
 			Assert.Contains ("txtBarHeading TextView \"Delta Hotel\"", s [2]);
