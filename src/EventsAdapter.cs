@@ -19,8 +19,8 @@ namespace AroundMe
 {
     /// <summary>
     /// List adapter for event dates in start-date order; a date header row is shown whenever a
-    /// row's start is later than the previous row's, so the list must be sorted by EventStart for
-    /// grouping to work.
+    /// row's start falls on a later day than the previous row's, so the list must be sorted by
+    /// EventStart for grouping to work.
     /// </summary>
     class EventsAdapter : BaseAdapter, IImageUpdated
     {
@@ -136,15 +136,15 @@ namespace AroundMe
             }
             var imageUrl = Uri.UnescapeDataString(linkedEntry.ListImageUrl);
             // The first row always gets a header plus the top buffer; later rows get a header only
-            // when the start is later than the row above, e.g. 3rd then 3rd gives no header, 3rd
-            // then 4th does.
+            // when the start falls on a later day than the row above, e.g. 3rd then 3rd gives no
+            // header, 3rd then 4th does.
             if (position == 0)
             {
                 holder.tvDateRow.Text = "\t" + _startDate.ToShortDateString();
                 holder.tvDateRow.Visibility = ViewStates.Visible;
                 holder.llBuffer.Visibility = ViewStates.Visible;
             }
-            else if (_startDate > _datesList[position - 1].EventStart)
+            else if (_startDate.Date > _datesList[position - 1].EventStart.Date)
             {
                 holder.tvDateRow.Text = "\t" + _startDate.ToShortDateString();
                 holder.tvDateRow.Visibility = ViewStates.Visible;

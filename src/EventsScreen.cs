@@ -81,16 +81,14 @@ namespace AroundMe
             _spRange.Adapter = adapterRange;
             // Position 13 is the last item, the value 14.
             _spRange.SetSelection(13);
-            // _dayRange holds the spinner position, not the shown value, so the selected "14"
-            // gives a range of 13 days.
-            _dayRange = _spRange.SelectedItemPosition;
+            _dayRange = _spRange.SelectedItemPosition + 1;
 
             _searchDate = DateTime.Now;
             _btnDate.Text = "Select";
 
             _spRange.ItemSelected += (object sender, AdapterView.ItemSelectedEventArgs e) =>
                 {
-                    _dayRange = _spRange.SelectedItemPosition;
+                    _dayRange = _spRange.SelectedItemPosition + 1;
 
                     // Keeps EventDateList entries starting from _searchDate through _searchDate +
                     // _dayRange days, both ends inclusive. Example: date 3 March at 10:00 with

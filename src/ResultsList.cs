@@ -145,6 +145,22 @@ namespace AroundMe
 			base.OnRestart();
 		}
 
+		protected override void OnResume()
+		{
+			base.OnResume();
+
+			// A location search follows the user while the list is in view, as the map does
+			if (_dp.SearchType == LocationSearchType.MyLocation)
+				StartLocationUpdates();
+		}
+
+		protected override void OnPause()
+		{
+			base.OnPause();
+			if (_locationManger != null)
+				_locationManger.RemoveUpdates(this);
+		}
+
 		protected override void OnDestroy()
 		{
 			// The adapter's list is the shared result list, which the map may still show, so it is

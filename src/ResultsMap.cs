@@ -277,7 +277,7 @@ namespace AroundMe
             var drawable = (BitmapDrawable)Resources.GetDrawable (Resource.Drawable.pin_gold_small);
             AndroidHelpers.ResizeBitmapDrawable (45, 45, ref drawable);
 
-            _entriesOverlay = new EntryItemizedOverlay (this, _dp.LocationSearchResultList, drawable, _mvSearchResults);
+            _entriesOverlay = new EntryItemizedOverlay (this, _dp.LocationSearchResultList.ToList (), drawable, _mvSearchResults);
             RunOnUiThread (() =>
                 {
                 try {

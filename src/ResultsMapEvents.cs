@@ -202,7 +202,7 @@ namespace AroundMe
             }
             _dp.PopulateEventDatesArrayBySearch();
             _datesList = _dp.EventDateList
-                .Where(ed => ed.EventStart >= _searchDate && ed.EventStart <= _searchDate.AddDays(_dayRange)).ToList();
+                .Where(ed => ed.EventStart >= _searchDate && ed.EventStart <= _searchDate.AddDays(_dayRange) && (!_dp.ShowFavouritesOnly || ed.Event.Entry.Favourite)).ToList();
 
             
             List<Entry> list = new List<Entry>();

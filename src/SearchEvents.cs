@@ -240,6 +240,7 @@ namespace AroundMe
                             fs.Active = condensedFilters[itemIndex].Active;
                             fs.Save();
                         }
+                        _dp.PopulateFilterSubs();
                         this.SetUpFilters();
                     }
                 };

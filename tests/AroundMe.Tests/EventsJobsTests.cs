@@ -25,7 +25,8 @@ namespace AroundMe.Tests
 				"select ddWithin 0", "screen");
 			string list = s [0];
 			Assert.StartsWith ("EventsScreen", list);
-			Assert.Contains ("rows=3", list);
+			Assert.Contains ("rows=4", list);
+			Assert.Equal (2, list.Split (Day (8)).Length);
 			int jazz = list.IndexOf ("\"Jazz Night\""), fair = list.IndexOf ("\"Harvest Fair\"");
 			Assert.True (list.IndexOf (Day (1)) < jazz && jazz < list.IndexOf (Day (3)) && list.IndexOf (Day (3)) < fair
 				&& fair < list.IndexOf (Day (8)) && list.LastIndexOf ("\"Jazz Night\"") > list.IndexOf (Day (8)), list);
@@ -39,9 +40,10 @@ namespace AroundMe.Tests
 			Assert.DoesNotContain ("Harvest Fair", s [1]);
 
 			Assert.Contains ($"btnDate Button \"{d1.Day} {d1.ToString ("MMMM", CultureInfo.InvariantCulture)}\"", s [2]);
-			Assert.Contains ("rows=1", s [2]);
-			Assert.Contains ("Jazz Night", s [2]);
-			Assert.Contains ("rows=0", s [3]);
+			Assert.Contains ("rows=2", s [2]);
+			Assert.Contains ("Harvest Fair", s [2]);
+			Assert.Contains ("rows=1", s [3]);
+			Assert.Contains ("Jazz Night", s [3]);
 		}
 
 		[Fact]
@@ -71,27 +73,33 @@ namespace AroundMe.Tests
 		{
 			var s = Events ("tap btnListSearchMany", "wait", "tap btnSrchArea", "select sAreaSelector 1", "tap btnGo", "wait", "screen",
 				"tap btnListSearchMany", "wait", "tap btnSrchAll", "tap llSFI 2", "tap btnGo", "wait", "screen",
-				"tap btnListSearchMany", "wait", "tap btnRefresh", "wait", "screen", "tap btnGo", "wait", "screen");
-			Assert.Contains ("rows=1", s [0]);
+				"tap btnListSearchMany", "wait", "tap btnRefresh", "wait", "screen", "tap llSFI 0", "tap llSFI 2", "screen", "tap btnGo", "wait", "screen");
+			Assert.Contains ("rows=2", s [0]);
 			Assert.Contains ("Harvest Fair", s [0]);
-			Assert.Contains ("rows=1", s [1]);
+			Assert.Contains ("rows=2", s [1]);
 			Assert.DoesNotContain ("Jazz Night", s [1]);
 			Assert.StartsWith ("SearchEvents", s [2]);
 			Assert.DoesNotContain ("ivFilterSelect", s [2]);
-			Assert.Contains ("rows=0", s [3]);
+			Assert.Equal (3, s [3].Split ("ivFilterSelect").Length);
+			Assert.DoesNotMatch ("\"Inns\"\n *ivFilterSelect", s [3]);
+			Assert.Contains ("rows=0", s [4]);
 		}
 
 		[Fact]
 		public void EventVenuesMapHasAPinPerDateWhoseCalloutOpensTheVenueAndMaximizeGoesBack ()
 		{
 			var s = Events ("tap btnListVenues", "wait", "screen", "maptap srLocationMap 0 1", "tap rlSearchLocationMap", "wait", "screen",
-				"back", "wait", "maptap srLocationMap 0 2", "tap rlSearchLocationMap", "wait", "screen", "back", "wait",
-				"tap btnMaximize", "wait", "screen");
-			Assert.Matches ("item 0 \"Alpha Inn \".*\n.*item 1 \"Charlie Farm \".*\n.*item 2 \"Alpha Inn \"", s [0]);
+				"back", "wait", "maptap srLocationMap 0 3", "tap rlSearchLocationMap", "wait", "screen", "back", "wait",
+				"tap btnMaximize", "wait", "screen", "tap EventsList_rowEntryImageFavourite 0", "tap btnFavourites", "tap btnListVenues", "wait", "screen",
+				"tap btnShowFavourites", "wait", "screen");
+			Assert.Matches ("item 0 \"Alpha Inn \".*\n.*item 1 \"Charlie Farm \".*\n.*item 2 \"Charlie Farm \".*\n.*item 3 \"Alpha Inn \"", s [0]);
 			Assert.Contains ("txtBarHeading TextView \"Charlie Farm\"", s [1]);
 			Assert.Contains ("txtBarHeading TextView \"Alpha Inn\"", s [2]);
 			Assert.StartsWith ("EventsScreen", s [3]);
-			Assert.Contains ("rows=3", s [3]);
+			Assert.Contains ("rows=4", s [3]);
+			Assert.Matches ("item 0 \"Alpha Inn \".*\n.*item 1 \"Alpha Inn \"", s [4]);
+			Assert.DoesNotContain ("item 2", s [4]);
+			Assert.Contains ("item 3 \"Alpha Inn \"", s [5]);
 		}
 	}
 }

@@ -67,15 +67,20 @@ namespace AroundMe.Tests
 			Assert.Contains ("favourite_star_full", s [3]);
 			Assert.Contains ("favourite_star_empty", s [4]);
 
-			// Started again: Alpha Inn and Bravo Museum are still favourites, Charlie Farm no longer is.
-			s = WebServiceRun.Screens (WebServiceRun.Device (ws, data, "wait", "item gHomeSliders 6", "wait", "tap btnFavourites", "wait", "screen",
-				"tap btnHome", "wait", "item gHomeSliders 5", "wait", "screen"));
+			// Started again: Alpha Inn and Bravo Museum are still favourites, Charlie Farm no longer is. Each
+			// opening of the F slide loads twice, and every pin's callout still opens its place.
+			var callouts = Enumerable.Repeat (new[] { "maptap mvSearchResults 0 0", "tap rlSearchLocationMap", "wait", "screen", "back", "wait",
+				"tap btnHome", "wait", "item gHomeSliders 5", "wait" }, 3).SelectMany (x => x);
+			s = WebServiceRun.Screens (WebServiceRun.Device (ws, data, new[] { "wait", "item gHomeSliders 6", "wait", "tap btnFavourites", "wait", "screen",
+				"tap btnHome", "wait", "item gHomeSliders 5", "wait", "screen" }.Concat (callouts).ToArray ()));
 			Assert.Contains ("rows=2", s [0]);
 			Assert.DoesNotContain ("Charlie Farm", s [0]);
 			Assert.Contains ("item 0 \"Alpha Inn \"", s [1]);
 			Assert.Contains ("item 1 \"Bravo Museum \"", s [1]);
 			Assert.DoesNotContain ("item 2", s [1]);
 			Assert.DoesNotContain ("btnFavs", s [1]);
+			Assert.All (s.Skip (2), x => Assert.Contains ("txtBarHeading TextView \"Alpha Inn\"", x));
+			Assert.Equal (5, s.Length);
 		}
 
 		[Fact]

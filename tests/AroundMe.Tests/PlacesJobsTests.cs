@@ -67,11 +67,13 @@ namespace AroundMe.Tests
 		public void NearMeShowsPlacesAroundTheFixOnFirstOpenAndReloadsOnAMove ()
 		{
 			var s = Screens ("gps 51.52 -0.15", "item gHomeSliders 4", "wait", "screen", "gps 51.5204 -0.15", "wait", "screen",
-				"gps 51.45 -0.03", "wait", "screen");
+				"gps 51.45 -0.03", "wait", "screen", "tap btnListView", "wait", "gps 51.52 -0.15", "wait", "screen");
 			var near = new[] { "Alpha Inn 1.5 miles", "Bravo Museum 1.5 miles", "Charlie Farm 7.7 miles", "Delta Hotel 7.4 miles" };
 			Assert.Equal (near, Items (s [0]));
 			Assert.Contains ("centre 51.520000,-0.150000", s [1]);
 			Assert.Equal (new[] { "Alpha Inn 5.6 miles", "Delta Hotel 0.4 miles", "Echo Lodge 4.9 miles" }, Items (s [2]));
+			Assert.Contains ("rows=4", s [3]);
+			Assert.Matches ("\"Charlie Farm\"\n.*\n *txtDistance TextView \"7.7 miles\"", s [3]);
 		}
 
 		[Fact]
