@@ -10,12 +10,13 @@ namespace AroundMe
         #region IUncaughtExceptionHandler Members
 
         /// <summary>
-        /// Logs the thread id and stack trace only. The exception is not rethrown or reported
-        /// anywhere else.
+        /// Logs the thread id and stack trace, then hands the exception on to the default handler,
+        /// which ends the process.
         /// </summary>
         public void UncaughtException (Java.Lang.Thread thread, Java.Lang.Throwable throwable)
             {
             Log.Debug ("Uncaught Exception", string.Format ("thread: {0}, mesage: {1}", thread.Id, throwable.StackTrace));
+            Java.Lang.Thread.DefaultUncaughtExceptionHandler.UncaughtException (thread, throwable);
             }
         #endregion
         }

@@ -66,8 +66,10 @@ namespace AroundMe
                 switch (service.DefaultDisplay.Orientation)
                 {
                     case 0:
+                    case 2:
                         return ScreenOrientation.Portrait;
                     case 1:
+                    case 3:
                         return ScreenOrientation.Landscape;
                 }
                 return ScreenOrientation.Unditermined;
@@ -89,7 +91,7 @@ namespace AroundMe
         
         public static GeoPoint GetGeoPoint(Address address)
         {
-            return GetGeoPoint((float)address.Latitude, (float)address.Longitude);
+            return GetGeoPoint(address.Latitude, address.Longitude);
         }
         
         public static GeoPoint GetGeoPoint(Entry entry)

@@ -233,7 +233,7 @@ namespace AroundMe
 			{
 			case LocationSearchType.All:
 			case LocationSearchType.Area:
-				LocationSearchResultList = EntryList;
+				LocationSearchResultList = EntryList.ToList();
 				break;
 			case LocationSearchType.MyLocation:
 			case LocationSearchType.Town:

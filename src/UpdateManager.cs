@@ -173,10 +173,15 @@ namespace AroundMe
                         Android.Util.Log.Info(_logTag, "Update Required, no network");
                         _updateStatus = UpdateStatus.Failed;
                         // The no-network dialog appears only when there is no local data.
-                        // Otherwise the app stays on its existing cache.
+                        // Otherwise the app stays on its existing cache, and the check ends as a
+                        // failed update.
                         if(CheckForEmptyData())
                         {
                             AlertNoNetwork();
+                        }
+                        else
+                        {
+                            ProcessDataCleanUp(false);
                         }
                     }
                 }
@@ -207,6 +212,8 @@ namespace AroundMe
             // -1 means "not yet known", which is different from 0 changed entries.
             _entriesToUpdateCount = -1;
             _webserviceFails = 0;
+            _entryUpdateComplete = false;
+            _eventUpdateComplete = false;
             _configItemsComplete = 0;
             _primaryDataItemsComplete = 0;
             _secondaryDataItemsComplete = 0;
@@ -227,7 +234,7 @@ namespace AroundMe
             {
                 _updateStatus = UpdateStatus.GetEntryAges;
             }
-            else if (_entriesToUpdateCount > 0 && _primaryDataItemsComplete == 0)
+            else if ((_entriesToUpdateCount > 0 || _newEventIds.Count > 0) && _primaryDataItemsComplete == 0)
             {
                 _updateStatus = UpdateStatus.GetPrimaryData;
             }
@@ -637,13 +644,14 @@ namespace AroundMe
                     else if (e.Error != null)
                     {
                         _webserviceFails++;
-                        // One web service may fail three times and is retried each time by
-                        // re-entering the state machine. The fourth failure ends the update. The
-                        // counter is reset once per update, not for each call or stage.
+                        // One web service may fail three times and the failed call is started again
+                        // each time. The fourth failure ends the update. The counter is reset once
+                        // per update, not for each call or stage.
                         if (_webserviceFails < 4)
                         {
-                            sender = null;
-                            GetWebServiceXml();
+                            ((WebService)sender).RecievedData = null;
+                            ((WebService)sender).wc = null;
+                            ((WebService)sender).StartOperation();
                         }
                         else
                         {
@@ -754,7 +762,6 @@ namespace AroundMe
                             // GetWebServiceXml, so the pair check decides when to continue.
                             case "dmsXiPhoneGetEventIds":
                                 _eventIdsResult = e.Result;
-                                _primaryDataItemsComplete++;
                                 sender = null;
                                 CheckEventsToUpdate();
                                 break;
@@ -944,10 +951,14 @@ namespace AroundMe
         {
             XDocument xmlDocument = GetXDocumentFromBytes(_eventIdsResult);
             _newEventIds = new List<string>();
-            foreach (XElement xe in xmlDocument.Root.Element(_ns + "ListOf").Descendants(_ns + "dmsXAppBasicEvent"))
+            // A response without ListOf yields no ids, as for the entries.
+            if (xmlDocument.Root.Element(_ns + "ListOf") != null)
             {
-                string entryId = GetXElementValueString(xe.Element(_ns + "Id"));
-                _newEventIds.Add(entryId);
+                foreach (XElement xe in xmlDocument.Root.Element(_ns + "ListOf").Descendants(_ns + "dmsXAppBasicEvent"))
+                {
+                    string entryId = GetXElementValueString(xe.Element(_ns + "Id"));
+                    _newEventIds.Add(entryId);
+                }
             }
             // This mirrors CheckEntriesToUpdate. Whichever of the two finishes last moves the
             // update on.
@@ -1287,9 +1298,9 @@ namespace AroundMe
                                select new EventDates
                                {
                                    // Each date row gets the event id plus a fresh Guid as its key,
-                                   // so two dates of the same event never collide. Because of
-                                   // this, an incoming date never matches a stored one by id, and
-                                   // every run inserts it as a new row.
+                                   // so two dates of the same event never collide. An incoming
+                                   // date never matches a stored one by id, so the stored dates of
+                                   // each downloaded event are deleted before the insert.
                                    Id = GetXElementValueString(x.Parent.Parent.Element(_ns + "EventId")) + System.Guid.NewGuid().ToString(),
                                    EventId = GetXElementValueString(x.Parent.Parent.Element(_ns + "EventId")),
                                    EventStart = GetXElementValueDate(x.Element(_ns + "EventStart")),
@@ -1311,6 +1322,10 @@ namespace AroundMe
                                select x).ToList();
             onlyValidEvents = onlyValidEvents.Distinct().ToList();
             InsertUpdateEntities<Event>(onlyValidEvents, "ProcessEvents", "Updating Events Calendar", false);
+            foreach (string eventId in eventDatess.Select(d => d.EventId).Distinct())
+            {
+                Repository.NonQuery("Delete from EventDates where EventId = ?", eventId);
+            }
             InsertUpdateEntities<EventDates>(eventDatess, "ProcessEvents", "Updating Calendar Dates", false);
         }
 
@@ -1363,14 +1378,14 @@ namespace AroundMe
             if (xmlevfsDocument.Root.Element(_ns + "ListOf") != null)
             {
                 event_filtersubs = (from x in xmlevfsDocument.Root.Element(_ns + "ListOf").Descendants(_ns + "dmsXAppEventFilterSubs")
+                                    from fs in x.Element(_ns + "FilterSubIds").Elements(_ns + "int")
                                     where x != null
                                     select new Event_FilterSub
                                     {
-                                        // Only the first int under FilterSubIds is read. An event
-                                        // with several sub-filters yields a single link row here.
-                                        Id = GetXElementValueString(x.Element(_ns + "EventId")) + GetXElementValueString(x.Element(_ns + "FilterSubIds").Element(_ns + "int")),
+                                        // Each int under FilterSubIds gives one link row.
+                                        Id = GetXElementValueString(x.Element(_ns + "EventId")) + GetXElementValueString(fs),
                                         EventId = GetXElementValueString(x.Element(_ns + "EventId")),
-                                        FilterSubId = GetXElementValueString(x.Element(_ns + "FilterSubIds").Element(_ns + "int"))
+                                        FilterSubId = GetXElementValueString(fs)
 
                                     }).ToList();
             }
@@ -1660,6 +1675,26 @@ namespace AroundMe
             {
                 _eventWebService.CancelOperation();
             }
+            if (_eventIdsWebService != null)
+            {
+                _eventIdsWebService.CancelOperation();
+            }
+            if (_eventDatesWebService != null)
+            {
+                _eventDatesWebService.CancelOperation();
+            }
+            if (_eventFilterSubsWebService != null)
+            {
+                _eventFilterSubsWebService.CancelOperation();
+            }
+            if (_eventDetailWebService != null)
+            {
+                _eventDetailWebService.CancelOperation();
+            }
+            if (_eventsToDeleteWebService != null)
+            {
+                _eventsToDeleteWebService.CancelOperation();
+            }
 
             _configurationWebService = null;
             _entryDateWebService = null;
@@ -1674,6 +1709,11 @@ namespace AroundMe
             _entryImagesWebService = null;
             _entriesToDeleteWebService = null;
             _eventWebService = null;
+            _eventIdsWebService = null;
+            _eventDatesWebService = null;
+            _eventFilterSubsWebService = null;
+            _eventDetailWebService = null;
+            _eventsToDeleteWebService = null;
             _areaResult = null;
             _townResult = null;
             _filterResult = null;
@@ -1685,6 +1725,11 @@ namespace AroundMe
             _entryImageResult = null;
             _entriesToDeleteResult = null;
             _eventResult = null;
+            _eventIdsResult = null;
+            _eventDatesResult = null;
+            _eventFilterSubsResult = null;
+            _eventDetailResult = null;
+            _eventsToDeleteResult = null;
             GC.Collect();
 
         }

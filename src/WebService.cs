@@ -51,6 +51,7 @@ namespace AroundMe
             {
                 try
                 {
+                    wc.CancelAsync();
                     wc.Dispose();
                 }
                 catch { }

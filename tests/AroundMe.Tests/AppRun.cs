@@ -18,10 +18,10 @@ namespace AroundMe.Tests
 
 		public int Port { get; }
 
-		public WebServiceRun (int delayMs = 0)
+		public WebServiceRun (int delayMs = 0, string dataFile = null)
 		{
 			Port = FreePort ();
-			_process = Start ("WebServices", $"--urls http://127.0.0.1:{Port} --delay {delayMs}", null);
+			_process = Start ("WebServices", $"--urls http://127.0.0.1:{Port} --delay {delayMs}" + (dataFile == null ? "" : $" --data \"{dataFile}\""), null);
 			using var http = new HttpClient ();
 			for (int i = 0; i < 100; i++) {
 				try {
@@ -68,6 +68,9 @@ namespace AroundMe.Tests
 			return output.Split ("SCREEN: ").Skip (1).ToArray ();
 		}
 
+		// The stand-in's own data file, which a test may copy and change.
+		public static string DataFile => Path.Combine (string.Format (Bin, "WebServices"), "data.xml");
+
 		public static string NewDataFolder ()
 		{
 			return Directory.CreateTempSubdirectory ("aroundme-").FullName;
@@ -83,7 +86,7 @@ namespace AroundMe.Tests
 			return Process.Start (info);
 		}
 
-		static int FreePort ()
+		internal static int FreePort ()
 		{
 			var l = new TcpListener (IPAddress.Loopback, 0);
 			l.Start ();

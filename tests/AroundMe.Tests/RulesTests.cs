@@ -19,8 +19,16 @@ namespace AroundMe.Tests
 		sealed class Proxy : IWebProxy
 		{
 			public static int Port;
+			// The next call of this web service method goes where nothing answers.
+			public static string FailOnce;
 			public ICredentials Credentials { get; set; }
-			public Uri GetProxy (Uri destination) => new Uri ($"http://127.0.0.1:{Port}");
+			public Uri GetProxy (Uri destination)
+			{
+				if (FailOnce == null || !destination.AbsolutePath.EndsWith (FailOnce))
+					return new Uri ($"http://127.0.0.1:{Port}");
+				FailOnce = null;
+				return new Uri ($"http://127.0.0.1:{WebServiceRun.FreePort ()}");
+			}
 			public bool IsBypassed (Uri host) => host.IsLoopback;
 		}
 
@@ -50,7 +58,7 @@ namespace AroundMe.Tests
 		}
 
 		[Fact]
-		public void FirstLoadFailsOnTheFourthErrorACancelStopsItAndThenItCompletes ()
+		public void FirstLoadFailsOnTheFourthErrorACancelStopsItThenItCompletesAndEachPartialUpdateStoresWhatChanged ()
 		{
 			ClearData ();
 			var um = UpdateManager.GetInstance ();
@@ -88,14 +96,46 @@ namespace AroundMe.Tests
 				Assert.False (UpdateManager.IsUpdating);
 			}
 
-			using (var ws = new WebServiceRun ()) {
-				Proxy.Port = ws.Port;
+			// One download that fails once is started again.
+			string file = Path.Combine (WebServiceRun.NewDataFolder (), "data.xml");
+			File.Copy (WebServiceRun.DataFile, file);
+			using var ws = new WebServiceRun (0, file);
+			Proxy.Port = ws.Port;
+			Proxy.FailOnce = "dmsXiPhoneGetFilters";
+			um.CheckCacheAge ();
+			Assert.Equal ("complete True", Next ());
+			Assert.False (UpdateManager.IsUpdating);
+			Assert.Equal (7, Repository.Count<HomeSlider> ());
+			Assert.NotNull (Android.Preferences.PreferenceManager.GetDefaultSharedPreferences (Android.App.Application.Context).GetString ("lastUpdated", null));
+
+			// The server changes rows after the last update, which is set back to a day before.
+			void partial (string lastUpdated, params string[] changes)
+			{
+				string xml = File.ReadAllText (file);
+				for (int i = 0; i < changes.Length; i += 2)
+					xml = xml.Replace (changes [i], changes [i + 1]);
+				File.WriteAllText (file, xml);
+				var edit = Android.Preferences.PreferenceManager.GetDefaultSharedPreferences (Android.App.Application.Context).Edit ();
+				edit.PutString ("lastUpdated", lastUpdated);
+				edit.Commit ();
 				um.CheckCacheAge ();
 				Assert.Equal ("complete True", Next ());
-				Assert.False (UpdateManager.IsUpdating);
-				Assert.Equal (7, Repository.Count<HomeSlider> ());
-				Assert.NotNull (Android.Preferences.PreferenceManager.GetDefaultSharedPreferences (Android.App.Application.Context).GetString ("lastUpdated", null));
 			}
+			string days (string ev) => string.Join (" ", Repository.Where<EventDates> (d => d.EventId == ev).ToList ()
+				.Select (d => (d.EventStart.Date - DateTime.Today).Days).OrderBy (d => d));
+
+			// Only an event: a new day and a second category.
+			partial ("2025/06/02", "EntryID=\"S3\" LastUpdate=\"2025-02-15", "EntryID=\"S3\" LastUpdate=\"2025-06-02", "Subs=\"FS21\">", "Subs=\"FS21,FS20\">",
+				"Day=\"3\"", "Day=\"4\"");
+			Assert.Equal ("4 8", days ("EV2"));
+			Assert.Equal ("FS20 FS21", string.Join (" ", Repository.Where<Event_FilterSub> (l => l.EventId == "EV2").ToList ().Select (l => l.FilterSubId).OrderBy (f => f)));
+			// A place and another event.
+			partial ("2025/07/02", "EntryID=\"V2\" LastUpdate=\"2025-02-01", "EntryID=\"V2\" LastUpdate=\"2025-07-02", "Day=\"20\"", "Day=\"21\"",
+				"Name=\"Alpha Inn\" Latitude=\"51.505\" Longitude=\"-0.125\" LastUpdate=\"2025-03-01", "Name=\"Alpha Inn and Bar\" Latitude=\"51.505\" Longitude=\"-0.125\" LastUpdate=\"2025-07-02");
+			Assert.Equal ("Alpha Inn and Bar", Repository.GetById<Entry> ("S1").Name);
+			Assert.Equal ("21", days ("EV3"));
+			Assert.Equal ("4 8", days ("EV2"));
+			Assert.Equal (5, Repository.Count<EventDates> ());
 		}
 
 		[Fact]
@@ -156,6 +196,9 @@ namespace AroundMe.Tests
 		{
 			var dp = Places ();
 			Assert.Equal ("S1:0.00 S3:0.00 S5:0.00 V2:0.00 V4:0.00", Found (dp, LocationSearchType.All));
+			// A search again without a reload keeps the places.
+			dp.PopulateSearchResults (false);
+			Assert.Equal (5, dp.LocationSearchResultList.Count);
 			dp.SearchArea = new Area { Id = "A2" };
 			Assert.Equal ("S3:0.00 V4:0.00", Found (dp, LocationSearchType.Area));
 			dp.SearchTown = new Town { Id = "T1", Latitude = 51.5f, Longitude = -0.12f };

@@ -26,6 +26,8 @@ namespace Java.Lang
 			set { handler = value; }
 		}
 
+		public static IUncaughtExceptionHandler DefaultUncaughtExceptionHandler { get; set; }
+
 		public interface IUncaughtExceptionHandler
 		{
 			void UncaughtException (Thread thread, Throwable ex);
