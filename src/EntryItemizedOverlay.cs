@@ -23,6 +23,8 @@ namespace AroundMe
 		List<OverlayItem> _items;
 		MapView _map;
 		IList<Entry> _entries;
+		// The entry of each item in _items, at the same index.
+		List<Entry> _itemEntries = new List<Entry>();
 		Context _context;
 		View _flyout;
 		Drawable _marker;
@@ -95,6 +97,7 @@ namespace AroundMe
 						}
 					}
 					_items.Add(overlayItem);
+					_itemEntries.Add(entry);
 				}
 			}
 			// Populate must run after _items is complete, because it calls Size and CreateItem.
@@ -151,9 +154,9 @@ namespace AroundMe
 					//Select the entry clicked
 					int poi = (int)rl.Tag;
 					Intent detail = new Intent(_context, typeof(ItemDetail));
-					// The tag holds the item index, but it is used to index _entries. These only
-					// match when every entry has a pin image.
-					detail.PutExtra("EntryId", _entries[poi].Id);
+					// The tag holds the item index, so the entry comes from the list kept beside
+					// _items.
+					detail.PutExtra("EntryId", _itemEntries[poi].Id);
 					_context.StartActivity(detail);
 				};
 			}

@@ -139,6 +139,9 @@ namespace AroundMe
             if (_entriesOverlay != null)
                 _entriesOverlay.Dispose ();
 
+            if (_progressDiag != null && _progressDiag.IsShowing)
+                _progressDiag.Dismiss ();
+
             // Forces a collection so the native map and bitmap objects behind the disposed
             // wrappers are released now.
             GC.Collect ();
@@ -251,21 +254,6 @@ namespace AroundMe
                             _progressDiag.Dismiss ();
                     });
                 }
-            // The old entries overlay comes off before a new one is built. A failed removal is
-            // ignored so the redraw still goes ahead.
-            if (_entriesOverlay != null && _mvSearchResults.Overlays != null)
-                if (_mvSearchResults.Overlays.Count > 0)
-                    {
-                        try
-                        {
-                        _mvSearchResults.Overlays.Remove (_entriesOverlay);
-                        }
-                        catch 
-                        {
-                            
-                        }
-                    }
-
             if (_mvSearchResults.ChildCount > 0)
                 RunOnUiThread (() =>
                     {
@@ -277,10 +265,14 @@ namespace AroundMe
             var drawable = (BitmapDrawable)Resources.GetDrawable (Resource.Drawable.pin_gold_small);
             AndroidHelpers.ResizeBitmapDrawable (45, 45, ref drawable);
 
-            _entriesOverlay = new EntryItemizedOverlay (this, _dp.LocationSearchResultList.ToList (), drawable, _mvSearchResults);
+            var entriesOverlay = new EntryItemizedOverlay (this, _dp.LocationSearchResultList.ToList (), drawable, _mvSearchResults);
             RunOnUiThread (() =>
                 {
                 try {
+                // The old entries overlay comes off here, on the UI thread like every change of the
+                // overlay list, so two refreshes in a row can't leave an old one behind.
+                _mvSearchResults.Overlays.Remove (_entriesOverlay);
+                _entriesOverlay = entriesOverlay;
                 // Inserting at index 0 draws results beneath the location and pin overlays, which
                 // are added later. Zoom needs the new overlay's Center and spans, so it has to run
                 // after the insert.
@@ -361,7 +353,7 @@ namespace AroundMe
 
             // A zero latitude or longitude is treated as "no results centre", so the view is left
             // as it is.
-            if (_entriesOverlay.Center != null && _entriesOverlay.Center.LatitudeE6 != 0
+            if (_entriesOverlay != null && _entriesOverlay.Center != null && _entriesOverlay.Center.LatitudeE6 != 0
                 && _entriesOverlay.Center.LongitudeE6 != 0)
                 SetZoomWithCenter (_entriesOverlay.Center);
             }
@@ -438,19 +430,18 @@ namespace AroundMe
                 _myLocationOverlay = new MyLocationOverlay (this, _mvSearchResults);
                 _myLocationOverlay.EnableMyLocation ();
                 if (!trackLocation)
-                    _myLocationOverlay.RunOnFirstFix (() =>
+                    _myLocationOverlay.RunOnFirstFix (() => RunOnUiThread (() =>
                         {
-                        if (_mvSearchResults != null && _myLocationOverlay.MyLocation != null)
+                        if (_mvSearchResults != null && _myLocationOverlay != null && _myLocationOverlay.MyLocation != null)
                             {
                             _dp.CurrentLocation = _myLocationOverlay.LastFix;
                             SetZoom ();
                             }
-                        });
+                        }));
                 else if (trackLocation && _locationManger == null)
                     StartLocationUpdates ();
+                _mvSearchResults.Overlays.Add (_myLocationOverlay);
                 }
-            // Added on every call, including when the overlay already exists.
-            _mvSearchResults.Overlays.Add (_myLocationOverlay);
             }
 
         protected void StartLocationUpdates ()
@@ -734,7 +725,7 @@ namespace AroundMe
                 _pio = new PinItemOverlay (this, Resources.GetDrawable (Resource.Drawable.pin_gold), _mvSearchResults, point);
                 _mvSearchResults.Overlays.Add (_pio);
                 _mvSearchResults.Invalidate ();
-                // Raised when the pin is dropped in a new place. Results refresh on this thread,
+                // Raised when the pin is dropped in a new place. Results refresh on a pool thread,
                 // and only in pin-search mode. Otherwise the new location is just stored.
                 _pio.onPinPositionMoved += (IntentSender, e) =>
                     {
@@ -744,7 +735,7 @@ namespace AroundMe
                     if (_dp.SearchType == LocationSearchType.Pin)
                         {
                         ShowLoadingDiag ();
-                        RefreshSearchResults (false);
+                        ThreadPool.QueueUserWorkItem (o => RefreshSearchResults (false));
                         }
                     Log.Debug ("PinOverlay", "Up 6");
                     };

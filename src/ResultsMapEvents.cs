@@ -72,13 +72,6 @@ namespace AroundMe
             
 
             _typeFlag = Intent.GetStringExtra("hsType") ?? "";
-            // The flag is cleared first so that the simulated click toggles it to true and tints
-            // the button as pressed. This must run after SetSwitchButtons has wired
-            // _btnFavourites.
-            if (_typeFlag == "F"){
-                _dp.ShowFavouritesOnly = false;
-                _btnFavourites.PerformClick();
-            }
             
             // setup events
             _searchDateString = Intent.GetStringExtra("searchDate") ?? "";
@@ -88,6 +81,15 @@ namespace AroundMe
             // Throws if no searchDate extra was passed, because an empty string isn't a valid
             // date.
             _searchDate = DateTime.Parse(_searchDateString);
+
+            // The flag is cleared first so that the simulated click toggles it to true and tints
+            // the button as pressed. This must run after SetSwitchButtons has wired
+            // _btnFavourites, and after the search date and range are set, which the refresh it
+            // queues filters by.
+            if (_typeFlag == "F"){
+                _dp.ShowFavouritesOnly = false;
+                _btnFavourites.PerformClick();
+            }
         }
                
 
@@ -157,6 +159,9 @@ namespace AroundMe
             if (_entriesOverlay != null)
                 _entriesOverlay.Dispose ();
 
+            if (_progressDiag != null && _progressDiag.IsShowing)
+                _progressDiag.Dismiss ();
+
              // collect
             System.GC.Collect();
             base.OnDestroy ();
@@ -193,26 +198,26 @@ namespace AroundMe
 
         private void UpdateSearchResults(){
 
-            // Workers call PopulateSearchResults under the same lock, so a resume can't overlap a
+            // Workers rebuild the results under the same lock, so a resume can't overlap a
             // background refresh.
             lock (_resultLocker) {
 
                 _dp.PopulateSearchResults (true);
 
-            }
-            _dp.PopulateEventDatesArrayBySearch();
-            _datesList = _dp.EventDateList
-                .Where(ed => ed.EventStart >= _searchDate && ed.EventStart <= _searchDate.AddDays(_dayRange) && (!_dp.ShowFavouritesOnly || ed.Event.Entry.Favourite)).ToList();
+                _dp.PopulateEventDatesArrayBySearch();
+                _datesList = _dp.EventDateList
+                    .Where(ed => ed.EventStart >= _searchDate && ed.EventStart <= _searchDate.AddDays(_dayRange) && (!_dp.ShowFavouritesOnly || ed.Event.Entry.Favourite)).ToList();
 
             
-            List<Entry> list = new List<Entry>();
-            foreach (EventDates ed in _datesList){
-                list.Add(ed.Event.Entry);
-            }
+                List<Entry> list = new List<Entry>();
+                foreach (EventDates ed in _datesList){
+                    list.Add(ed.Event.Entry);
+                }
 
-            // This list is what the overlay and the no-results label read, so it replaces the raw
-            // search results.
-            _dp.LocationSearchResultList = list;
+                // This list is what the overlay and the no-results label read, so it replaces the
+                // raw search results.
+                _dp.LocationSearchResultList = list;
+            }
 
 
         }
@@ -262,6 +267,9 @@ namespace AroundMe
 		
         protected void RefreshMap ()
         {
+            // Update the search results
+            UpdateSearchResults ();
+
             lock (_resultLocker) {
                 // UI changes must run on the UI thread, and RefreshMap is called from pool
                 // threads.
@@ -274,10 +282,9 @@ namespace AroundMe
 
                         string lblText = slides.Where(h => h.Type == _typeFlag)
                             .Select (s => s.ExtraText).FirstOrDefault();
-                        // FirstOrDefault gives null when no slide matches the type, and null
-                        // passes this check. The label text is then cleared instead of keeping its
-                        // default.
-                        if (lblText != String.Empty){
+                        // FirstOrDefault gives null when no slide matches the type. The label then
+                        // keeps its default text.
+                        if (!String.IsNullOrEmpty(lblText)){
 
                             FindViewById<TextView>(Resource.Id.tvNoResults).Text = lblText;
                         }
@@ -293,14 +300,6 @@ namespace AroundMe
                 });
             }
 
-            // The old entries overlay is removed before a new one is built, so markers aren't
-            // stacked. A failed removal is ignored.
-            if (_entriesOverlay != null && _mvSearchResults.Overlays != null && _mvSearchResults.Overlays.Count > 0) {
-                try {
-                    _mvSearchResults.Overlays.Remove (_entriesOverlay);
-                } catch {
-                }
-            }
             if (_mvSearchResults.ChildCount > 0) {
                 RunOnUiThread (() => _mvSearchResults.RemoveAllViews ());
             }
@@ -308,13 +307,14 @@ namespace AroundMe
             BitmapDrawable pin = (BitmapDrawable)Resources.GetDrawable (Resource.Drawable.pin_unvisited);
             AndroidHelpers.ResizeBitmapDrawable (45, 45, ref pin);
 				
-            // Update the search results
-            UpdateSearchResults ();
-
             // Add the overlays to the map
-			_entriesOverlay = new EntryItemizedOverlay (this, _dp.LocationSearchResultList.ToList (), pin, _mvSearchResults);
+			var entriesOverlay = new EntryItemizedOverlay (this, _dp.LocationSearchResultList.ToList (), pin, _mvSearchResults);
             RunOnUiThread (() => {
                 try {
+                    // The old entries overlay is removed here, on the UI thread like every change
+                    // of the overlay list, so markers aren't stacked.
+                    _mvSearchResults.Overlays.Remove (_entriesOverlay);
+                    _entriesOverlay = entriesOverlay;
                     // Inserted at index 0 so the entries draw beneath the location and pin
                     // overlays that were added later.
                     _mvSearchResults.Overlays.Insert (0, _entriesOverlay);
@@ -388,7 +388,7 @@ namespace AroundMe
         protected void SetZoom ()
         {
             // Set the overlay to same as lat and long as the center point
-            if (_entriesOverlay.Center != null && _entriesOverlay.Center.LatitudeE6 != 0 && _entriesOverlay.Center.LongitudeE6 != 0)
+            if (_entriesOverlay != null && _entriesOverlay.Center != null && _entriesOverlay.Center.LatitudeE6 != 0 && _entriesOverlay.Center.LongitudeE6 != 0)
                 // Set the zoom level
                 SetZoomWithCenter (_entriesOverlay.Center);
         }
@@ -459,20 +459,18 @@ namespace AroundMe
                 // and refits the zoom. In tracking mode a LocationManager is created instead, and
                 // OnResume starts it.
                 if (!trackLocation)
-                    _myLocationOverlay.RunOnFirstFix (() => {
-                        if (_mvSearchResults != null && _myLocationOverlay.MyLocation != null) {
+                    _myLocationOverlay.RunOnFirstFix (() => RunOnUiThread (() => {
+                        if (_mvSearchResults != null && _myLocationOverlay != null && _myLocationOverlay.MyLocation != null) {
                             _dp.CurrentLocation = _myLocationOverlay.LastFix;
 
                             SetZoom ();
                         }
-                    });
+                    }));
                 else if (trackLocation && _locationManger == null) {
                     _locationManger = (LocationManager)GetSystemService (Context.LocationService);
                 }
+                _mvSearchResults.Overlays.Add (_myLocationOverlay);
             }
-			
-            // Adds the overlay again on each call, even if it is already on the map.
-            _mvSearchResults.Overlays.Add (_myLocationOverlay);
         }
 		
         protected void StartLocationUpdates ()
@@ -728,7 +726,7 @@ namespace AroundMe
                 _mvSearchResults.Overlays.Add (_pio);
                 _mvSearchResults.Invalidate ();
                 // Dragging the pin saves its position. The map refetches only when the search is
-                // by pin, and that fetch runs on the calling thread.
+                // by pin, and that fetch runs on a pool thread.
                 _pio.onPinPositionMoved += (IntentSender, e) => {
                     Android.Util.Log.Debug ("PinOverlay", "Up 4");
                     _dp.PinLocation = e.PinPostion;
@@ -736,7 +734,7 @@ namespace AroundMe
 
                     if (_dp.SearchType == LocationSearchType.Pin){
                         ShowLoadingDiag();
-                        RefreshSearchResults (false);
+                        ThreadPool.QueueUserWorkItem(state => RefreshSearchResults (false));
                     }
                     Android.Util.Log.Debug ("PinOverlay", "Up 6");
                 };

@@ -104,9 +104,10 @@ namespace AroundMe
             base.OnResume();
 
             // The enabled-only flag means a null provider is returned when every provider is off.
+            // Then there is no last fix and no updates to ask for.
             string provider = _locationManager.GetBestProvider(new Criteria(), true);
 
-            Location location = _locationManager.GetLastKnownLocation(provider);
+            Location location = provider == null ? null : _locationManager.GetLastKnownLocation(provider);
             if (location != null)
             {
                 // Seeds the location from the last fix so the map does not wait for the first
@@ -116,7 +117,8 @@ namespace AroundMe
 
             // 30000 ms minimum interval and 0 m minimum distance: updates are spaced by time only.
             // They are removed again in OnPause.
-            _locationManager.RequestLocationUpdates(provider, 30000, 0, this);
+            if (provider != null)
+                _locationManager.RequestLocationUpdates(provider, 30000, 0, this);
 
             // ToList copies the values so that removing markers does not iterate the live
             // dictionary.
@@ -187,8 +189,10 @@ namespace AroundMe
 
             SetInitialRegion(_dp.LocationSearchResultList);
 
-                // Clears every marker, including the search pin, before the results are redrawn.
+                // Clears every marker, including the search pin, before the results are redrawn,
+                // and forgets the cleared markers so the new ones are recorded.
                 Map.Clear();
+                _markerDictionary.Clear();
 
                 foreach (var e in _dp.LocationSearchResultList)
                 {                                  
@@ -241,6 +245,10 @@ namespace AroundMe
         /// </summary>
         public void UpdatedImage(Uri returnedImageUrl)
         {
+            // Once the fragment is detached there is no activity and no map to redraw.
+            if (Activity == null)
+                return;
+
             Activity.RunOnUiThread(() =>
                 {
                     var bm = Buzz.Droid.ImageManager.Instance.GetImage(returnedImageUrl.AbsoluteUri, null);

@@ -116,7 +116,10 @@ namespace AroundMe
             _entriesListAdapter.Entries.Clear();
             _entriesListAdapter.Dispose();
             _mvSearchResults.Dispose();
-            _entriesOverlay.Dispose();
+            if (_entriesOverlay != null)
+                _entriesOverlay.Dispose();
+            if (_progressDiag != null && _progressDiag.IsShowing)
+                _progressDiag.Dismiss();
 
             GC.Collect();
             base.OnDestroy();
@@ -201,29 +204,21 @@ namespace AroundMe
 
         protected void RefreshMap()
         {
-            // The old entries overlay is taken off before a new one is built, so markers are not
-            // drawn twice.
             if (_entriesOverlay != null && _mvSearchResults.Overlays != null && _mvSearchResults.Overlays.Count > 0)
-            {
-                // Failures while removing the overlay are ignored, and the rebuild continues.
-                try
-                {
-                    _mvSearchResults.Overlays.Remove(_entriesOverlay);
-                }
-                catch
-                {
-                }
-
                 RunOnUiThread(() => _mvSearchResults.RemoveAllViews());
-            }
 
             // Marker images are scaled to 45 by 45 before the overlay is built.
             BitmapDrawable markerBitmapDrawable = (BitmapDrawable)Resources.GetDrawable(Resource.Drawable.markers);
             AndroidHelpers.ResizeBitmapDrawable(45, 45, ref markerBitmapDrawable);
-            _entriesOverlay = new EntryItemizedOverlay(this, _dp.LocationSearchResultList, markerBitmapDrawable, _mvSearchResults);
+            var entriesOverlay = new EntryItemizedOverlay(this, _dp.LocationSearchResultList, markerBitmapDrawable, _mvSearchResults);
 
             RunOnUiThread(delegate
                               {
+                                  // The old entries overlay is taken off here, on the UI thread
+                                  // like every change of the overlay list, so markers are not
+                                  // drawn twice.
+                                  _mvSearchResults.Overlays.Remove(_entriesOverlay);
+                                  _entriesOverlay = entriesOverlay;
                                   // Inserting at index 0 draws the entries beneath any pin or
                                   // location overlay added later.
                                   _mvSearchResults.Overlays.Insert(0, _entriesOverlay);
@@ -308,7 +303,7 @@ namespace AroundMe
         {
             // No zoom happens when the overlay has no centre, or when either coordinate of that
             // centre is exactly zero.
-            if (_entriesOverlay.Center != null                 
+            if (_entriesOverlay != null && _entriesOverlay.Center != null                 
                 && (_entriesOverlay.Center.LatitudeE6 != 0 && _entriesOverlay.Center.LongitudeE6 != 0)
                 )
                 SetZoomWithCenter(_entriesOverlay.Center);
@@ -382,23 +377,23 @@ namespace AroundMe
                 {
                     // Without tracking, the first fix only stores the location and refits the zoom
                     // to include it.
-                    _myLocationOverlay.RunOnFirstFix(delegate
+                    _myLocationOverlay.RunOnFirstFix(() => RunOnUiThread(delegate
                     {
-                        if (_mvSearchResults != null && _myLocationOverlay.MyLocation != null)
+                        if (_mvSearchResults != null && _myLocationOverlay != null && _myLocationOverlay.MyLocation != null)
                         {
                             _dp.CurrentLocation = _myLocationOverlay.LastFix;
                             SetZoom();
                         }
-                    });
+                    }));
                 }
                 else if (trackLocation && _locationManger == null)
                 {
                     _locationManger = (LocationManager)GetSystemService(Context.LocationService);
                     StartLocationUpdates();
                 }
-            }
 
-            _mvSearchResults.Overlays.Add(_myLocationOverlay);
+                _mvSearchResults.Overlays.Add(_myLocationOverlay);
+            }
         }
 
         protected void StartLocationUpdates()
@@ -696,10 +691,9 @@ namespace AroundMe
                                                if (_dp.SearchType == LocationSearchType.Pin)
                                                {
                                                    ShowLoadingDiag();
-                                                   // This runs synchronously on whichever thread raises
-                                                   // the pin event, unlike the queued refreshes
-                                                   // elsewhere.
-                                                   RefreshSearchResults(false);
+                                                   // Queued like the refreshes elsewhere, so the
+                                                   // UI thread that raises the pin event is not held.
+                                                   ThreadPool.QueueUserWorkItem(state => RefreshSearchResults(false));
                                                }
 
                                                Android.Util.Log.Debug("PinOverlay", "Up 6");

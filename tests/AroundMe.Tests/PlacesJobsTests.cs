@@ -72,6 +72,8 @@ namespace AroundMe.Tests
 			Assert.Equal (near, Items (s [0]));
 			Assert.Contains ("centre 51.520000,-0.150000", s [1]);
 			Assert.Equal (new[] { "Alpha Inn 5.6 miles", "Delta Hotel 0.4 miles", "Echo Lodge 4.9 miles" }, Items (s [2]));
+			// Each reload keeps the one position overlay.
+			Assert.Single (Regex.Matches (s [2], "MyLocationOverlay"));
 			Assert.Contains ("rows=4", s [3]);
 			Assert.Matches ("\"Charlie Farm\"\n.*\n *txtDistance TextView \"7.7 miles\"", s [3]);
 		}
@@ -149,6 +151,8 @@ namespace AroundMe.Tests
 			string output = WebServiceRun.Device (ws, data, "wait", "start SearchResults", "wait", "screen", "tap btnRight", "wait", "screen",
 				"item lvResults 3", "wait", "screen", "back", "wait", "tap btnLeft", "wait", "screen");
 			var s = WebServiceRun.Screens (output);
+			// Leaving before the first load has drawn the map: the first Back closes the loading dialog.
+			Assert.DoesNotContain ("CRASH:", WebServiceRun.Device (ws, data, "wait", "start SearchResults", "back", "back", "wait"));
 			Assert.Equal (new[] { "Alpha Inn", "Bravo Museum", "Charlie Farm", "Delta Hotel", "Echo Lodge" }, Items (s [0]));
 			Assert.Contains ("lvResults ListView rows=5", s [1]);
 			Assert.Contains ("txtBarHeading TextView \"Delta Hotel\"", s [2]);
