@@ -120,11 +120,18 @@ namespace AroundMe
 			{
 				ThreadPool.QueueUserWorkItem(state =>
         		{
+					// The view waits for this URL before the request, in place of any earlier
+					// entry's, so a download that finishes straight away still finds it; a cached
+					// image takes it out, so no earlier callback fills the reused row.
+					lock (_notificationsLocker)
+						_imageNotifications[ivEntryImage] = item.ListImageUrl;
 					// Passing this adapter as the callback means UpdatedImage runs once a missing
 					// image has been fetched.
 					Drawable image = ImageManager.Instance.GetImage(item.ListImageUrl, this);
 					if (image != null)
                     {
+						lock (_notificationsLocker)
+							_imageNotifications.Remove(ivEntryImage);
 						AndroidHelpers.LogDebug ("Entrylistadapter", string.Format("Image set form file: {0}", item.ListImageUrl));
 						// A new drawable is made from the constant state so the copy stays usable
 						// after the source bitmap below is recycled.
@@ -138,8 +145,8 @@ namespace AroundMe
                     }
                     else
                     {
-	                    // No image yet: record which view wants this URL so the callback can find
-	                    // it.
+	                    // No image yet: the view stays recorded against this URL so the callback can
+	                    // find it.
 	                    lock (_notificationsLocker)
 	                    {
 							if (_imageNotifications.ContainsKey(ivEntryImage))
@@ -158,19 +165,23 @@ namespace AroundMe
 			{
 				AndroidHelpers.LogDebug ("Entrylistadapter", "Item has no list image");
 			}
-			// A zero or negative distance leaves the recycled text alone, so a reused row can keep
-			// the previous entry's distance.
+			// A zero or negative distance shows no text, so a reused row does not keep the previous
+			// entry's distance.
 			if (item.Distance > 0)
 				txtDistance.Text = string.Format("{0} miles", System.Math.Round (item.Distance, 1).ToString()); 
+			else
+				txtDistance.Text = string.Empty;
 
 			//Click event - only wire up if null
 			if (convertView == null)
 			{
 				ivFav.Click += delegate(object sender, EventArgs args) {
 					ImageView ivClicked = (ImageView)sender;
-					// Looks in the provider's current list, which may not be the Entries snapshot,
-					// so an entry missing from it gives null here.
+					// Looks in the provider's current list, which may not be the Entries snapshot;
+					// a tap on an entry missing from it is ignored until the list is redrawn.
 					Entry entry = _dp.LocationSearchResultList.FirstOrDefault(e=>e.Id == ((string)ivClicked.Tag));
+					if (entry == null)
+						return;
 					entry.Favourite = !entry.Favourite;
 					entry.Save();
 					if (entry.Favourite)

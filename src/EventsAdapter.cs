@@ -159,9 +159,6 @@ namespace AroundMe
             holder.tvEventName.Text = ev.Name;
             holder.tvEntryName.Text = linkedEntry.Name;
             holder.tvEventIntro.Text = _startDate.ToString("dd/MMM") + " - " + _endDate.ToString("dd/MMM") + "\n" + ev.ShortNotes;
-            // Reset to the placeholder before loading so a recycled row never shows the previous
-            // event's picture.
-            holder.ivEntryImage.SetImageResource(Resource.Drawable.placeholder);
             holder.ivFavourite.Tag = linkedEntry.Id;
             holder.btnAddCalendar.Tag = position;
 
@@ -175,7 +172,8 @@ namespace AroundMe
             }
 
             // Cancels any image request still pending for this recycled view, then frees the old
-            // bitmap's native memory.
+            // bitmap's native memory. Only a visible image is a bitmap of this adapter's own; a
+            // hidden row still holds the shared placeholder, which must not be recycled.
             if (holder.ivEntryImage.Drawable != null && !((BitmapDrawable)holder.ivEntryImage.Drawable).Bitmap.IsRecycled)
             {
                 var requestToRemove = string.Empty;
@@ -190,7 +188,7 @@ namespace AroundMe
                 }
 
                 var bitmap = ((BitmapDrawable) holder.ivEntryImage.Drawable).Bitmap;
-                if (bitmap != null)
+                if (bitmap != null && holder.ivEntryImage.Visibility == ViewStates.Visible)
                 {
                     bitmap.Recycle();
                     bitmap.Dispose();
@@ -198,14 +196,27 @@ namespace AroundMe
                 }
             }
 
+            // Reset to the placeholder before loading, and after the old bitmap is freed, so a
+            // recycled row never shows the previous event's picture.
+            holder.ivEntryImage.SetImageResource(Resource.Drawable.placeholder);
             // Stays hidden until a bitmap arrives; SetImage and UpdatedImage make it visible.
             holder.ivEntryImage.Visibility = ViewStates.Invisible;
 
             if (holder.ivEntryImage != null && !string.IsNullOrEmpty(linkedEntry.ListImageUrl))
             {
+                // The view waits for its URL before the request, so a download that finishes
+                // straight away still finds it; a cached image takes it out again.
+                lock (_entryUpdatesLocker)
+                {
+                    _entryUpdates[view] = imageUrl;
+                }
                 var drawable = ImageManager.Instance.GetImage(linkedEntry.ListImageUrl, this);
                 if (drawable != null)
                 {
+                    lock (_entryUpdatesLocker)
+                    {
+                        _entryUpdates.Remove(view);
+                    }
                     // A cached image is copied into a new drawable before the cached bitmap is
                     // recycled, so the row does not share a bitmap that is about to be freed.
                     SetImage(view, drawable.GetConstantState().NewDrawable());

@@ -108,7 +108,7 @@ namespace AroundMe
 
             SetColors();
 
-            if (!String.IsNullOrEmpty(ev.Entry.Detail.Phone))
+            if (!String.IsNullOrEmpty(ev.Entry.Detail?.Phone))
             {
                 btnPhone.Click += (sender, e) =>
                 {
@@ -123,13 +123,13 @@ namespace AroundMe
 
             string myUrl;
             // A booking URL takes priority over the plain website URL.
-            if (!String.IsNullOrEmpty(ev.Entry.Detail.BookUrl))
+            if (!String.IsNullOrEmpty(ev.Entry.Detail?.BookUrl))
             {
                 myUrl = ev.Entry.Detail.BookUrl;
             }
             else
             {
-                myUrl = ev.Entry.Detail.WebUrl;
+                myUrl = ev.Entry.Detail?.WebUrl;
             }
 
             if (string.IsNullOrEmpty(myUrl))
@@ -156,7 +156,7 @@ namespace AroundMe
             // Despite its name, this button opens map directions to the entry's coordinates.
             btnShare.Click += (sender, e) =>
             {
-                string location = String.Format("http://maps.google.com/?daddr={0},{1}", ev.Entry.Latitude, ev.Entry.Longitude);
+                string location = String.Format(System.Globalization.CultureInfo.InvariantCulture, "http://maps.google.com/?daddr={0},{1}", ev.Entry.Latitude, ev.Entry.Longitude);
                 var uri = Android.Net.Uri.Parse(location);
                 var view = new Intent(Intent.ActionView, uri);
                 StartActivity(view);
@@ -169,11 +169,11 @@ namespace AroundMe
                 string tSubj = "{0} looks like a good place to {1}";
                 string tBody = "This looks like a good place to {0}, '{1}' \nWeb: {2} \nTel: {3}";
                 string tPurpose = ev.Entry.Id.ToLower().IndexOf("v") > -1 ? "visit" : "stay";
-                // Ampersands in the name are replaced, because a raw "&" would split the mailto
-                // query string.
+                // Ampersands in the name are replaced with "and"; subject and body are then encoded,
+                // so no reserved character in them splits the mailto query string.
                 string subj = String.Format(tSubj, ev.Entry.Name.Replace("&", "and"), tPurpose);
-                string body = String.Format(tBody, tPurpose, ev.Entry.Name.Replace("&", "and"), (string.IsNullOrEmpty(myUrl) ? "n/a" : myUrl), ev.Entry.Detail.Phone);
-                var uri = Android.Net.Uri.Parse(string.Format("mailto:?subject={0}&body={1}", subj, body));
+                string body = String.Format(tBody, tPurpose, ev.Entry.Name.Replace("&", "and"), (string.IsNullOrEmpty(myUrl) ? "n/a" : myUrl), ev.Entry.Detail?.Phone);
+                var uri = Android.Net.Uri.Parse(string.Format("mailto:?subject={0}&body={1}", Uri.EscapeDataString(subj), Uri.EscapeDataString(body)));
                 var view = new Intent(Intent.ActionView, uri);
                 StartActivity(view);
             };

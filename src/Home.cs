@@ -61,14 +61,16 @@ namespace AroundMe
             {
                 _gHomeSliders.RemoveAllViewsInLayout();
 
+                // PopulateHomesliders treats a null adapter as a signal to rebuild, so clearing
+                // the field here is what makes the next OnResume repopulate. The pool thread
+                // disposes the adapter taken now, not whatever the field holds when it runs.
+                HomeSliderAdapter slideAdapter = _slideAdapter;
+                _slideAdapter = null;
                 ThreadPool.QueueUserWorkItem(state =>
                     {
                         // The dispose runs on a pool thread after the gallery has dropped its
-                        // child views; PopulateHomesliders treats a null adapter as a signal to
-                        // rebuild, so clearing the field is what makes the next OnResume
-                        // repopulate.
-                        _slideAdapter.Dispose();
-                        _slideAdapter = null;
+                        // child views.
+                        slideAdapter.Dispose();
                     }
                 );
             }
@@ -151,6 +153,9 @@ namespace AroundMe
             this.Finish();
         }
 
+        // Synchronized, so two resumes in quick succession rebuild one after the other, and the
+        // second finds the adapter the first built.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         protected void PopulateHomesliders()
         {
             // Rebuilds only when there is no adapter or it is empty, so repeated resumes with a
@@ -176,8 +181,8 @@ namespace AroundMe
                                 pagerItem.SetImageResource(Resource.Drawable.pager_not_selected_light);
                             }
                 
-                            // Assumes _pagerItems has one entry per slide; the array is rebuilt
-                            // with the adapter, so the indexes stay aligned.
+                            // Assumes _pagerItems has one entry per slide; the array is replaced on
+                            // the UI thread just before the adapter, so the indexes stay aligned.
                             _pagerItems[e.Position].SetImageResource(Resource.Drawable.pager_selected_light);
                         });                
                     };
@@ -190,19 +195,20 @@ namespace AroundMe
                 int c = _dp.HomeSliderList.Count;
                 
                 // One dot per slide, created here off the UI thread and only attached to the
-                // layout inside RunOnUiThread.
-                _pagerItems = new ImageView[c];
+                // layout, and given to the selection handler, inside RunOnUiThread.
+                ImageView[] pagerItems = new ImageView[c];
                 
                 for(int i = 0; i < c; i++)
                 {
-                    _pagerItems[i] = new ImageView(this);
-                    _pagerItems[i].SetImageResource(Resource.Drawable.pager_not_selected_light);
-                    _pagerItems[i].LayoutParameters = new ViewGroup.LayoutParams(20, 20);
-                    _pagerItems[i].SetScaleType(ImageView.ScaleType.CenterInside);
-                    _pagerItems[i].SetPadding(5,0,5,0);
+                    pagerItems[i] = new ImageView(this);
+                    pagerItems[i].SetImageResource(Resource.Drawable.pager_not_selected_light);
+                    pagerItems[i].LayoutParameters = new ViewGroup.LayoutParams(20, 20);
+                    pagerItems[i].SetScaleType(ImageView.ScaleType.CenterInside);
+                    pagerItems[i].SetPadding(5,0,5,0);
                 }
 
                 this.RunOnUiThread(() => {
+                    _pagerItems = pagerItems;
 
                     // Old dots are removed first so a rebuild does not append a second set.
                     if(pager.ChildCount > 0){ pager.RemoveAllViews(); }

@@ -75,8 +75,16 @@ namespace AroundMe {
 						// The fetch runs off the UI thread; SetImage marshals the result back to
 						// the UI thread before touching the view.
 						ThreadPool.QueueUserWorkItem((object state) => {
+							// The view waits for its Url before the request, so a download that
+							// finishes straight away still finds it; a cached image takes it out.
+							lock (_notificationsLocker) {
+								_imageNotifications[iv] = _slides[position].Url;
+							}
 							Drawable d  = ImageManager.Instance.GetImage(_slides[position].Url, this);
                                         if (d != null) {                                   
+								lock (_notificationsLocker) {
+									_imageNotifications.Remove(iv);
+								}
 								AndroidHelpers.LogDebug(tag, string.Format("Image set from file: {0}", _slides[position].Url));
 								
 								// A new drawable is made from the constant state before the
@@ -89,7 +97,7 @@ namespace AroundMe {
 									d = null;
 								} catch {}
                                         } else {
-								// A null result means the image is not ready yet; the view is
+								// A null result means the image is not ready yet; the view stays
 								// remembered against its Url so UpdatedImage can fill it when the
 								// callback arrives. A view keeps only its latest Url.
 								lock (_notificationsLocker) {

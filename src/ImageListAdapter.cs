@@ -71,10 +71,20 @@ namespace AroundMe
 
                 ThreadPool.QueueUserWorkItem(state =>
                 {
+                    // The view waits for its URL before the request, so a download that finishes
+                    // straight away still finds it; a cached image takes it out again.
+                    lock (_notificationsLocker)
+                    {
+                        _imageNotifications[iv] = _items [position];
+                    }
                     Drawable p = ImageManager.Instance.GetImage(_items [position], this);
 
                     if (p != null)
                     {
+                        lock (_notificationsLocker)
+                        {
+                            _imageNotifications.Remove(iv);
+                        }
                         AndroidHelpers.LogDebug("Entrylistadapter", string.Format("Image set form file: {0}", _items [position]));
 
                         // A fresh copy of the drawable is set so the original can be recycled

@@ -122,7 +122,9 @@ namespace AroundMe
             // The image is sampled down to the view's measured size. This is zero before layout.
             var bm = AndroidHelpers.SampledBitmapFromDrawable(drawable, ivInfoImage.MeasuredWidth, ivInfoImage.MeasuredHeight);
 
-            Activity.RunOnUiThread(() =>
+            // Activity is null once the dialog is closed and the fragment detached; the image is
+            // then dropped.
+            Activity?.RunOnUiThread(() =>
             {
                 ivInfoImage.SetImageBitmap(bm);
                 ivInfoImage.Visibility = ViewStates.Visible;

@@ -124,7 +124,7 @@ namespace AroundMe
 				}
 				
 				//Setup button clicks
-				if (!string.IsNullOrEmpty(_entry.Detail.Phone))
+				if (!string.IsNullOrEmpty(_entry.Detail?.Phone))
 				{
 					btnCall.Click += (sender, e) => 
 						{ 
@@ -140,10 +140,10 @@ namespace AroundMe
 				string url;
 				// The booking URL takes priority. The website URL is the fallback, and the button
 				// is disabled when both are empty.
-				if (!string.IsNullOrEmpty(_entry.Detail.BookUrl))
+				if (!string.IsNullOrEmpty(_entry.Detail?.BookUrl))
 				   url = _entry.Detail.BookUrl;
 				else
-				   url = _entry.Detail.WebUrl;
+				   url = _entry.Detail?.WebUrl;
 				
 				if (string.IsNullOrEmpty(url))
 				{
@@ -166,7 +166,7 @@ namespace AroundMe
 				btnDirections.Click += (sender, e) => 
 					{   
 						//Send to Google maps (May add to settings eventually - to allow other maps)
-						string strURI = string.Format("http://maps.google.com/?daddr={0},{1}", _entry.Latitude, _entry.Longitude);
+						string strURI = string.Format(System.Globalization.CultureInfo.InvariantCulture, "http://maps.google.com/?daddr={0},{1}", _entry.Latitude, _entry.Longitude);
 						Intent directions = new Intent(Intent.ActionView, Uri.Parse(strURI));
 						StartActivity (directions);
 					};
@@ -178,11 +178,10 @@ namespace AroundMe
 						// Any "v" in the id chooses "visit", otherwise "stay".
 						string metaLabel = _entry.Id.ToLower().IndexOf("v") > -1 ? "visit" : "stay";
 						string subject = string.Format(subjectFormat, _entry.Name.Replace("&", "and"), metaLabel);
-						// The mailto URI is built without encoding, so "&" is replaced in the name
-						// to stop it splitting the query. Other reserved characters in the text
-						// are not replaced.
-						string text = string.Format(body, metaLabel, _entry.Name.Replace("&", "and"), string.IsNullOrEmpty(url) ? "n/a" : url, _entry.Detail.Phone);
-						Intent email = new Intent(Intent.ActionView, Uri.Parse(string.Format("mailto:?subject={0}&body={1}", subject, text)));
+						// "&" is replaced with "and" in the name; subject and body are then encoded,
+						// so no reserved character in them splits the mailto query.
+						string text = string.Format(body, metaLabel, _entry.Name.Replace("&", "and"), string.IsNullOrEmpty(url) ? "n/a" : url, _entry.Detail?.Phone);
+						Intent email = new Intent(Intent.ActionView, Uri.Parse(string.Format("mailto:?subject={0}&body={1}", System.Uri.EscapeDataString(subject), System.Uri.EscapeDataString(text))));
 						StartActivity(email);
 					};
 				

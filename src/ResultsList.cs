@@ -41,6 +41,7 @@ namespace AroundMe
 		ProgressDialog _progressDiag; // Dialog displayed while waiting for a response from the server
 		ImageView _pin;
 		object _resultLocker = new Object(); // Used for locking the result list
+		bool _destroyed; // Set by OnDestroy, so list work posted by a reload still running is skipped
 
 		/// <summary>
 		/// Called when the actvity is created
@@ -165,6 +166,9 @@ namespace AroundMe
 		{
 			// The adapter's list is the shared result list, which the map may still show, so it is
 			// not cleared.
+			_destroyed = true;
+			if (_progressDiag != null && _progressDiag.IsShowing)
+				_progressDiag.Dismiss();
 			_entriesListAdapter.Dispose();
 			GC.Collect();
 			base.OnDestroy();
@@ -221,6 +225,8 @@ namespace AroundMe
 				// The UI work is only posted to the UI thread, so the lock ends before the posted
 				// work runs. The lock orders the posting, not the drawing.
 				this.RunOnUiThread(() => {
+					if (_destroyed)
+						return;
 					_entriesListAdapter.NotifyDataSetChanged();					
 					_lvResults.InvalidateViews();
 					

@@ -56,7 +56,7 @@ namespace AroundMe.Tests
 			Assert.Contains ("webView1 WebView \"Jazz Night\\nAbout\\nLive jazz\\nFree entry\"", s [0]);
 			Assert.Contains ("INTENT: action=android.intent.action.VIEW data=http://www.alphainn.example ", s [0]);
 			Assert.Contains ("INTENT: action=android.intent.action.DIAL data=tel:01234 567890 ", s [0]);
-			Assert.Contains ("data=mailto:?subject=Alpha Inn looks like a good place to stay&body=", s [0]);
+			Assert.Contains ("data=mailto:?subject=Alpha%20Inn%20looks%20like%20a%20good%20place%20to%20stay&body=", s [0]);
 			Assert.Contains ("data=http://maps.google.com/?daddr=51.505,-0.125 ", s [0]);
 			Assert.Matches ("INTENT: action=android.intent.action.EDIT .*title=Jazz Night", s [0]);
 			Assert.Contains ("imgEntryFavourite ImageView image=drawable/favourite_star_full", s [1]);

@@ -125,7 +125,8 @@ namespace AroundMe.Tests
 		{
 			string[] open (string n) => new[] { "maptap mvSearchResults 0 " + n, "tap rlSearchLocationMap", "wait", "screen" };
 			using var ws = new WebServiceRun ();
-			string output = WebServiceRun.Device (ws, WebServiceRun.NewDataFolder (), new[] { "wait", "item gHomeSliders 1", "wait" }
+			string data = WebServiceRun.NewDataFolder ();
+			string output = WebServiceRun.Device (ws, data, new[] { "wait", "item gHomeSliders 1", "wait" }
 				.Concat (open ("0")).Concat (new[] { "tap btnCall", "tap btnBook", "tap btnDirections", "tap btnEmail", "back" }).Concat (open ("2")).ToArray ());
 			var s = WebServiceRun.Screens (output);
 			Assert.Contains ("txtBarHeading TextView \"Alpha Inn\"", s [0]);
@@ -134,10 +135,22 @@ namespace AroundMe.Tests
 			Assert.Contains ("INTENT: action=android.intent.action.DIAL data=tel:01234 567890", output);
 			Assert.Contains ("data=http://www.alphainn.example type", output);
 			Assert.Contains ("data=http://maps.google.com/?daddr=51.505,-0.125", output);
-			Assert.Contains ("data=mailto:?subject=Alpha Inn looks like a good place to stay&body=This looks like a good place to stay, 'Alpha Inn' \\nWeb: http://www.alphainn.example \\nTel: 01234 567890", output);
+			Assert.Contains ("data=mailto:?subject=Alpha%20Inn%20looks%20like%20a%20good%20place%20to%20stay&body=This%20looks%20like%20a%20good%20place%20to%20stay%2C%20%27Alpha%20Inn%27%20%0AWeb%3A%20http%3A%2F%2Fwww.alphainn.example%20%0ATel%3A%2001234%20567890 ", output);
 			Assert.Contains ("txtBarHeading TextView \"Charlie Farm\"", s [1]);
 			Assert.Contains ("btnBook Button \"Book\" [disabled]", s [1]);
 			Assert.Contains ("btnCall ImageButton [disabled]", s [1]);
+
+			// A place without its detail row, on a phone whose language writes decimal commas.
+			using (var db = new SQLite.SQLiteConnection (Path.Combine (data, "aroundme.db")))
+				db.Execute ("DELETE FROM entrydetail WHERE id = 'S1'");
+			Environment.SetEnvironmentVariable ("LC_ALL", "de_DE.UTF-8");
+			try {
+				output = WebServiceRun.Device (ws, data, new[] { "wait", "item gHomeSliders 1", "wait" }.Concat (open ("0")).Append ("tap btnDirections").ToArray ());
+			} finally {
+				Environment.SetEnvironmentVariable ("LC_ALL", null);
+			}
+			Assert.Contains ("btnCall ImageButton [disabled]", output);
+			Assert.Contains ("data=http://maps.google.com/?daddr=51.505,-0.125 ", output);
 		}
 
 		[Fact]
