@@ -1944,7 +1944,7 @@ namespace AroundMe
             float result = 0;
             if (node != null)
             {
-                float.TryParse(node.Value, out result);
+                float.TryParse(node.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out result);
             }
             return result;
         }

@@ -152,6 +152,14 @@ namespace AroundMe.Tests
 			Assert.Equal (0f, um.GetXElementValueFloat (null));
 			Assert.Equal (0f, um.GetXElementValueFloat (bad));
 			Assert.Equal (51.5f, um.GetXElementValueFloat (new XElement ("x", "51.5")));
+			// On a phone whose numbers have a decimal comma too.
+			var culture = System.Globalization.CultureInfo.CurrentCulture;
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo ("de-DE");
+			try {
+				Assert.Equal (51.505f, um.GetXElementValueFloat (new XElement ("x", "51.505")));
+			} finally {
+				System.Globalization.CultureInfo.CurrentCulture = culture;
+			}
 			Assert.Equal (DateTime.MinValue, um.GetXElementValueDate (null));
 			Assert.Equal (DateTime.MinValue, um.GetXElementValueDate (bad));
 			Assert.Equal (new DateTime (2025, 1, 2), um.GetXElementValueDate (new XElement ("x", "2025-01-02T00:00:00")));
