@@ -217,9 +217,11 @@ namespace AroundMe
 		public void PopulateSearchResults(bool refreshEntriesList)
 		{
 
+			// A new list, not a cleared one, so a list or map still showing the old results keeps
+			// its rows until it is redrawn.
 			if(LocationSearchResultList != null)
 			{
-				LocationSearchResultList.Clear();
+				LocationSearchResultList = new List<Entry>();
 			}			
 			
 			if(refreshEntriesList || EntryList == null)
