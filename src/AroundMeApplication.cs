@@ -51,7 +51,7 @@ namespace AroundMe
 			Repository.CountTable<Configuration>();
 			// The instance is not used here; calling GetInstance makes sure the update manager
 			// singleton exists at startup.
-			UpdateManager um = UpdateManager.GetInstance();
+			UpdateManager.GetInstance();
 			
 			base.OnCreate ();
 		}
