@@ -115,7 +115,7 @@ namespace AroundMe
             }
             // Spinners raise ItemSelected once after layout even without user input, so this also
             // writes the initially shown area back to the data provider.
-            _sAreaSelect.ItemSelected += (object IntentSender, AdapterView.ItemSelectedEventArgs e) =>
+            _sAreaSelect.ItemSelected += (object sender, AdapterView.ItemSelectedEventArgs e) =>
             {
                 _dp.SearchArea = _adAreas.GetItem(e.Position);
             };
@@ -133,7 +133,7 @@ namespace AroundMe
                 int index = _dp.TownList.IndexOf(_dp.TownList.FirstOrDefault(t => t.Name == _dp.SearchTown.Name));
                 _sTownSelect.SetSelection(index);
             }
-            _sTownSelect.ItemSelected += (object IntentSender, AdapterView.ItemSelectedEventArgs e) =>
+            _sTownSelect.ItemSelected += (object sender, AdapterView.ItemSelectedEventArgs e) =>
             {
                 _dp.SearchTown = _adTowns.GetItem(e.Position);
             };
