@@ -92,7 +92,7 @@ namespace AroundMe
             }
 
             var btnGo = FindViewById<Button>(Resource.Id.btnGo);
-            btnGo.Click += (a, b) => { GoToSearchResults(); };
+            btnGo.Click += (sender, e) => { GoToSearchResults(); };
             var btnRefresh = FindViewById<Button>(Resource.Id.btnRefresh);
             // Reset the stored search state, then restart this activity with its own intent so
             // every control is rebuilt from the reset values.
@@ -129,7 +129,7 @@ namespace AroundMe
 
             // Attaching the handler after SetSelection still lets the spinner's first selection
             // event overwrite SearchArea with the item shown.
-            _sAreaSelect.ItemSelected += (IntentSender, e) =>
+            _sAreaSelect.ItemSelected += (sender, e) =>
             {
                 _dp.SearchArea = _adAreas.GetItem(e.Position);
             };
@@ -149,7 +149,7 @@ namespace AroundMe
                 _sTownSelect.SetSelection(position);
             }
 
-            _sTownSelect.ItemSelected += (IntentSender, e) =>
+            _sTownSelect.ItemSelected += (sender, e) =>
             {
                 _dp.SearchTown = _adTowns.GetItem(e.Position);
             };
