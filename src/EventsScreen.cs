@@ -264,7 +264,7 @@ namespace AroundMe
                 LayerDrawable _btnListVenuesLayered = (LayerDrawable)_btnListVenues.Background;
                 _btnListVenuesLayered.GetDrawable(0).SetColorFilter(Android.Graphics.Color.ParseColor("#" + _dp.CurrentConfiguration.ButtonColour), PorterDuff.Mode.SrcIn);
                 _btnListVenues.Enabled = true;
-                        _btnListVenues.Click += (object IntentSender, EventArgs e) =>
+                        _btnListVenues.Click += (object sender, EventArgs e) =>
                 {
                    
                     // One entry per date is handed to the map, so an event on several dates in the
