@@ -38,7 +38,7 @@ namespace AroundMe
             base.OnCreate(bundle);
             
             //Lock screen orientation for 4.4 upwards
-            if ((int)Android.OS.Build.VERSION.SdkInt >= (int)BuildVersionCodes.Kitkat)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
                 RequestedOrientation = Android.Content.PM.ScreenOrientation.Portrait;
 
             // Hide the WindowTitle - has to appear before the 'Create and set' events view

@@ -30,7 +30,7 @@ namespace AroundMe
 
             // Portrait is forced only on API 19 and above; older devices keep whatever orientation
             // the manifest and system allow.
-            if ((int)Build.VERSION.SdkInt >= 19)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
             {
                 this.RequestedOrientation = Android.Content.PM.ScreenOrientation.Portrait;
             }
@@ -309,7 +309,7 @@ namespace AroundMe
         {
             base.OnCreate (bundle);
 
-            if ((int)Build.VERSION.SdkInt >= 19)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
             {
                 this.RequestedOrientation = Android.Content.PM.ScreenOrientation.Portrait;
             }

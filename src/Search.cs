@@ -39,7 +39,7 @@ namespace AroundMe
             base.OnCreate(bundle);
 
             // The screen is locked to portrait only on API level 19 and above.
-            if ((int)Build.VERSION.SdkInt >= 19)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
             {
                 RequestedOrientation = Android.Content.PM.ScreenOrientation.Portrait;
             }

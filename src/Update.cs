@@ -30,7 +30,7 @@ namespace AroundMe
 			base.OnCreate (bundle);
 			// On SDK 19 and above portrait is requested before the layout is set; the later
 			// Nosensor setting overrides it.
-			if ((int) Android.OS.Build.VERSION.SdkInt >= 19) 
+			if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat) 
 			{
 				RequestedOrientation = Android.Content.PM.ScreenOrientation.Portrait;
 			}
