@@ -46,7 +46,7 @@ namespace AroundMe
 
             // A result code of 0 is Result.Canceled, so backing out of the Update activity closes
             // the home screen as well rather than showing it without data.
-            if((int)resultCode == 0)
+            if(resultCode == Result.Canceled)
             {
                 this.Finish();
             }
