@@ -334,7 +334,7 @@ namespace AroundMe
                 }
 
                 // The h3 colour comes from configuration as a hex string without the leading '#'.
-                var t1 = "<style>body {padding: 0; margin: 5px; font-family: helvetica; font-size: 0.75em;} h1, h2, h3, p {display: block; padding: 0; margin: 0 0 0.5em 0;} h1 {font-size: 1.5em} h2 {padding: 5px; margin: 0.5em -5px 0.5em -5px; font-size: 1em; background: #999 ; color: #fff;} table {border-collapse:separate;} td {font-size: 0.75em;} h3 {font-size: 1em; font-weight: bold;} td {font-weight: bold; vertical-align: top; border-bottom: 2px solid #eee;} td+td {font-weight: normal;} ul {padding: 0 0 0 15px; margin: 0px;} td ul{list-style: none;} h3 {color: #" + _dp.CurrentConfiguration.TopBarColour + ";}</style>";
+                var t1 = Constants.webStyles + _dp.CurrentConfiguration.TopBarColour + Constants.webStylesEnd;
 
                 string t2 = hs.AboutText;
                 if(hs.ShowStats)
@@ -355,10 +355,10 @@ namespace AroundMe
                     int mCount = menuImages.Count;
                     int mnCount = menuImages.Intersect(cachedImages).Count();
 
-                    t2 += string.Format("<h2>App statistics</h2><table><tr><td>Entries:</td><td>{0}</td></tr><tr><td>Areas:</td><td>{1}</td></tr><tr><td>Towns:</td><td>{2}</td></tr><tr><td>Thumbnail images (cached):</td><td>{3} ({4})</td></tr><tr><td>Detail images (cached):</td><td>{5} ({6})</td></tr><tr><td>Last update check:</td><td>{7}</td></tr></table>", Repository.CountTable<Entry>(), Repository.CountTable<Area>(), Repository.CountTable<Town>(), iCount, inCount, mCount, mnCount, _dp.LastUpdated.HasValue ? _dp.LastUpdated.Value.ToString("dd MMM yy") : "-");
+                    t2 += string.Format(Constants.appStatsHtmlFormatString, Repository.CountTable<Entry>(), Repository.CountTable<Area>(), Repository.CountTable<Town>(), iCount, inCount, mCount, mnCount, _dp.LastUpdated.HasValue ? _dp.LastUpdated.Value.ToString("dd MMM yy") : "-");
                  }
 
-                var comb = string.Format ("<html><head>{0}</head><body><div id=\"heightWrapper\">{1}</div></body></html>", t1, t2);
+                var comb = string.Format (Constants.webTemplateFormatString, t1, t2);
 
                 var wv = FindViewById<Android.Webkit.WebView>(Resource.Id.wvInfoWebview);
                 // A base URL is given so the HTML loads as a page with an origin rather than as a
