@@ -334,9 +334,9 @@ namespace AroundMe
                 }
 
                 // The h3 colour comes from configuration as a hex string without the leading '#'.
-                var t1 = Constants.webStyles + _dp.CurrentConfiguration.TopBarColour + Constants.webStylesEnd;
+                var css = Constants.webStyles + _dp.CurrentConfiguration.TopBarColour + Constants.webStylesEnd;
 
-                string t2 = hs.AboutText;
+                string body = hs.AboutText;
                 if(hs.ShowStats)
                 {
                     // File type "B" images are counted as thumbnails and "D" images as detail
@@ -355,10 +355,10 @@ namespace AroundMe
                     int mCount = menuImages.Count;
                     int mnCount = menuImages.Intersect(cachedImages).Count();
 
-                    t2 += string.Format(Constants.appStatsHtmlFormatString, Repository.CountTable<Entry>(), Repository.CountTable<Area>(), Repository.CountTable<Town>(), iCount, inCount, mCount, mnCount, _dp.LastUpdated.HasValue ? _dp.LastUpdated.Value.ToString("dd MMM yy") : "-");
+                    body += string.Format(Constants.appStatsHtmlFormatString, Repository.CountTable<Entry>(), Repository.CountTable<Area>(), Repository.CountTable<Town>(), iCount, inCount, mCount, mnCount, _dp.LastUpdated.HasValue ? _dp.LastUpdated.Value.ToString("dd MMM yy") : "-");
                  }
 
-                var comb = string.Format (Constants.webTemplateFormatString, t1, t2);
+                var comb = string.Format (Constants.webTemplateFormatString, css, body);
 
                 var wv = FindViewById<Android.Webkit.WebView>(Resource.Id.wvInfoWebview);
                 // A base URL is given so the HTML loads as a page with an origin rather than as a
