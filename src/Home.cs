@@ -342,20 +342,20 @@ namespace AroundMe
                     // File type "B" images are counted as thumbnails and "D" images as detail
                     // images, matching the table labels below. Each URL is mapped to its cached
                     // file name so it can be compared with the cache listing.
-                    var otherImages = Repository.Where<EntryImage>(ei => ei.FileType == "B").Select(ei => ImageManager.Instance.CachedName(ei.Url)).ToList();
-                    var menuImages = Repository.Where<EntryImage>(ei => ei.FileType == "D").Select(ei => ImageManager.Instance.CachedName(ei.Url)).ToList();
+                    var thumbnailImages = Repository.Where<EntryImage>(ei => ei.FileType == "B").Select(ei => ImageManager.Instance.CachedName(ei.Url)).ToList();
+                    var detailImages = Repository.Where<EntryImage>(ei => ei.FileType == "D").Select(ei => ImageManager.Instance.CachedName(ei.Url)).ToList();
                     var cachedImages = ImageManager.Instance.CachedImageNames;
 
-                    int iCount = otherImages.Count;
+                    int thumbnailCount = thumbnailImages.Count;
                     // Intersect removes duplicates, so the cached count is of distinct names,
                     // while the total counts every row. For example, 10 rows with 2 sharing a URL,
                     // all cached, show as "10 (9)".
-                    int inCount = otherImages.Intersect(cachedImages).Count();
+                    int cachedThumbnailCount = thumbnailImages.Intersect(cachedImages).Count();
 
-                    int mCount = menuImages.Count;
-                    int mnCount = menuImages.Intersect(cachedImages).Count();
+                    int detailCount = detailImages.Count;
+                    int cachedDetailCount = detailImages.Intersect(cachedImages).Count();
 
-                    body += string.Format(Constants.appStatsHtmlFormatString, Repository.CountTable<Entry>(), Repository.CountTable<Area>(), Repository.CountTable<Town>(), iCount, inCount, mCount, mnCount, _dp.LastUpdated.HasValue ? _dp.LastUpdated.Value.ToString("dd MMM yy") : "-");
+                    body += string.Format(Constants.appStatsHtmlFormatString, Repository.CountTable<Entry>(), Repository.CountTable<Area>(), Repository.CountTable<Town>(), thumbnailCount, cachedThumbnailCount, detailCount, cachedDetailCount, _dp.LastUpdated.HasValue ? _dp.LastUpdated.Value.ToString("dd MMM yy") : "-");
                  }
 
                 var comb = string.Format (Constants.webTemplateFormatString, css, body);
