@@ -297,7 +297,7 @@ namespace AroundMe
             {
                 foreach (Button b in _btnsSearchType)
                 {
-                    b.Background.SetColorFilter((ColorFilter)null);
+                    b.Background.SetColorFilter(null);
                     b.Invalidate();
                 }
                 button.Background.SetColorFilter(Resources.GetColor(Resource.Drawable.orange), PorterDuff.Mode.Multiply);
@@ -456,7 +456,7 @@ namespace AroundMe
         /// </summary>
         public void OnClick(View v)
         {
-            View fv = (View)v;
+            View fv = v;
             string itemId = (string)fv.Tag;
             var filterSub = _dp.FilterSubList.FirstOrDefault(fs => fs.Id == itemId);
             if ( filterSub != null )
