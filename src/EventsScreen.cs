@@ -253,8 +253,8 @@ namespace AroundMe
                 //store switch buttons
                 this._switchButtons = new Button[]
                 {
-                    (Button)this.FindViewById<Button>(Resource.Id.btnListVenues),
-                    (Button)this.FindViewById<Button>(Resource.Id.btnMap)
+                    this.FindViewById<Button>(Resource.Id.btnListVenues),
+                    this.FindViewById<Button>(Resource.Id.btnMap)
                 };
             }
 
