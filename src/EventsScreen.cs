@@ -112,14 +112,14 @@ namespace AroundMe
                     
                     // e.Position indexes _datesList, which stays correct only while the adapter
                     // was last refreshed with this same list.
-                    string entryID = _datesList[e.Position].Event.Id;
+                    string eventId = _datesList[e.Position].Event.Id;
                     string dateId = _datesList[e.Position].Id;
 
                     // No details screen is opened for an event with a null id.
-                    if (entryID != null)
+                    if (eventId != null)
                     {
                         var intent = new Intent(this, typeof(EventsDetail));
-                        intent.PutExtra("EventId", entryID);
+                        intent.PutExtra("EventId", eventId);
                         intent.PutExtra("EventDate", dateId);
                         this.StartActivity(intent);
 
