@@ -38,7 +38,7 @@ namespace AroundMe
             base.OnCreate(bundle);
             
             //Lock screen orientation for 4.4 upwards
-            if ((int)Android.OS.Build.VERSION.SdkInt >= (int)BuildVersionCodes.Kitkat)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
                 RequestedOrientation = Android.Content.PM.ScreenOrientation.Portrait;
 
             // Hide the WindowTitle - has to appear before the 'Create and set' events view
@@ -112,14 +112,14 @@ namespace AroundMe
                     
                     // e.Position indexes _datesList, which stays correct only while the adapter
                     // was last refreshed with this same list.
-                    string entryID = _datesList[e.Position].Event.Id;
+                    string eventId = _datesList[e.Position].Event.Id;
                     string dateId = _datesList[e.Position].Id;
 
                     // No details screen is opened for an event with a null id.
-                    if (entryID != null)
+                    if (eventId != null)
                     {
                         var intent = new Intent(this, typeof(EventsDetail));
-                        intent.PutExtra("EventId", entryID);
+                        intent.PutExtra("EventId", eventId);
                         intent.PutExtra("EventDate", dateId);
                         this.StartActivity(intent);
 
@@ -253,8 +253,8 @@ namespace AroundMe
                 //store switch buttons
                 this._switchButtons = new Button[]
                 {
-                    (Button)this.FindViewById<Button>(Resource.Id.btnListVenues),
-                    (Button)this.FindViewById<Button>(Resource.Id.btnMap)
+                    this.FindViewById<Button>(Resource.Id.btnListVenues),
+                    this.FindViewById<Button>(Resource.Id.btnMap)
                 };
             }
 
@@ -264,7 +264,7 @@ namespace AroundMe
                 LayerDrawable _btnListVenuesLayered = (LayerDrawable)_btnListVenues.Background;
                 _btnListVenuesLayered.GetDrawable(0).SetColorFilter(Android.Graphics.Color.ParseColor("#" + _dp.CurrentConfiguration.ButtonColour), PorterDuff.Mode.SrcIn);
                 _btnListVenues.Enabled = true;
-                        _btnListVenues.Click += (object IntentSender, EventArgs e) =>
+                        _btnListVenues.Click += (object sender, EventArgs e) =>
                 {
                    
                     // One entry per date is handed to the map, so an event on several dates in the

@@ -30,7 +30,7 @@ namespace AroundMe
 
             // Portrait is forced only on API 19 and above; older devices keep whatever orientation
             // the manifest and system allow.
-            if ((int)Build.VERSION.SdkInt >= 19)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
             {
                 this.RequestedOrientation = Android.Content.PM.ScreenOrientation.Portrait;
             }
@@ -46,7 +46,7 @@ namespace AroundMe
 
             // A result code of 0 is Result.Canceled, so backing out of the Update activity closes
             // the home screen as well rather than showing it without data.
-            if((int)resultCode == 0)
+            if(resultCode == Result.Canceled)
             {
                 this.Finish();
             }
@@ -309,7 +309,7 @@ namespace AroundMe
         {
             base.OnCreate (bundle);
 
-            if ((int)Build.VERSION.SdkInt >= 19)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
             {
                 this.RequestedOrientation = Android.Content.PM.ScreenOrientation.Portrait;
             }
@@ -334,31 +334,31 @@ namespace AroundMe
                 }
 
                 // The h3 colour comes from configuration as a hex string without the leading '#'.
-                var t1 = "<style>body {padding: 0; margin: 5px; font-family: helvetica; font-size: 0.75em;} h1, h2, h3, p {display: block; padding: 0; margin: 0 0 0.5em 0;} h1 {font-size: 1.5em} h2 {padding: 5px; margin: 0.5em -5px 0.5em -5px; font-size: 1em; background: #999 ; color: #fff;} table {border-collapse:separate;} td {font-size: 0.75em;} h3 {font-size: 1em; font-weight: bold;} td {font-weight: bold; vertical-align: top; border-bottom: 2px solid #eee;} td+td {font-weight: normal;} ul {padding: 0 0 0 15px; margin: 0px;} td ul{list-style: none;} h3 {color: #" + _dp.CurrentConfiguration.TopBarColour + ";}</style>";
+                var css = Constants.webStyles + _dp.CurrentConfiguration.TopBarColour + Constants.webStylesEnd;
 
-                string t2 = hs.AboutText;
+                string body = hs.AboutText;
                 if(hs.ShowStats)
                 {
                     // File type "B" images are counted as thumbnails and "D" images as detail
                     // images, matching the table labels below. Each URL is mapped to its cached
                     // file name so it can be compared with the cache listing.
-                    var otherImages = Repository.Where<EntryImage>(ei => ei.FileType == "B").Select(ei => ImageManager.Instance.CachedName(ei.Url)).ToList();
-                    var menuImages = Repository.Where<EntryImage>(ei => ei.FileType == "D").Select(ei => ImageManager.Instance.CachedName(ei.Url)).ToList();
+                    var thumbnailImages = Repository.Where<EntryImage>(ei => ei.FileType == "B").Select(ei => ImageManager.Instance.CachedName(ei.Url)).ToList();
+                    var detailImages = Repository.Where<EntryImage>(ei => ei.FileType == "D").Select(ei => ImageManager.Instance.CachedName(ei.Url)).ToList();
                     var cachedImages = ImageManager.Instance.CachedImageNames;
 
-                    int iCount = otherImages.Count;
+                    int thumbnailCount = thumbnailImages.Count;
                     // Intersect removes duplicates, so the cached count is of distinct names,
                     // while the total counts every row. For example, 10 rows with 2 sharing a URL,
                     // all cached, show as "10 (9)".
-                    int inCount = otherImages.Intersect(cachedImages).Count();
+                    int cachedThumbnailCount = thumbnailImages.Intersect(cachedImages).Count();
 
-                    int mCount = menuImages.Count;
-                    int mnCount = menuImages.Intersect(cachedImages).Count();
+                    int detailCount = detailImages.Count;
+                    int cachedDetailCount = detailImages.Intersect(cachedImages).Count();
 
-                    t2 += string.Format("<h2>App statistics</h2><table><tr><td>Entries:</td><td>{0}</td></tr><tr><td>Areas:</td><td>{1}</td></tr><tr><td>Towns:</td><td>{2}</td></tr><tr><td>Thumbnail images (cached):</td><td>{3} ({4})</td></tr><tr><td>Detail images (cached):</td><td>{5} ({6})</td></tr><tr><td>Last update check:</td><td>{7}</td></tr></table>", Repository.CountTable<Entry>(), Repository.CountTable<Area>(), Repository.CountTable<Town>(), iCount, inCount, mCount, mnCount, _dp.LastUpdated.HasValue ? _dp.LastUpdated.Value.ToString("dd MMM yy") : "-");
+                    body += string.Format(Constants.appStatsHtmlFormatString, Repository.CountTable<Entry>(), Repository.CountTable<Area>(), Repository.CountTable<Town>(), thumbnailCount, cachedThumbnailCount, detailCount, cachedDetailCount, _dp.LastUpdated.HasValue ? _dp.LastUpdated.Value.ToString("dd MMM yy") : "-");
                  }
 
-                var comb = string.Format ("<html><head>{0}</head><body><div id=\"heightWrapper\">{1}</div></body></html>", t1, t2);
+                var comb = string.Format (Constants.webTemplateFormatString, css, body);
 
                 var wv = FindViewById<Android.Webkit.WebView>(Resource.Id.wvInfoWebview);
                 // A base URL is given so the HTML loads as a page with an origin rather than as a

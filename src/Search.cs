@@ -39,7 +39,7 @@ namespace AroundMe
             base.OnCreate(bundle);
 
             // The screen is locked to portrait only on API level 19 and above.
-            if ((int)Build.VERSION.SdkInt >= 19)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
             {
                 RequestedOrientation = Android.Content.PM.ScreenOrientation.Portrait;
             }
@@ -115,7 +115,7 @@ namespace AroundMe
             }
             // Spinners raise ItemSelected once after layout even without user input, so this also
             // writes the initially shown area back to the data provider.
-            _sAreaSelect.ItemSelected += (object IntentSender, AdapterView.ItemSelectedEventArgs e) =>
+            _sAreaSelect.ItemSelected += (object sender, AdapterView.ItemSelectedEventArgs e) =>
             {
                 _dp.SearchArea = _adAreas.GetItem(e.Position);
             };
@@ -133,7 +133,7 @@ namespace AroundMe
                 int index = _dp.TownList.IndexOf(_dp.TownList.FirstOrDefault(t => t.Name == _dp.SearchTown.Name));
                 _sTownSelect.SetSelection(index);
             }
-            _sTownSelect.ItemSelected += (object IntentSender, AdapterView.ItemSelectedEventArgs e) =>
+            _sTownSelect.ItemSelected += (object sender, AdapterView.ItemSelectedEventArgs e) =>
             {
                 _dp.SearchTown = _adTowns.GetItem(e.Position);
             };
@@ -297,7 +297,7 @@ namespace AroundMe
             {
                 foreach (Button b in _btnsSearchType)
                 {
-                    b.Background.SetColorFilter((ColorFilter)null);
+                    b.Background.SetColorFilter(null);
                     b.Invalidate();
                 }
                 button.Background.SetColorFilter(Resources.GetColor(Resource.Drawable.orange), PorterDuff.Mode.Multiply);
@@ -456,7 +456,7 @@ namespace AroundMe
         /// </summary>
         public void OnClick(View v)
         {
-            View fv = (View)v;
+            View fv = v;
             string itemId = (string)fv.Tag;
             var filterSub = _dp.FilterSubList.FirstOrDefault(fs => fs.Id == itemId);
             if ( filterSub != null )
