@@ -45,7 +45,7 @@ namespace AroundMe
             {
             base.OnCreate (bundle);
 
-            if ((int)Build.VERSION.SdkInt >= 19)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
                 RequestedOrientation = Android.Content.PM.ScreenOrientation.Portrait;
 
             SetContentView (Resource.Layout.ResultsMap);

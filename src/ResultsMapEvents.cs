@@ -55,7 +55,7 @@ namespace AroundMe
             base.OnCreate(bundle);
 
             // Portrait is locked only on API 19 and above.
-            if ((int)Build.VERSION.SdkInt >= 19) {
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat) {
                 RequestedOrientation = Android.Content.PM.ScreenOrientation.SensorPortrait;
             }
 

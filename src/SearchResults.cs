@@ -46,7 +46,7 @@ namespace AroundMe
             base.OnCreate(bundle);
 
             // Orientation is locked to portrait only on API 19 and above.
-            if ((int)Build.VERSION.SdkInt >= 19)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
                 RequestedOrientation = Android.Content.PM.ScreenOrientation.Portrait;
 
             SetContentView(Resource.Layout.search_results);
