@@ -58,9 +58,9 @@ namespace AroundMe
         /// <summary>
         ///   Event delegate used for when the user has finsihed dragging the pin arround the map.
         /// </summary>
-        /// <param name="IntentSender">The event sender</param>
+        /// <param name="sender">The event sender</param>
         /// <param name="e">Event arguments</param>
-        public delegate void PinPositionMoved(object IntentSender, PinPositionMovedEventArgs e);
+        public delegate void PinPositionMoved(object sender, PinPositionMovedEventArgs e);
 
 
         /// <summary>

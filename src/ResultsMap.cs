@@ -530,7 +530,7 @@ namespace AroundMe
             LayerDrawable background1 = (LayerDrawable)btnList.Background;
             background1.GetDrawable (0).SetColorFilter (Color.ParseColor ("#" + _dp.CurrentConfiguration.ButtonColour), PorterDuff.Mode.SrcIn);
             btnList.Enabled = true;
-            btnList.Click += (IntentSender, e) =>
+            btnList.Click += (sender, e) =>
                 {
                 _dp.SearchMode = SearchResultsMode.Listing;
                 Intent results = new Intent (this, typeof (ResultsList));
@@ -727,7 +727,7 @@ namespace AroundMe
                 _mvSearchResults.Invalidate ();
                 // Raised when the pin is dropped in a new place. Results refresh on a pool thread,
                 // and only in pin-search mode. Otherwise the new location is just stored.
-                _pio.onPinPositionMoved += (IntentSender, e) =>
+                _pio.onPinPositionMoved += (sender, e) =>
                     {
                     Log.Debug ("PinOverlay", "Up 4");
                     _dp.PinLocation = e.PinPostion;

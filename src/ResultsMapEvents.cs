@@ -549,7 +549,7 @@ namespace AroundMe
             LayerDrawable bd = (LayerDrawable)btnMaximize.Background;
             bd.GetDrawable (0).SetColorFilter (Color.ParseColor ("#" + _dp.CurrentConfiguration.ButtonColour), PorterDuff.Mode.SrcIn);
             btnMaximize.Enabled = true;
-            btnMaximize.Click += delegate(object IntentSender, System.EventArgs e) {
+            btnMaximize.Click += delegate(object sender, System.EventArgs e) {
                 Finish();
             };
 			
@@ -727,7 +727,7 @@ namespace AroundMe
                 _mvSearchResults.Invalidate ();
                 // Dragging the pin saves its position. The map refetches only when the search is
                 // by pin, and that fetch runs on a pool thread.
-                _pio.onPinPositionMoved += (IntentSender, e) => {
+                _pio.onPinPositionMoved += (sender, e) => {
                     Android.Util.Log.Debug ("PinOverlay", "Up 4");
                     _dp.PinLocation = e.PinPostion;
                     Android.Util.Log.Debug ("PinOverlay", "Up 5");

@@ -678,7 +678,7 @@ namespace AroundMe
             _mvSearchResults.Overlays.Add(_pio);
             _mvSearchResults.Invalidate();
 
-            _pio.onPinPositionMoved += delegate(object IntentSender, PinItemOverlay.PinPositionMovedEventArgs e)
+            _pio.onPinPositionMoved += delegate(object sender, PinItemOverlay.PinPositionMovedEventArgs e)
                                            {
                                                Android.Util.Log.Debug("PinOverlay", "Up 4");
 
