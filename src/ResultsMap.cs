@@ -447,13 +447,13 @@ namespace AroundMe
         protected void StartLocationUpdates ()
             {
             if (_locationManger == null)
-                _locationManger = (LocationManager)GetSystemService ("location");
+                _locationManger = (LocationManager)GetSystemService (Context.LocationService);
 
             //only works if app started outside a building
-            _locationManger.RequestLocationUpdates ("gps", 5000, 100, this);
+            _locationManger.RequestLocationUpdates (LocationManager.GpsProvider, 5000, 100, this);
 
             //good for when user inside buildings
-            _locationManger.RequestLocationUpdates ("network", 500, 100, this);
+            _locationManger.RequestLocationUpdates (LocationManager.NetworkProvider, 500, 100, this);
             }
 
         protected void SetButtonStates ()
@@ -673,7 +673,7 @@ namespace AroundMe
                 if (_dp.CurrentLocation == null || location.DistanceTo (_dp.CurrentLocation) >= 100)
                     {
                     _locationManger.RemoveUpdates (this);
-                    _locationManger.RequestLocationUpdates ("gps", 5000, 100, this);
+                    _locationManger.RequestLocationUpdates (LocationManager.GpsProvider, 5000, 100, this);
                     _dp.CurrentLocation = location;
                     // The coordinates are narrowed to float before building the GeoPoint.
                     _mvSearchResults.Controller.SetCenter (AndroidHelpers.GetGeoPoint ((float)location.Latitude, (float)location.Longitude));
