@@ -367,8 +367,8 @@ namespace AroundMe
             int latDif = Math.Abs (center.LatitudeE6 - _entriesOverlay.Center.LatitudeE6);
             int lonDif = Math.Abs (center.LongitudeE6 - _entriesOverlay.Center.LongitudeE6);
 
-            int span2 = _entriesOverlay.LatSpanE6 + latDif * 2;
-            int span1 = _entriesOverlay.LonSpanE6 + lonDif * 2;
+            int latSpan = _entriesOverlay.LatSpanE6 + latDif * 2;
+            int lonSpan = _entriesOverlay.LonSpanE6 + lonDif * 2;
 
             // When the user's position is shown during a non-MyLocation search, the span is
             // widened so that position stays on screen as well.
@@ -381,16 +381,16 @@ namespace AroundMe
                         // Area/All: the view moves to the midpoint between the centre and the
                         // user. Each span is at least the distance to the user plus half the
                         // results span. Example: 1000000 and 1040000 give a centre of 1020000.
-                        int tLatSpan = Math.Abs (center.LatitudeE6 - (int)(_dp.CurrentLocation.Latitude * 1E6)) + span2 / 2;
-                        int tLonSpan = Math.Abs (center.LongitudeE6 - (int)(_dp.CurrentLocation.Longitude * 1E6)) + span1 / 2;
+                        int tLatSpan = Math.Abs (center.LatitudeE6 - (int)(_dp.CurrentLocation.Latitude * 1E6)) + latSpan / 2;
+                        int tLonSpan = Math.Abs (center.LongitudeE6 - (int)(_dp.CurrentLocation.Longitude * 1E6)) + lonSpan / 2;
 
                         var center3 = Math.Abs (center.LatitudeE6 - (Math.Abs (center.LatitudeE6 - (int)(_dp.CurrentLocation.Latitude * 1E6))) / 2);
                         var center4 = Math.Abs (center.LongitudeE6 - (Math.Abs (center.LongitudeE6 - (int)(_dp.CurrentLocation.Longitude * 1E6))) / 2);
                         center = new GeoPoint(center.LatitudeE6 - (center.LatitudeE6 - (int)(_dp.CurrentLocation.Latitude * 1E6))/2,
                             center.LongitudeE6 - (center.LongitudeE6 - (int)(_dp.CurrentLocation.Longitude * 1E6))/2);
                             
-                        span2 = Math.Max (span2, tLatSpan);
-                        span1 = Math.Max (span1, tLonSpan);
+                        latSpan = Math.Max (latSpan, tLatSpan);
+                        lonSpan = Math.Max (lonSpan, tLonSpan);
                         break;
 
                     case LocationSearchType.Town:
@@ -400,8 +400,8 @@ namespace AroundMe
                         tLatSpan = Math.Abs (center.LatitudeE6 - (int)(_dp.CurrentLocation.Latitude * 1E6)) * 2;
                         tLonSpan = Math.Abs (center.LongitudeE6 - (int)(_dp.CurrentLocation.Longitude * 1E6)) * 2;
 
-                        span2 = Math.Max (span2, tLatSpan);
-                        span1 = Math.Max (span1, tLonSpan);
+                        latSpan = Math.Max (latSpan, tLatSpan);
+                        lonSpan = Math.Max (lonSpan, tLonSpan);
                         break;
 
                     default:
@@ -410,8 +410,8 @@ namespace AroundMe
                 }
             SetMapCenter (center);
             // Adds 10% latitude and 5% longitude padding so edge pins aren't clipped.
-            _mvSearchResults.Controller.ZoomToSpan (span2 + (int)(span2 * 0.1f),
-                                                    span1 + (int)(span1 * 0.05f));
+            _mvSearchResults.Controller.ZoomToSpan (latSpan + (int)(latSpan * 0.1f),
+                                                    lonSpan + (int)(lonSpan * 0.05f));
 
             // Caps the zoom at 13 so a single result or close points don't zoom in too far.
             if (_mvSearchResults.ZoomLevel > 13)
