@@ -287,8 +287,6 @@ namespace AroundMe
 
         protected void SetUpMap ()
             {
-            double latSpan = 0, lngSpan = 0;
-
             // Centre priority: own location, then town, then dropped pin, then the configured
             // default centre. If own location or pin is selected but still null, the default
             // centre is used.
@@ -384,8 +382,6 @@ namespace AroundMe
                         int tLatSpan = Math.Abs (center.LatitudeE6 - (int)(_dp.CurrentLocation.Latitude * 1E6)) + latSpan / 2;
                         int tLonSpan = Math.Abs (center.LongitudeE6 - (int)(_dp.CurrentLocation.Longitude * 1E6)) + lonSpan / 2;
 
-                        var center3 = Math.Abs (center.LatitudeE6 - (Math.Abs (center.LatitudeE6 - (int)(_dp.CurrentLocation.Latitude * 1E6))) / 2);
-                        var center4 = Math.Abs (center.LongitudeE6 - (Math.Abs (center.LongitudeE6 - (int)(_dp.CurrentLocation.Longitude * 1E6))) / 2);
                         center = new GeoPoint(center.LatitudeE6 - (center.LatitudeE6 - (int)(_dp.CurrentLocation.Latitude * 1E6))/2,
                             center.LongitudeE6 - (center.LongitudeE6 - (int)(_dp.CurrentLocation.Longitude * 1E6))/2);
                             
@@ -720,8 +716,6 @@ namespace AroundMe
             {
             if (_pio == null)
                 {
-                int width = _mvSearchResults.Width;
-                int height = _mvSearchResults.Height;
                 _pio = new PinItemOverlay (this, Resources.GetDrawable (Resource.Drawable.pin_gold), _mvSearchResults, point);
                 _mvSearchResults.Overlays.Add (_pio);
                 _mvSearchResults.Invalidate ();
