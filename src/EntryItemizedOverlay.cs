@@ -75,7 +75,7 @@ namespace AroundMe
 					// the URL is never added here, so it is tried again for the next entry.
 					if (_icons.ContainsKey(key))
 					{
-						overlayItem.SetMarker ((Drawable)(_icons[key]));
+						overlayItem.SetMarker (_icons[key]);
 					}
 					else if (!string.IsNullOrEmpty(key))
 					{

@@ -571,7 +571,7 @@ namespace AroundMe
                 // drawable multiplied by the colour instead.
                 try
                     {
-                    LayerDrawable background = (LayerDrawable)((View)b).Background;
+                    LayerDrawable background = (LayerDrawable)b.Background;
                     background.GetDrawable (0).SetColorFilter (Color.ParseColor ("#" + _dp.CurrentConfiguration.ButtonColour), PorterDuff.Mode.SrcIn);
                     }
                 catch
