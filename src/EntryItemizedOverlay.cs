@@ -106,8 +106,7 @@ namespace AroundMe
 
 		protected override Java.Lang.Object CreateItem(int i)
 		{
-			var item = _items[i];
-			return item;
+			return _items[i];
 		}
 
         public override int Size()

@@ -95,8 +95,7 @@ namespace AroundMe
         }
         
         protected override Java.Lang.Object CreateItem(int i) {
-            OverlayItem item = _items[i];
-            return item;
+            return _items[i];
         }
         
         public override int Size() {
