@@ -45,7 +45,7 @@ namespace AroundMe
             {
             base.OnCreate (bundle);
 
-            if ((int)Build.VERSION.SdkInt >= 19)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
                 RequestedOrientation = Android.Content.PM.ScreenOrientation.Portrait;
 
             SetContentView (Resource.Layout.ResultsMap);
@@ -287,8 +287,6 @@ namespace AroundMe
 
         protected void SetUpMap ()
             {
-            double latSpan = 0, lngSpan = 0;
-
             // Centre priority: own location, then town, then dropped pin, then the configured
             // default centre. If own location or pin is selected but still null, the default
             // centre is used.
@@ -367,8 +365,8 @@ namespace AroundMe
             int latDif = Math.Abs (center.LatitudeE6 - _entriesOverlay.Center.LatitudeE6);
             int lonDif = Math.Abs (center.LongitudeE6 - _entriesOverlay.Center.LongitudeE6);
 
-            int span2 = _entriesOverlay.LatSpanE6 + latDif * 2;
-            int span1 = _entriesOverlay.LonSpanE6 + lonDif * 2;
+            int latSpan = _entriesOverlay.LatSpanE6 + latDif * 2;
+            int lonSpan = _entriesOverlay.LonSpanE6 + lonDif * 2;
 
             // When the user's position is shown during a non-MyLocation search, the span is
             // widened so that position stays on screen as well.
@@ -381,16 +379,14 @@ namespace AroundMe
                         // Area/All: the view moves to the midpoint between the centre and the
                         // user. Each span is at least the distance to the user plus half the
                         // results span. Example: 1000000 and 1040000 give a centre of 1020000.
-                        int tLatSpan = Math.Abs (center.LatitudeE6 - (int)(_dp.CurrentLocation.Latitude * 1E6)) + span2 / 2;
-                        int tLonSpan = Math.Abs (center.LongitudeE6 - (int)(_dp.CurrentLocation.Longitude * 1E6)) + span1 / 2;
+                        int tLatSpan = Math.Abs (center.LatitudeE6 - (int)(_dp.CurrentLocation.Latitude * 1E6)) + latSpan / 2;
+                        int tLonSpan = Math.Abs (center.LongitudeE6 - (int)(_dp.CurrentLocation.Longitude * 1E6)) + lonSpan / 2;
 
-                        var center3 = Math.Abs (center.LatitudeE6 - (Math.Abs (center.LatitudeE6 - (int)(_dp.CurrentLocation.Latitude * 1E6))) / 2);
-                        var center4 = Math.Abs (center.LongitudeE6 - (Math.Abs (center.LongitudeE6 - (int)(_dp.CurrentLocation.Longitude * 1E6))) / 2);
                         center = new GeoPoint(center.LatitudeE6 - (center.LatitudeE6 - (int)(_dp.CurrentLocation.Latitude * 1E6))/2,
                             center.LongitudeE6 - (center.LongitudeE6 - (int)(_dp.CurrentLocation.Longitude * 1E6))/2);
                             
-                        span2 = Math.Max (span2, tLatSpan);
-                        span1 = Math.Max (span1, tLonSpan);
+                        latSpan = Math.Max (latSpan, tLatSpan);
+                        lonSpan = Math.Max (lonSpan, tLonSpan);
                         break;
 
                     case LocationSearchType.Town:
@@ -400,8 +396,8 @@ namespace AroundMe
                         tLatSpan = Math.Abs (center.LatitudeE6 - (int)(_dp.CurrentLocation.Latitude * 1E6)) * 2;
                         tLonSpan = Math.Abs (center.LongitudeE6 - (int)(_dp.CurrentLocation.Longitude * 1E6)) * 2;
 
-                        span2 = Math.Max (span2, tLatSpan);
-                        span1 = Math.Max (span1, tLonSpan);
+                        latSpan = Math.Max (latSpan, tLatSpan);
+                        lonSpan = Math.Max (lonSpan, tLonSpan);
                         break;
 
                     default:
@@ -410,8 +406,8 @@ namespace AroundMe
                 }
             SetMapCenter (center);
             // Adds 10% latitude and 5% longitude padding so edge pins aren't clipped.
-            _mvSearchResults.Controller.ZoomToSpan (span2 + (int)(span2 * 0.1f),
-                                                    span1 + (int)(span1 * 0.05f));
+            _mvSearchResults.Controller.ZoomToSpan (latSpan + (int)(latSpan * 0.1f),
+                                                    lonSpan + (int)(lonSpan * 0.05f));
 
             // Caps the zoom at 13 so a single result or close points don't zoom in too far.
             if (_mvSearchResults.ZoomLevel > 13)
@@ -447,13 +443,13 @@ namespace AroundMe
         protected void StartLocationUpdates ()
             {
             if (_locationManger == null)
-                _locationManger = (LocationManager)GetSystemService ("location");
+                _locationManger = (LocationManager)GetSystemService (Context.LocationService);
 
             //only works if app started outside a building
-            _locationManger.RequestLocationUpdates ("gps", 5000, 100, this);
+            _locationManger.RequestLocationUpdates (LocationManager.GpsProvider, 5000, 100, this);
 
             //good for when user inside buildings
-            _locationManger.RequestLocationUpdates ("network", 500, 100, this);
+            _locationManger.RequestLocationUpdates (LocationManager.NetworkProvider, 500, 100, this);
             }
 
         protected void SetButtonStates ()
@@ -530,7 +526,7 @@ namespace AroundMe
             LayerDrawable background1 = (LayerDrawable)btnList.Background;
             background1.GetDrawable (0).SetColorFilter (Color.ParseColor ("#" + _dp.CurrentConfiguration.ButtonColour), PorterDuff.Mode.SrcIn);
             btnList.Enabled = true;
-            btnList.Click += (IntentSender, e) =>
+            btnList.Click += (sender, e) =>
                 {
                 _dp.SearchMode = SearchResultsMode.Listing;
                 Intent results = new Intent (this, typeof (ResultsList));
@@ -575,7 +571,7 @@ namespace AroundMe
                 // drawable multiplied by the colour instead.
                 try
                     {
-                    LayerDrawable background = (LayerDrawable)((View)b).Background;
+                    LayerDrawable background = (LayerDrawable)b.Background;
                     background.GetDrawable (0).SetColorFilter (Color.ParseColor ("#" + _dp.CurrentConfiguration.ButtonColour), PorterDuff.Mode.SrcIn);
                     }
                 catch
@@ -673,7 +669,7 @@ namespace AroundMe
                 if (_dp.CurrentLocation == null || location.DistanceTo (_dp.CurrentLocation) >= 100)
                     {
                     _locationManger.RemoveUpdates (this);
-                    _locationManger.RequestLocationUpdates ("gps", 5000, 100, this);
+                    _locationManger.RequestLocationUpdates (LocationManager.GpsProvider, 5000, 100, this);
                     _dp.CurrentLocation = location;
                     // The coordinates are narrowed to float before building the GeoPoint.
                     _mvSearchResults.Controller.SetCenter (AndroidHelpers.GetGeoPoint ((float)location.Latitude, (float)location.Longitude));
@@ -720,14 +716,12 @@ namespace AroundMe
             {
             if (_pio == null)
                 {
-                int width = _mvSearchResults.Width;
-                int height = _mvSearchResults.Height;
                 _pio = new PinItemOverlay (this, Resources.GetDrawable (Resource.Drawable.pin_gold), _mvSearchResults, point);
                 _mvSearchResults.Overlays.Add (_pio);
                 _mvSearchResults.Invalidate ();
                 // Raised when the pin is dropped in a new place. Results refresh on a pool thread,
                 // and only in pin-search mode. Otherwise the new location is just stored.
-                _pio.onPinPositionMoved += (IntentSender, e) =>
+                _pio.onPinPositionMoved += (sender, e) =>
                     {
                     Log.Debug ("PinOverlay", "Up 4");
                     _dp.PinLocation = e.PinPostion;

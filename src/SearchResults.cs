@@ -46,7 +46,7 @@ namespace AroundMe
             base.OnCreate(bundle);
 
             // Orientation is locked to portrait only on API 19 and above.
-            if ((int)Build.VERSION.SdkInt >= 19)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
                 RequestedOrientation = Android.Content.PM.ScreenOrientation.Portrait;
 
             SetContentView(Resource.Layout.search_results);
@@ -678,7 +678,7 @@ namespace AroundMe
             _mvSearchResults.Overlays.Add(_pio);
             _mvSearchResults.Invalidate();
 
-            _pio.onPinPositionMoved += delegate(object IntentSender, PinItemOverlay.PinPositionMovedEventArgs e)
+            _pio.onPinPositionMoved += delegate(object sender, PinItemOverlay.PinPositionMovedEventArgs e)
                                            {
                                                Android.Util.Log.Debug("PinOverlay", "Up 4");
 
