@@ -305,7 +305,7 @@ namespace AroundMe
 			Drawable mapShapeDrawable = mapLayerDrawable.GetDrawable(0);
 			mapShapeDrawable.SetColorFilter(Color.ParseColor("#" + _dp.CurrentConfiguration.ButtonColour), PorterDuff.Mode.SrcIn);
 			btnMap.Enabled = true;
-			btnMap.Click += (object IntentSender, EventArgs e) =>
+			btnMap.Click += (object sender, EventArgs e) =>
 				{
 					_dp.SearchMode = SearchResultsMode.Map;
 					var intent = new Intent(this, typeof(ResultsMap));
