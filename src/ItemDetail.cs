@@ -43,7 +43,7 @@ namespace AroundMe
 
 			//If above API 18, I am disabling screen real estate, set to portrait mode.
 			//Too much real estate wtih new large screens/aspect ratio
-			if ((int)Android.OS.Build.VERSION.SdkInt >= 19) //KitKat (Nexus 5 landscape on explore, looks better)
+			if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat) //KitKat (Nexus 5 landscape on explore, looks better)
             	this.RequestedOrientation = Android.Content.PM.ScreenOrientation.Portrait;
 			
 			// Create your application here
