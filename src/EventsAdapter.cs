@@ -92,7 +92,7 @@ namespace AroundMe
 
                 // The calendar insert intent relies on CalendarContract, which exists only from
                 // Ice Cream Sandwich on, so the button is hidden on older devices.
-                if ((int)Build.VERSION.SdkInt < (int)BuildVersionCodes.IceCreamSandwich)
+                if (Build.VERSION.SdkInt < BuildVersionCodes.IceCreamSandwich)
                 {
                     holder.btnAddCalendar.Visibility = ViewStates.Gone;
                 }

@@ -52,7 +52,7 @@ namespace AroundMe
 			base.OnCreate(bundle);
 
 			// Hack to lock the orientation in KitKat and later...
-			if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.Kitkat)
+			if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
 			{
 				this.RequestedOrientation = Android.Content.PM.ScreenOrientation.Portrait;
 			}
