@@ -100,9 +100,9 @@ namespace AroundMe
                 {
                     // The handler is attached once per inflated view, so it reads the position
                     // from Tag at click time rather than capturing the position of the first bind.
-                    holder.btnAddCalendar.Click += (a, b) =>
+                    holder.btnAddCalendar.Click += (sender, e) =>
                     {
-                        var dateClicked = _datesList[(int)((Button)a).Tag];
+                        var dateClicked = _datesList[(int)((Button)sender).Tag];
                         AddToCalendar(dateClicked.Event.Name, dateClicked.Event.ShortNotes, dateClicked.EventStart, dateClicked.EventEnd);
                     };
                 }

@@ -197,12 +197,12 @@ namespace AroundMe
                 }
             };
 
-            btnAddToCalendar.Click += (a, b) =>
+            btnAddToCalendar.Click += (sender, e) =>
             {
                 AddToCalendar(ev.Name, ev.ShortNotes, _startDate, _endDate);
             };
 
-            btnBackToResults.Click += (a, b) =>
+            btnBackToResults.Click += (sender, e) =>
             {
                 Finish();
             };

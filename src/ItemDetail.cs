@@ -204,7 +204,7 @@ namespace AroundMe
 				};
 				
 				//Set event click on button
-				btnBack.Click += (o, s) => {
+				btnBack.Click += (sender, e) => {
 					ReturnToSearchResults();
 				};
 			}
