@@ -114,8 +114,8 @@ namespace AroundMe
 				{
 					// The h3 colour comes from the configured top bar colour, which is given
 					// without the leading #.
-					string css = @"<style>body {padding: 0; margin: 5px; font-family: helvetica; font-size: 0.75em;} h1, h2, h3, p {display: block; padding: 0; margin: 0 0 0.5em 0;} h1 {font-size: 1.5em} h2 {padding: 5px; margin: 0.5em -5px 0.5em -5px; font-size: 1em; background: #999 ; color: #fff;} table {border-collapse:separate;} td {font-size: 0.75em;} h3 {font-size: 1em; font-weight: bold;} td {font-weight: bold; vertical-align: top; border-bottom: 2px solid #eee;} td+td {font-weight: normal;} ul {padding: 0 0 0 15px; margin: 0px;} td ul{list-style: none;} h3 {color: #" + _dp.CurrentConfiguration.TopBarColour + @";}</style>";
-					string content = string.Format("<html><head>{0}</head><body><div id=\"heightWrapper\">{1}</div></body></html>", css, _entry.Detail.Text);
+					string css = Constants.webStyles + _dp.CurrentConfiguration.TopBarColour + Constants.webStylesEnd;
+					string content = string.Format(Constants.webTemplateFormatString, css, _entry.Detail.Text);
 					
 					wbDescription.LoadDataWithBaseURL("fake://blah.com", content, "text/html", "utf-8", "");
 					// ContentHeight is read straight after the load request, before the page has
