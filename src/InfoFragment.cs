@@ -99,10 +99,10 @@ namespace AroundMe
                      
             // own style sheet for the html content.
             // h3 colour needs to be dynamically applied.
-            string style = "<style>body {padding: 0; margin: 5px; font-family: helvetica; font-size: 0.75em;} h1, h2, h3, p {display: block; padding: 0; margin: 0 0 0.5em 0;} h1 {font-size: 1.5em} h2 {padding: 5px; margin: 0.5em -5px 0.5em -5px; font-size: 1em; background: #999 ; color: #fff;} table {border-collapse:separate;} td {font-size: 0.75em;} h3 {font-size: 1em; font-weight: bold;} td {font-weight: bold; vertical-align: top; border-bottom: 2px solid #eee;} td+td {font-weight: normal;} ul {padding: 0 0 0 15px; margin: 0px;} td ul{list-style: none;} h3 {color: #" + _dp.CurrentConfiguration.TopBarColour +";}</style>";
+            string style = Constants.webStyles + _dp.CurrentConfiguration.TopBarColour + Constants.webStylesEnd;
 
             // The HTML content is inserted as-is into the body, inside the wrapper div.
-            var data = string.Format("<html><head>{0}</head><body><div id=\"heightWrapper\">{1}</div></body></html>", style, _htmlContent); 
+            var data = string.Format(Constants.webTemplateFormatString, style, _htmlContent); 
             
             // A base URL is used instead of LoadData so the content is given a base URL and the
             // utf-8 encoding applies.
