@@ -302,8 +302,8 @@ namespace AroundMe
                 }
                 if(kvp.Key != null)
                 {
-                    var listView = kvp.Key;
-                    var holder = (ViewHolder)listView.Tag;
+                    var rowView = kvp.Key;
+                    var holder = (ViewHolder)rowView.Tag;
                     var iView = holder.ivEntryImage;
                     var bm = AndroidHelpers.SampledBitmapFromDrawable(drawable, iView.MeasuredWidth, iView.MeasuredHeight);
 
