@@ -77,9 +77,9 @@ namespace AroundMe
                     {
                         _imageNotifications[iv] = _items [position];
                     }
-                    Drawable p = ImageManager.Instance.GetImage(_items [position], this);
+                    Drawable image = ImageManager.Instance.GetImage(_items [position], this);
 
-                    if (p != null)
+                    if (image != null)
                     {
                         lock (_notificationsLocker)
                         {
@@ -89,14 +89,14 @@ namespace AroundMe
 
                         // A fresh copy of the drawable is set so the original can be recycled
                         // right after without blanking the view.
-                        this.SetImage(iv, p.GetConstantState().NewDrawable());
+                        this.SetImage(iv, image.GetConstantState().NewDrawable());
 
                         try
                         {
-                            ((BitmapDrawable)p).Bitmap.Recycle();
+                            ((BitmapDrawable)image).Bitmap.Recycle();
 
-                            p.Dispose();
-                            p = null;
+                            image.Dispose();
+                            image = null;
                         }
                         catch
                         {}
@@ -128,9 +128,9 @@ namespace AroundMe
 
         public void UpdatedImage(Uri uri)
         { 
-            Drawable p = ImageManager.Instance.GetImage(uri.AbsoluteUri, this);
+            Drawable image = ImageManager.Instance.GetImage(uri.AbsoluteUri, this);
             
-            if(p != null)
+            if(image != null)
             {
                 AndroidHelpers.LogDebug("Entrylistadapter", string.Format("Image set from callback: {0}", uri.AbsoluteUri));
                 KeyValuePair<ImageView, string> kvp;
@@ -148,7 +148,7 @@ namespace AroundMe
                         return;
                     }
                 }
-                SetImage(kvp.Key, p);
+                SetImage(kvp.Key, image);
             }
             else
             {
