@@ -158,8 +158,8 @@ namespace AroundMe
             {
                 string location = String.Format(System.Globalization.CultureInfo.InvariantCulture, "http://maps.google.com/?daddr={0},{1}", ev.Entry.Latitude, ev.Entry.Longitude);
                 var uri = Android.Net.Uri.Parse(location);
-                var view = new Intent(Intent.ActionView, uri);
-                StartActivity(view);
+                var intent = new Intent(Intent.ActionView, uri);
+                StartActivity(intent);
             };
 
             // Despite its name, this button composes an email. The purpose word is "visit" if the
@@ -174,8 +174,8 @@ namespace AroundMe
                 string subj = String.Format(tSubj, ev.Entry.Name.Replace("&", "and"), tPurpose);
                 string body = String.Format(tBody, tPurpose, ev.Entry.Name.Replace("&", "and"), (string.IsNullOrEmpty(myUrl) ? "n/a" : myUrl), ev.Entry.Detail?.Phone);
                 var uri = Android.Net.Uri.Parse(string.Format("mailto:?subject={0}&body={1}", Uri.EscapeDataString(subj), Uri.EscapeDataString(body)));
-                var view = new Intent(Intent.ActionView, uri);
-                StartActivity(view);
+                var intent = new Intent(Intent.ActionView, uri);
+                StartActivity(intent);
             };
 
             if (ev.Entry.Favourite)
