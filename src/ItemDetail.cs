@@ -174,13 +174,13 @@ namespace AroundMe
 				btnEmail.Click += (sender, e) => 
 					{   
 						string subjectFormat = "{0} looks like a good place to {1}";
-						string body = "This looks like a good place to {0}, '{1}' \nWeb: {2} \nTel: {3}";
+						string bodyFormat = "This looks like a good place to {0}, '{1}' \nWeb: {2} \nTel: {3}";
 						// Any "v" in the id chooses "visit", otherwise "stay".
 						string metaLabel = _entry.Id.ToLower().IndexOf("v") > -1 ? "visit" : "stay";
 						string subject = string.Format(subjectFormat, _entry.Name.Replace("&", "and"), metaLabel);
 						// "&" is replaced with "and" in the name; subject and body are then encoded,
 						// so no reserved character in them splits the mailto query.
-						string text = string.Format(body, metaLabel, _entry.Name.Replace("&", "and"), string.IsNullOrEmpty(url) ? "n/a" : url, _entry.Detail?.Phone);
+						string text = string.Format(bodyFormat, metaLabel, _entry.Name.Replace("&", "and"), string.IsNullOrEmpty(url) ? "n/a" : url, _entry.Detail?.Phone);
 						Intent email = new Intent(Intent.ActionView, Uri.Parse(string.Format("mailto:?subject={0}&body={1}", System.Uri.EscapeDataString(subject), System.Uri.EscapeDataString(text))));
 						StartActivity(email);
 					};
