@@ -92,7 +92,7 @@ namespace AroundMe
 
                 // The calendar insert intent relies on CalendarContract, which exists only from
                 // Ice Cream Sandwich on, so the button is hidden on older devices.
-                if ((int)Build.VERSION.SdkInt < (int)BuildVersionCodes.IceCreamSandwich)
+                if (Build.VERSION.SdkInt < BuildVersionCodes.IceCreamSandwich)
                 {
                     holder.btnAddCalendar.Visibility = ViewStates.Gone;
                 }
@@ -100,9 +100,9 @@ namespace AroundMe
                 {
                     // The handler is attached once per inflated view, so it reads the position
                     // from Tag at click time rather than capturing the position of the first bind.
-                    holder.btnAddCalendar.Click += (a, b) =>
+                    holder.btnAddCalendar.Click += (sender, e) =>
                     {
-                        var dateClicked = _datesList[(int)((Button)a).Tag];
+                        var dateClicked = _datesList[(int)((Button)sender).Tag];
                         AddToCalendar(dateClicked.Event.Name, dateClicked.Event.ShortNotes, dateClicked.EventStart, dateClicked.EventEnd);
                     };
                 }
@@ -302,8 +302,8 @@ namespace AroundMe
                 }
                 if(kvp.Key != null)
                 {
-                    var listView = kvp.Key;
-                    var holder = (ViewHolder)listView.Tag;
+                    var rowView = kvp.Key;
+                    var holder = (ViewHolder)rowView.Tag;
                     var iView = holder.ivEntryImage;
                     var bm = AndroidHelpers.SampledBitmapFromDrawable(drawable, iView.MeasuredWidth, iView.MeasuredHeight);
 

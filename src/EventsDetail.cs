@@ -68,9 +68,9 @@ namespace AroundMe
                 }
             }
 
-            string css = "<style>body {padding: 0; margin: 5px; font-family: helvetica; font-size: 0.75em;} h1, h2, h3, p {display: block; padding: 0; margin: 0 0 0.5em 0;} h1 {font-size: 1.5em} h2 {padding: 5px; margin: 0.5em -5px 0.5em -5px; font-size: 1em; background: #999 ; color: #fff;} table {border-collapse:separate;} td {font-size: 0.75em;} h3 {font-size: 1em; font-weight: bold;} td {font-weight: bold; vertical-align: top; border-bottom: 2px solid #eee;} td+td {font-weight: normal;} ul {padding: 0 0 0 15px; margin: 0px;} td ul{list-style: none;} h3 {color: #" + _dp.CurrentConfiguration.TopBarColour +";}</style>";
+            string css = Constants.webStyles + _dp.CurrentConfiguration.TopBarColour + Constants.webStylesEnd;
 
-            string html = string.Format("<html><head>{0}</head><body><div id=\"heightWrapper\">{1}</div></body></html>", css, body);
+            string html = string.Format(Constants.webTemplateFormatString, css, body);
 
             WebView wv = FindViewById<WebView>(Resource.Id.webView1);
             Button bookNowButton = FindViewById<Button>(Resource.Id.btnBookNow);
@@ -158,8 +158,8 @@ namespace AroundMe
             {
                 string location = String.Format(System.Globalization.CultureInfo.InvariantCulture, "http://maps.google.com/?daddr={0},{1}", ev.Entry.Latitude, ev.Entry.Longitude);
                 var uri = Android.Net.Uri.Parse(location);
-                var view = new Intent(Intent.ActionView, uri);
-                StartActivity(view);
+                var intent = new Intent(Intent.ActionView, uri);
+                StartActivity(intent);
             };
 
             // Despite its name, this button composes an email. The purpose word is "visit" if the
@@ -174,8 +174,8 @@ namespace AroundMe
                 string subj = String.Format(tSubj, ev.Entry.Name.Replace("&", "and"), tPurpose);
                 string body = String.Format(tBody, tPurpose, ev.Entry.Name.Replace("&", "and"), (string.IsNullOrEmpty(myUrl) ? "n/a" : myUrl), ev.Entry.Detail?.Phone);
                 var uri = Android.Net.Uri.Parse(string.Format("mailto:?subject={0}&body={1}", Uri.EscapeDataString(subj), Uri.EscapeDataString(body)));
-                var view = new Intent(Intent.ActionView, uri);
-                StartActivity(view);
+                var intent = new Intent(Intent.ActionView, uri);
+                StartActivity(intent);
             };
 
             if (ev.Entry.Favourite)
@@ -197,12 +197,12 @@ namespace AroundMe
                 }
             };
 
-            btnAddToCalendar.Click += (a, b) =>
+            btnAddToCalendar.Click += (sender, e) =>
             {
                 AddToCalendar(ev.Name, ev.ShortNotes, _startDate, _endDate);
             };
 
-            btnBackToResults.Click += (a, b) =>
+            btnBackToResults.Click += (sender, e) =>
             {
                 Finish();
             };

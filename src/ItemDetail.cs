@@ -43,7 +43,7 @@ namespace AroundMe
 
 			//If above API 18, I am disabling screen real estate, set to portrait mode.
 			//Too much real estate wtih new large screens/aspect ratio
-			if ((int)Android.OS.Build.VERSION.SdkInt >= 19) //KitKat (Nexus 5 landscape on explore, looks better)
+			if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat) //KitKat (Nexus 5 landscape on explore, looks better)
             	this.RequestedOrientation = Android.Content.PM.ScreenOrientation.Portrait;
 			
 			// Create your application here
@@ -114,8 +114,8 @@ namespace AroundMe
 				{
 					// The h3 colour comes from the configured top bar colour, which is given
 					// without the leading #.
-					string css = @"<style>body {padding: 0; margin: 5px; font-family: helvetica; font-size: 0.75em;} h1, h2, h3, p {display: block; padding: 0; margin: 0 0 0.5em 0;} h1 {font-size: 1.5em} h2 {padding: 5px; margin: 0.5em -5px 0.5em -5px; font-size: 1em; background: #999 ; color: #fff;} table {border-collapse:separate;} td {font-size: 0.75em;} h3 {font-size: 1em; font-weight: bold;} td {font-weight: bold; vertical-align: top; border-bottom: 2px solid #eee;} td+td {font-weight: normal;} ul {padding: 0 0 0 15px; margin: 0px;} td ul{list-style: none;} h3 {color: #" + _dp.CurrentConfiguration.TopBarColour + @";}</style>";
-					string content = string.Format("<html><head>{0}</head><body><div id=\"heightWrapper\">{1}</div></body></html>", css, _entry.Detail.Text);
+					string css = Constants.webStyles + _dp.CurrentConfiguration.TopBarColour + Constants.webStylesEnd;
+					string content = string.Format(Constants.webTemplateFormatString, css, _entry.Detail.Text);
 					
 					wbDescription.LoadDataWithBaseURL("fake://blah.com", content, "text/html", "utf-8", "");
 					// ContentHeight is read straight after the load request, before the page has
@@ -174,13 +174,13 @@ namespace AroundMe
 				btnEmail.Click += (sender, e) => 
 					{   
 						string subjectFormat = "{0} looks like a good place to {1}";
-						string body = "This looks like a good place to {0}, '{1}' \nWeb: {2} \nTel: {3}";
+						string bodyFormat = "This looks like a good place to {0}, '{1}' \nWeb: {2} \nTel: {3}";
 						// Any "v" in the id chooses "visit", otherwise "stay".
 						string metaLabel = _entry.Id.ToLower().IndexOf("v") > -1 ? "visit" : "stay";
 						string subject = string.Format(subjectFormat, _entry.Name.Replace("&", "and"), metaLabel);
 						// "&" is replaced with "and" in the name; subject and body are then encoded,
 						// so no reserved character in them splits the mailto query.
-						string text = string.Format(body, metaLabel, _entry.Name.Replace("&", "and"), string.IsNullOrEmpty(url) ? "n/a" : url, _entry.Detail?.Phone);
+						string text = string.Format(bodyFormat, metaLabel, _entry.Name.Replace("&", "and"), string.IsNullOrEmpty(url) ? "n/a" : url, _entry.Detail?.Phone);
 						Intent email = new Intent(Intent.ActionView, Uri.Parse(string.Format("mailto:?subject={0}&body={1}", System.Uri.EscapeDataString(subject), System.Uri.EscapeDataString(text))));
 						StartActivity(email);
 					};
@@ -204,7 +204,7 @@ namespace AroundMe
 				};
 				
 				//Set event click on button
-				btnBack.Click += (o, s) => {
+				btnBack.Click += (sender, e) => {
 					ReturnToSearchResults();
 				};
 			}
