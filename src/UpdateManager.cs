@@ -383,7 +383,7 @@ namespace AroundMe
                         
                         //in priority order for application functional availablility
                         case UpdateStatus.GetConfiguration:
-                            _configurationWebService = new WebService("dmsXiPhoneGetAppConfig", "Getting configuration", "");
+                            _configurationWebService = new WebService(Constants.webServiceAppConfig, Constants.webServiceAppConfigNice, "");
                             _configurationWebService.OnWebserviceOperationComplete += WebServiceComplete;
                             _configurationWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                             _configurationWebService.StartOperation();
@@ -408,7 +408,7 @@ namespace AroundMe
                                 // asks for changes after 12:00 on the 1st. The overlap re-fetches
                                 // recent items rather than risk missing any near the boundary. "u"
                                 // is the universal sortable format.
-                                _entryDateWebService = new WebService("dmsXiPhoneGetEntryIds", "Getting entry dates", string.Format("UpdatedAfter={0}", _lastUpdated.AddMinutes(-1440).ToString("u")));
+                                _entryDateWebService = new WebService(Constants.webServiceEntryIds, Constants.webServiceEntryIdsNice, string.Format("UpdatedAfter={0}", _lastUpdated.AddMinutes(-1440).ToString("u")));
                                 _entryDateWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                 _entryDateWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                 _entryDateWebService.StartOperation();
@@ -418,7 +418,7 @@ namespace AroundMe
                                 // Entry ids and event ids are fetched at the same time. Either
                                 // callback may finish first, and the next stage starts only once
                                 // both flags below are set.
-                                _eventIdsWebService = new WebService("dmsXiPhoneGetEventIds", "Getting new events", string.Format("UpdatedAfter={0}", _lastUpdated.AddMinutes(-1440).ToString("u")));
+                                _eventIdsWebService = new WebService(Constants.webServiceEventsIds, Constants.webServiceEventsIdsNice, string.Format("UpdatedAfter={0}", _lastUpdated.AddMinutes(-1440).ToString("u")));
                                 _eventIdsWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                 _eventIdsWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                 _eventIdsWebService.StartOperation();
@@ -455,13 +455,13 @@ namespace AroundMe
                         case UpdateStatus.GetPrimaryData:
                             AndroidHelpers.LogDebug(_logTag, "Getting Primary Data");
                             //home data
-                            _areaWebService = new WebService("dmsXiPhoneGetAreas", "Getting areas", string.Empty);
+                            _areaWebService = new WebService(Constants.webServiceAreas, Constants.webServiceAreasNice, string.Empty);
                             _areaWebService.OnWebserviceOperationComplete += WebServiceComplete;
                             _areaWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                             _areaWebService.StartOperation();
 
                             //map data
-                            _townWebService = new WebService("dmsXiPhoneGetTowns", "Getting towns", string.Empty);
+                            _townWebService = new WebService(Constants.webServiceTowns, Constants.webServiceTownsNice, string.Empty);
                             _townWebService.OnWebserviceOperationComplete += WebServiceComplete;
                             _townWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                             _townWebService.StartOperation();
@@ -481,7 +481,7 @@ namespace AroundMe
                                 if (_filterWebService == null
                                     && _filterResult == null)
                                 {
-                                    _filterWebService = new WebService("dmsXiPhoneGetFilters", "Getting filters", string.Format("Version={0}", "1"));
+                                    _filterWebService = new WebService(Constants.webServiceFilters, Constants.webServiceFiltersNice, string.Format("Version={0}", "1"));
                                     _filterWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _filterWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _filterWebService.StartOperation();
@@ -491,7 +491,7 @@ namespace AroundMe
                                 if (_entryWebService == null
                                     && _entryResult == null)
                                 {
-                                    _entryWebService = new WebService("dmsXiPhoneGetEntries", "Getting entries", string.Format("IDs={0}", _entryIdsToUpdateStr));
+                                    _entryWebService = new WebService(Constants.webServiceEntries, Constants.webServiceEntriesNice, string.Format("IDs={0}", _entryIdsToUpdateStr));
                                     _entryWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _entryWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _entryWebService.StartOperation();
@@ -501,7 +501,7 @@ namespace AroundMe
                                 if (_filterSubWebService == null
                                             && _filterSubResult == null)
                                 {
-                                    _filterSubWebService = new WebService("dmsXiPhoneGetFilterSubs", "Getting sub filters", string.Format("Version={0}", "1"));
+                                    _filterSubWebService = new WebService(Constants.webServiceFilterSubs, Constants.webServiceFilterSubsNice, string.Format("Version={0}", "1"));
                                     _filterSubWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _filterSubWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _filterSubWebService.StartOperation();
@@ -510,7 +510,7 @@ namespace AroundMe
                                 if (_homeSliderWebService == null
                                     && _homeSliderResult == null)
                                 {
-                                    _homeSliderWebService = new WebService("dmsXiPhoneGetHomeSliders", "Getting home items", string.Format("Device=1&Version={0}", "1"));
+                                    _homeSliderWebService = new WebService(Constants.webServiceHomeSliders, Constants.webServiceHomeSlidersNice, string.Format("Device=1&Version={0}", "1"));
                                     _homeSliderWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _homeSliderWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _homeSliderWebService.StartOperation();
@@ -520,7 +520,7 @@ namespace AroundMe
                                 if (_entryFilterSubWebService == null
                                             && _entryFilterSubResult == null)
                                 {
-                                    _entryFilterSubWebService = new WebService("dmsXiPhoneGetEntryFilterSubs", "Getting entry filters", string.Format("EntryIDs={0}", _entryIdsToUpdateStr));
+                                    _entryFilterSubWebService = new WebService(Constants.webServiceEntryFilterSubs, Constants.webServiceEntryFilterSubsNice, string.Format("EntryIDs={0}", _entryIdsToUpdateStr));
                                     _entryFilterSubWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _entryFilterSubWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _entryFilterSubWebService.StartOperation();
@@ -530,7 +530,7 @@ namespace AroundMe
                                 if (_areaEntriesWebService == null
                                             && _entryAreaResult == null)
                                 {
-                                    _areaEntriesWebService = new WebService("dmsXiPhoneGetAreaEntries", "Getting area entries", string.Format("IDs={0}", _entryIdsToUpdateStr));
+                                    _areaEntriesWebService = new WebService(Constants.webServiceAreaEntries, Constants.webServiceAreaEntriesNice, string.Format("IDs={0}", _entryIdsToUpdateStr));
                                     _areaEntriesWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _areaEntriesWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _areaEntriesWebService.StartOperation();
@@ -539,7 +539,7 @@ namespace AroundMe
                                 if (_entryImagesWebService == null
                                     && _entryImageResult == null)
                                 {
-                                    _entryImagesWebService = new WebService("dmsXiPhoneGetEntryImages", "Getting images", string.Format("EntryIDs={0}", _entryIdsToUpdateStr));
+                                    _entryImagesWebService = new WebService(Constants.webServiceEntryImages, Constants.webServiceEntryImagesNice, string.Format("EntryIDs={0}", _entryIdsToUpdateStr));
                                     _entryImagesWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _entryImagesWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _entryImagesWebService.StartOperation();
@@ -549,7 +549,7 @@ namespace AroundMe
                                 if (_entriesToDeleteWebService == null
                                     && _entriesToDeleteResult == null)
                                 {
-                                    _entriesToDeleteWebService = new WebService("dmsXiPhoneGetDeletedEntries", "Getting expired entries", string.Format("DeletedAfter={0}", _lastUpdated.AddMinutes(-1440).ToString("u")));
+                                    _entriesToDeleteWebService = new WebService(Constants.webServiceDeletedEntryIds, Constants.webServiceDeletedEntryIdsNice, string.Format("DeletedAfter={0}", _lastUpdated.AddMinutes(-1440).ToString("u")));
                                     _entriesToDeleteWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _entriesToDeleteWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _entriesToDeleteWebService.StartOperation();
@@ -558,7 +558,7 @@ namespace AroundMe
                                 if (_eventWebService == null 
                                     && _eventResult == null)
                                 {
-                                    _eventWebService = new WebService("dmsXiPhoneGetEvents", "Getting new event details", string.Format("IDs={0}&UpdatedAfter=0",string.Join(",", _newEventIds)));
+                                    _eventWebService = new WebService(Constants.webServiceEvents, Constants.webServiceEventsNice, string.Format("IDs={0}&UpdatedAfter=0",string.Join(",", _newEventIds)));
                                     _eventWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _eventWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _eventWebService.StartOperation();
@@ -567,7 +567,7 @@ namespace AroundMe
                                 if (_eventDatesWebService == null
                                     && _eventDatesResult == null)
                                 {
-                                    _eventDatesWebService = new WebService("dmsXiPhoneGetEventDates", "Getting new event dates", string.Format("EventIDs={0}", string.Join(",", _newEventIds)));
+                                    _eventDatesWebService = new WebService(Constants.webServiceEventsDates, Constants.webServiceEventsDatesNice, string.Format("EventIDs={0}", string.Join(",", _newEventIds)));
                                     _eventDatesWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _eventDatesWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _eventDatesWebService.StartOperation();
@@ -576,7 +576,7 @@ namespace AroundMe
                                 if (_eventFilterSubsWebService == null
                                     && _eventFilterSubsResult == null)
                                 {
-                                    _eventFilterSubsWebService = new WebService("dmsXiPhoneGetEventFilterSubs", "Getting new event sub filters", string.Format("EventIDs={0}", string.Join(",", _newEventIds)));
+                                    _eventFilterSubsWebService = new WebService(Constants.webServiceEventsFilterSubs, Constants.webServiceEventsFilterSubsNice, string.Format("EventIDs={0}", string.Join(",", _newEventIds)));
                                     _eventFilterSubsWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _eventFilterSubsWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _eventFilterSubsWebService.StartOperation();
@@ -585,7 +585,7 @@ namespace AroundMe
                                 if (_eventDetailWebService == null
                                     && _eventDetailResult == null)
                                 {
-                                    _eventDetailWebService = new WebService("dmsXiPhoneGetEventDetails", "Getting event details", string.Format("EventIDs={0}", string.Join(",", _newEventIds)));
+                                    _eventDetailWebService = new WebService(Constants.webServiceEventDetail, Constants.webServiceEventDetailNice, string.Format("EventIDs={0}", string.Join(",", _newEventIds)));
                                     _eventDetailWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _eventDetailWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _eventDetailWebService.StartOperation();
@@ -594,7 +594,7 @@ namespace AroundMe
                                 if (_eventsToDeleteWebService == null
                                     && _eventsToDeleteResult == null)
                                 {
-                                    _eventsToDeleteWebService = new WebService("dmsXiPhoneGetDeletedEvents", "dmsXiPhoneGetDeletedEvents", string.Format("DeletedAfter={0}", _lastUpdated.AddMinutes(-1440).ToString("u")));
+                                    _eventsToDeleteWebService = new WebService(Constants.webServiceEventsToDelete, Constants.webServiceEventsToDelete, string.Format("DeletedAfter={0}", _lastUpdated.AddMinutes(-1440).ToString("u")));
                                     _eventsToDeleteWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _eventsToDeleteWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _eventsToDeleteWebService.StartOperation();
