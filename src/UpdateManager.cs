@@ -481,7 +481,7 @@ namespace AroundMe
                                 if (_filterWebService == null
                                     && _filterResult == null)
                                 {
-                                    _filterWebService = new WebService(Constants.webServiceFilters, Constants.webServiceFiltersNice, string.Format("Version={0}", "1"));
+                                    _filterWebService = new WebService(Constants.webServiceFilters, Constants.webServiceFiltersNice, string.Format("Version={0}", Constants.WebserviceVersion));
                                     _filterWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _filterWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _filterWebService.StartOperation();
@@ -501,7 +501,7 @@ namespace AroundMe
                                 if (_filterSubWebService == null
                                             && _filterSubResult == null)
                                 {
-                                    _filterSubWebService = new WebService(Constants.webServiceFilterSubs, Constants.webServiceFilterSubsNice, string.Format("Version={0}", "1"));
+                                    _filterSubWebService = new WebService(Constants.webServiceFilterSubs, Constants.webServiceFilterSubsNice, string.Format("Version={0}", Constants.WebserviceVersion));
                                     _filterSubWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _filterSubWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _filterSubWebService.StartOperation();
@@ -510,7 +510,7 @@ namespace AroundMe
                                 if (_homeSliderWebService == null
                                     && _homeSliderResult == null)
                                 {
-                                    _homeSliderWebService = new WebService(Constants.webServiceHomeSliders, Constants.webServiceHomeSlidersNice, string.Format("Device=1&Version={0}", "1"));
+                                    _homeSliderWebService = new WebService(Constants.webServiceHomeSliders, Constants.webServiceHomeSlidersNice, string.Format("Device=1&Version={0}", Constants.WebserviceVersion));
                                     _homeSliderWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _homeSliderWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _homeSliderWebService.StartOperation();
