@@ -156,7 +156,7 @@ namespace AroundMe
                 Android.Util.Log.Info(_logTag, "LastUpdated Retrieved");
                 
                 //update if the data is empty, or if the cache age is more than 24 hours old
-                if (CheckForEmptyData() || DateTime.Now.Subtract(_lastUpdated).TotalMinutes > 1440)
+                if (CheckForEmptyData() || DateTime.Now.Subtract(_lastUpdated).TotalMinutes > Constants.maxCacheAge)
                 {
                     if (AndroidHelpers.CanConnectToNetwork())
                     {
@@ -408,7 +408,7 @@ namespace AroundMe
                                 // asks for changes after 12:00 on the 1st. The overlap re-fetches
                                 // recent items rather than risk missing any near the boundary. "u"
                                 // is the universal sortable format.
-                                _entryDateWebService = new WebService(Constants.webServiceEntryIds, Constants.webServiceEntryIdsNice, string.Format("UpdatedAfter={0}", _lastUpdated.AddMinutes(-1440).ToString("u")));
+                                _entryDateWebService = new WebService(Constants.webServiceEntryIds, Constants.webServiceEntryIdsNice, string.Format("UpdatedAfter={0}", _lastUpdated.AddMinutes(-Constants.webServiceUpdateOffsetByMinutes).ToString("u")));
                                 _entryDateWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                 _entryDateWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                 _entryDateWebService.StartOperation();
@@ -418,7 +418,7 @@ namespace AroundMe
                                 // Entry ids and event ids are fetched at the same time. Either
                                 // callback may finish first, and the next stage starts only once
                                 // both flags below are set.
-                                _eventIdsWebService = new WebService(Constants.webServiceEventsIds, Constants.webServiceEventsIdsNice, string.Format("UpdatedAfter={0}", _lastUpdated.AddMinutes(-1440).ToString("u")));
+                                _eventIdsWebService = new WebService(Constants.webServiceEventsIds, Constants.webServiceEventsIdsNice, string.Format("UpdatedAfter={0}", _lastUpdated.AddMinutes(-Constants.webServiceUpdateOffsetByMinutes).ToString("u")));
                                 _eventIdsWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                 _eventIdsWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                 _eventIdsWebService.StartOperation();
@@ -549,7 +549,7 @@ namespace AroundMe
                                 if (_entriesToDeleteWebService == null
                                     && _entriesToDeleteResult == null)
                                 {
-                                    _entriesToDeleteWebService = new WebService(Constants.webServiceDeletedEntryIds, Constants.webServiceDeletedEntryIdsNice, string.Format("DeletedAfter={0}", _lastUpdated.AddMinutes(-1440).ToString("u")));
+                                    _entriesToDeleteWebService = new WebService(Constants.webServiceDeletedEntryIds, Constants.webServiceDeletedEntryIdsNice, string.Format("DeletedAfter={0}", _lastUpdated.AddMinutes(-Constants.webServiceUpdateOffsetByMinutes).ToString("u")));
                                     _entriesToDeleteWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _entriesToDeleteWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _entriesToDeleteWebService.StartOperation();
@@ -594,7 +594,7 @@ namespace AroundMe
                                 if (_eventsToDeleteWebService == null
                                     && _eventsToDeleteResult == null)
                                 {
-                                    _eventsToDeleteWebService = new WebService(Constants.webServiceEventsToDelete, Constants.webServiceEventsToDelete, string.Format("DeletedAfter={0}", _lastUpdated.AddMinutes(-1440).ToString("u")));
+                                    _eventsToDeleteWebService = new WebService(Constants.webServiceEventsToDelete, Constants.webServiceEventsToDelete, string.Format("DeletedAfter={0}", _lastUpdated.AddMinutes(-Constants.webServiceUpdateOffsetByMinutes).ToString("u")));
                                     _eventsToDeleteWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _eventsToDeleteWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _eventsToDeleteWebService.StartOperation();
