@@ -689,69 +689,69 @@ namespace AroundMe
                         UpdateStageComplete(((WebService)sender).Name);
                         switch (((WebService)sender).Name)
                         {
-                            case "dmsXiPhoneGetAppConfig":
+                            case Constants.webServiceAppConfig:
                                 updateConfigurationCache(e.Result);
                                 break;
-                            case "dmsXiPhoneGetEntryIds":
+                            case Constants.webServiceEntryIds:
                                 _entryIdResult = e.Result;
                                 CheckEntriesToUpdate();
                                 sender = null;
                                 break;
-                            case "dmsXiPhoneGetAreas":
+                            case Constants.webServiceAreas:
                                 _areaResult = e.Result;
                                 _primaryDataItemsComplete++;
                                 sender = null;
                                 GetWebServiceXml();
                                 break;
-                            case "dmsXiPhoneGetTowns":
+                            case Constants.webServiceTowns:
                                 _townResult = e.Result;
                                 _primaryDataItemsComplete++;
                                 sender = null;
                                 GetWebServiceXml();
                                 break;
-                            case "dmsXiPhoneGetFilters":
+                            case Constants.webServiceFilters:
                                 _filterResult = e.Result;
                                 _primaryDataItemsComplete++;
                                 sender = null;
                                 GetWebServiceXml();
                                 break;
-                            case "dmsXiPhoneGetEntries":
+                            case Constants.webServiceEntries:
                                 _entryResult = e.Result;
                                 _primaryDataItemsComplete++;
                                 sender = null;
                                 GetWebServiceXml();
                                 break;
-                            case "dmsXiPhoneGetFilterSubs":
+                            case Constants.webServiceFilterSubs:
                                 _filterSubResult = e.Result;
                                 _primaryDataItemsComplete++;
                                 sender = null;
                                 GetWebServiceXml();
                                 break;
-                            case "dmsXiPhoneGetHomeSliders":
+                            case Constants.webServiceHomeSliders:
                                 _homeSliderResult = e.Result;
                                 _primaryDataItemsComplete++;
                                 sender = null;
                                 GetWebServiceXml();
                                 break;
-                            case "dmsXiPhoneGetAreaEntries":
+                            case Constants.webServiceAreaEntries:
                                 _entryAreaResult = e.Result;
                                 _primaryDataItemsComplete++;
                                 sender = null;
                                 GetWebServiceXml();
                                 break;
-                            case "dmsXiPhoneGetEntryFilterSubs":
+                            case Constants.webServiceEntryFilterSubs:
                                 _entryFilterSubResult = e.Result;
                                 _primaryDataItemsComplete++;
                                 sender = null;
                                 GetWebServiceXml();
                                 break;
-                            case "dmsXiPhoneGetEntryImages":
+                            case Constants.webServiceEntryImages:
                                 _entryImageResult = e.Result;
                                 _primaryDataItemsComplete++;
                                 sender = null;
                                 GetWebServiceXml();
                                 break;
-                            case "dmsXiPhoneGetDeletedEntries":
+                            case Constants.webServiceDeletedEntryIds:
                                 _entriesToDeleteResult = e.Result;
                                 _primaryDataItemsComplete++;
                                 sender = null;
@@ -760,36 +760,36 @@ namespace AroundMe
 
                             // The event id list goes through CheckEventsToUpdate instead of
                             // GetWebServiceXml, so the pair check decides when to continue.
-                            case "dmsXiPhoneGetEventIds":
+                            case Constants.webServiceEventsIds:
                                 _eventIdsResult = e.Result;
                                 sender = null;
                                 CheckEventsToUpdate();
                                 break;
-                            case "dmsXiPhoneGetEvents":
+                            case Constants.webServiceEvents:
                                 _eventResult = e.Result;
                                 _primaryDataItemsComplete++;
                                 sender = null;
                                 GetWebServiceXml();
                                 break;
-                            case "dmsXiPhoneGetEventDates":
+                            case Constants.webServiceEventsDates:
                                 _eventDatesResult = e.Result;
                                 _primaryDataItemsComplete++;
                                 sender = null;
                                 GetWebServiceXml();
                                 break;
-                            case "dmsXiPhoneGetEventFilterSubs":
+                            case Constants.webServiceEventsFilterSubs:
                                 _eventFilterSubsResult = e.Result;
                                 _primaryDataItemsComplete++;
                                 sender = null;
                                 GetWebServiceXml();
                                 break;
-                            case "dmsXiPhoneGetDeletedEvents":
+                            case Constants.webServiceEventsToDelete:
                                 _eventsToDeleteResult = e.Result;
                                 _primaryDataItemsComplete++;
                                 sender = null;
                                 GetWebServiceXml();
                                 break;
-                            case "dmsXiPhoneGetEventDetails":
+                            case Constants.webServiceEventDetail:
                                 _eventDetailResult = e.Result;
                                 _primaryDataItemsComplete++;
                                 sender = null;
