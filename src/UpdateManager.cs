@@ -956,8 +956,8 @@ namespace AroundMe
             {
                 foreach (XElement xe in xmlDocument.Root.Element(_ns + "ListOf").Descendants(_ns + "dmsXAppBasicEvent"))
                 {
-                    string entryId = GetXElementValueString(xe.Element(_ns + "Id"));
-                    _newEventIds.Add(entryId);
+                    string eventId = GetXElementValueString(xe.Element(_ns + "Id"));
+                    _newEventIds.Add(eventId);
                 }
             }
             // This mirrors CheckEntriesToUpdate. Whichever of the two finishes last moves the
