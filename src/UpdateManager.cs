@@ -1214,19 +1214,19 @@ namespace AroundMe
             List<HomeSlider_FilterSub> hsFilterSubs = new List<HomeSlider_FilterSub>();
             foreach (XElement x in xmlDocument.Root.Element(_nsblank + "ListOf").Descendants(_nsblank + "dmsXAppHomeSlider").Where(x => x != null) )
             {
-                string _filterSubIds = GetXElementValueString(x.Element(_nsblank + "SubFilterIDs"));
-                string _id = GetXElementValueString(x.Element(_nsblank + "Id"));
+                string subFilterIds = GetXElementValueString(x.Element(_nsblank + "SubFilterIDs"));
+                string homeSliderId = GetXElementValueString(x.Element(_nsblank + "Id"));
                 // SubFilterIDs is a comma-separated list, for example "3,7" gives links "id_3" and
                 // "id_7". Ids not found among the stored sub-filters are dropped.
-                if(!string.IsNullOrEmpty(_filterSubIds)){
-                    foreach (var filterSubId in _filterSubIds.Split(','))
+                if(!string.IsNullOrEmpty(subFilterIds)){
+                    foreach (var filterSubId in subFilterIds.Split(','))
                     {
                         if (filterSubIds.Contains(filterSubId))
                         {
                             hsFilterSubs.Add(new HomeSlider_FilterSub()
                             {
-                                Id = string.Format("{0}_{1}", _id, filterSubId),
-                                HomeSliderId = _id,
+                                Id = string.Format("{0}_{1}", homeSliderId, filterSubId),
+                                HomeSliderId = homeSliderId,
                                 FilterSubId = filterSubId
                             });
                         }
