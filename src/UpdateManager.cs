@@ -1269,10 +1269,10 @@ namespace AroundMe
         protected void ProcessEvents()
         {
             XDocument xmlEventsDocument = GetXDocumentFromBytes(_eventResult);
-            List<Event> eventss = new List<Event>();
+            List<Event> events = new List<Event>();
             if (xmlEventsDocument.Root.Element(_ns + "ListOf") != null)
             {
-                eventss = (from x in xmlEventsDocument.Root.Element(_ns + "ListOf").Descendants(_ns + "dmsXAppFullEvent")
+                events = (from x in xmlEventsDocument.Root.Element(_ns + "ListOf").Descendants(_ns + "dmsXAppFullEvent")
                            where x != null
                            select new Event
                            {
@@ -1290,10 +1290,10 @@ namespace AroundMe
             }
 
             XDocument xmlEventDatesDocument = GetXDocumentFromBytes(_eventDatesResult);
-            List<EventDates> eventDatess = new List<EventDates>();
+            List<EventDates> eventDates = new List<EventDates>();
             if (xmlEventDatesDocument.Root.Element(_ns + "ListOf") != null)
             {
-                eventDatess = (from x in xmlEventDatesDocument.Root.Element(_ns + "ListOf").Descendants(_ns + "dmsXAppEventDates").Elements(_ns + "EventDates").Descendants(_ns + "dmsXAppEventDate")
+                eventDates = (from x in xmlEventDatesDocument.Root.Element(_ns + "ListOf").Descendants(_ns + "dmsXAppEventDates").Elements(_ns + "EventDates").Descendants(_ns + "dmsXAppEventDate")
                                where x != null
                                select new EventDates
                                {
@@ -1309,7 +1309,7 @@ namespace AroundMe
 
                                }).ToList();
             }
-            foreach (var d in eventss)
+            foreach (var d in events)
             {
                 Log.Info("EVENT ID: ", d.Id);
             }
@@ -1317,16 +1317,16 @@ namespace AroundMe
             List<Event> onlyValidEvents = new List<Event>();
             // Only events that have at least one date in the date download are kept. The join
             // produces one copy per date, and Distinct reduces them by reference equality.
-            onlyValidEvents = (from x in eventss
-                               join y in eventDatess on x.Id equals y.EventId
+            onlyValidEvents = (from x in events
+                               join y in eventDates on x.Id equals y.EventId
                                select x).ToList();
             onlyValidEvents = onlyValidEvents.Distinct().ToList();
             InsertUpdateEntities<Event>(onlyValidEvents, "ProcessEvents", "Updating Events Calendar", false);
-            foreach (string eventId in eventDatess.Select(d => d.EventId).Distinct())
+            foreach (string eventId in eventDates.Select(d => d.EventId).Distinct())
             {
                 Repository.NonQuery("Delete from EventDates where EventId = ?", eventId);
             }
-            InsertUpdateEntities<EventDates>(eventDatess, "ProcessEvents", "Updating Calendar Dates", false);
+            InsertUpdateEntities<EventDates>(eventDates, "ProcessEvents", "Updating Calendar Dates", false);
         }
 
         public void ProcessEventDetail()
