@@ -1868,7 +1868,7 @@ namespace AroundMe
                         // Rows absent from this download are removed. The caller chooses this per
                         // table, and it only makes sense when the download holds the complete set.
                         string sql = string.Format("delete from {0} where expirationdate <> ?", typeof(T).Name);
-                        int deleteCount = Repository.NonQuery(sql, new object[]{_expirationDate});
+                        Repository.NonQuery(sql, new object[]{_expirationDate});
                     }
                     catch { }
                 }
