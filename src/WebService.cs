@@ -15,7 +15,7 @@ namespace AroundMe
 		{
 			Name = name;
 			NiceName = niceName;
-			AllPArameters = string.Format("Client1={0}&Client2={1}{2}", Constants.WebserviceUsername, Constants.WebservicePassword, (string.IsNullOrEmpty(parameters) ? string.Empty : string.Format("&{0}", parameters)));
+			AllParameters = string.Format("Client1={0}&Client2={1}{2}", Constants.WebserviceUsername, Constants.WebservicePassword, (string.IsNullOrEmpty(parameters) ? string.Empty : string.Format("&{0}", parameters)));
 			ServiceUri =  string.Format("{0}{1}", Constants.WebserviceUrl, name);
 		}
 		
@@ -23,7 +23,7 @@ namespace AroundMe
 		public string Name {get; set;}
 		public string NiceName {get; set;}
 		public string ServiceUri {get; set;}
-		public string AllPArameters {get; set;}
+		public string AllParameters {get; set;}
 		public bool OperationHasCompleted {get; set;}
 		public WebClient wc {get; set;}
 		public DownloadDataCompletedEventArgs RecievedData {get; set;}
@@ -36,7 +36,7 @@ namespace AroundMe
             }
             wc.DownloadProgressChanged += OnDownloadProgressChanged;
             wc.DownloadDataCompleted += OnDownloadComplete;
-            wc.DownloadDataAsync(new Uri(string.Format("{0}?{1}", ServiceUri, AllPArameters)));
+            wc.DownloadDataAsync(new Uri(string.Format("{0}?{1}", ServiceUri, AllParameters)));
             if (OnWebServiceProgressChanged != null)
             {
                 ThreadPool.QueueUserWorkItem(state => OnWebServiceProgressChanged(this, null));
