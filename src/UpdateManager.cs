@@ -156,7 +156,7 @@ namespace AroundMe
                 Android.Util.Log.Info(_logTag, "LastUpdated Retrieved");
                 
                 //update if the data is empty, or if the cache age is more than 24 hours old
-                if (CheckForEmptyData() || DateTime.Now.Subtract(_lastUpdated).TotalMinutes > 1440)
+                if (CheckForEmptyData() || DateTime.Now.Subtract(_lastUpdated).TotalMinutes > Constants.maxCacheAge)
                 {
                     if (AndroidHelpers.CanConnectToNetwork())
                     {
@@ -383,7 +383,7 @@ namespace AroundMe
                         
                         //in priority order for application functional availablility
                         case UpdateStatus.GetConfiguration:
-                            _configurationWebService = new WebService("dmsXiPhoneGetAppConfig", "Getting configuration", "");
+                            _configurationWebService = new WebService(Constants.webServiceAppConfig, Constants.webServiceAppConfigNice, "");
                             _configurationWebService.OnWebserviceOperationComplete += WebServiceComplete;
                             _configurationWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                             _configurationWebService.StartOperation();
@@ -408,7 +408,7 @@ namespace AroundMe
                                 // asks for changes after 12:00 on the 1st. The overlap re-fetches
                                 // recent items rather than risk missing any near the boundary. "u"
                                 // is the universal sortable format.
-                                _entryDateWebService = new WebService("dmsXiPhoneGetEntryIds", "Getting entry dates", string.Format("UpdatedAfter={0}", _lastUpdated.AddMinutes(-1440).ToString("u")));
+                                _entryDateWebService = new WebService(Constants.webServiceEntryIds, Constants.webServiceEntryIdsNice, string.Format("UpdatedAfter={0}", _lastUpdated.AddMinutes(-Constants.webServiceUpdateOffsetByMinutes).ToString("u")));
                                 _entryDateWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                 _entryDateWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                 _entryDateWebService.StartOperation();
@@ -418,7 +418,7 @@ namespace AroundMe
                                 // Entry ids and event ids are fetched at the same time. Either
                                 // callback may finish first, and the next stage starts only once
                                 // both flags below are set.
-                                _eventIdsWebService = new WebService("dmsXiPhoneGetEventIds", "Getting new events", string.Format("UpdatedAfter={0}", _lastUpdated.AddMinutes(-1440).ToString("u")));
+                                _eventIdsWebService = new WebService(Constants.webServiceEventsIds, Constants.webServiceEventsIdsNice, string.Format("UpdatedAfter={0}", _lastUpdated.AddMinutes(-Constants.webServiceUpdateOffsetByMinutes).ToString("u")));
                                 _eventIdsWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                 _eventIdsWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                 _eventIdsWebService.StartOperation();
@@ -455,13 +455,13 @@ namespace AroundMe
                         case UpdateStatus.GetPrimaryData:
                             AndroidHelpers.LogDebug(_logTag, "Getting Primary Data");
                             //home data
-                            _areaWebService = new WebService("dmsXiPhoneGetAreas", "Getting areas", string.Empty);
+                            _areaWebService = new WebService(Constants.webServiceAreas, Constants.webServiceAreasNice, string.Empty);
                             _areaWebService.OnWebserviceOperationComplete += WebServiceComplete;
                             _areaWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                             _areaWebService.StartOperation();
 
                             //map data
-                            _townWebService = new WebService("dmsXiPhoneGetTowns", "Getting towns", string.Empty);
+                            _townWebService = new WebService(Constants.webServiceTowns, Constants.webServiceTownsNice, string.Empty);
                             _townWebService.OnWebserviceOperationComplete += WebServiceComplete;
                             _townWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                             _townWebService.StartOperation();
@@ -481,7 +481,7 @@ namespace AroundMe
                                 if (_filterWebService == null
                                     && _filterResult == null)
                                 {
-                                    _filterWebService = new WebService("dmsXiPhoneGetFilters", "Getting filters", string.Format("Version={0}", "1"));
+                                    _filterWebService = new WebService(Constants.webServiceFilters, Constants.webServiceFiltersNice, string.Format("Version={0}", Constants.WebserviceVersion));
                                     _filterWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _filterWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _filterWebService.StartOperation();
@@ -491,7 +491,7 @@ namespace AroundMe
                                 if (_entryWebService == null
                                     && _entryResult == null)
                                 {
-                                    _entryWebService = new WebService("dmsXiPhoneGetEntries", "Getting entries", string.Format("IDs={0}", _entryIdsToUpdateStr));
+                                    _entryWebService = new WebService(Constants.webServiceEntries, Constants.webServiceEntriesNice, string.Format("IDs={0}", _entryIdsToUpdateStr));
                                     _entryWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _entryWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _entryWebService.StartOperation();
@@ -501,7 +501,7 @@ namespace AroundMe
                                 if (_filterSubWebService == null
                                             && _filterSubResult == null)
                                 {
-                                    _filterSubWebService = new WebService("dmsXiPhoneGetFilterSubs", "Getting sub filters", string.Format("Version={0}", "1"));
+                                    _filterSubWebService = new WebService(Constants.webServiceFilterSubs, Constants.webServiceFilterSubsNice, string.Format("Version={0}", Constants.WebserviceVersion));
                                     _filterSubWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _filterSubWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _filterSubWebService.StartOperation();
@@ -510,7 +510,7 @@ namespace AroundMe
                                 if (_homeSliderWebService == null
                                     && _homeSliderResult == null)
                                 {
-                                    _homeSliderWebService = new WebService("dmsXiPhoneGetHomeSliders", "Getting home items", string.Format("Device=1&Version={0}", "1"));
+                                    _homeSliderWebService = new WebService(Constants.webServiceHomeSliders, Constants.webServiceHomeSlidersNice, string.Format("Device=1&Version={0}", Constants.WebserviceVersion));
                                     _homeSliderWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _homeSliderWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _homeSliderWebService.StartOperation();
@@ -520,7 +520,7 @@ namespace AroundMe
                                 if (_entryFilterSubWebService == null
                                             && _entryFilterSubResult == null)
                                 {
-                                    _entryFilterSubWebService = new WebService("dmsXiPhoneGetEntryFilterSubs", "Getting entry filters", string.Format("EntryIDs={0}", _entryIdsToUpdateStr));
+                                    _entryFilterSubWebService = new WebService(Constants.webServiceEntryFilterSubs, Constants.webServiceEntryFilterSubsNice, string.Format("EntryIDs={0}", _entryIdsToUpdateStr));
                                     _entryFilterSubWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _entryFilterSubWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _entryFilterSubWebService.StartOperation();
@@ -530,7 +530,7 @@ namespace AroundMe
                                 if (_areaEntriesWebService == null
                                             && _entryAreaResult == null)
                                 {
-                                    _areaEntriesWebService = new WebService("dmsXiPhoneGetAreaEntries", "Getting area entries", string.Format("IDs={0}", _entryIdsToUpdateStr));
+                                    _areaEntriesWebService = new WebService(Constants.webServiceAreaEntries, Constants.webServiceAreaEntriesNice, string.Format("IDs={0}", _entryIdsToUpdateStr));
                                     _areaEntriesWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _areaEntriesWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _areaEntriesWebService.StartOperation();
@@ -539,7 +539,7 @@ namespace AroundMe
                                 if (_entryImagesWebService == null
                                     && _entryImageResult == null)
                                 {
-                                    _entryImagesWebService = new WebService("dmsXiPhoneGetEntryImages", "Getting images", string.Format("EntryIDs={0}", _entryIdsToUpdateStr));
+                                    _entryImagesWebService = new WebService(Constants.webServiceEntryImages, Constants.webServiceEntryImagesNice, string.Format("EntryIDs={0}", _entryIdsToUpdateStr));
                                     _entryImagesWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _entryImagesWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _entryImagesWebService.StartOperation();
@@ -549,7 +549,7 @@ namespace AroundMe
                                 if (_entriesToDeleteWebService == null
                                     && _entriesToDeleteResult == null)
                                 {
-                                    _entriesToDeleteWebService = new WebService("dmsXiPhoneGetDeletedEntries", "Getting expired entries", string.Format("DeletedAfter={0}", _lastUpdated.AddMinutes(-1440).ToString("u")));
+                                    _entriesToDeleteWebService = new WebService(Constants.webServiceDeletedEntryIds, Constants.webServiceDeletedEntryIdsNice, string.Format("DeletedAfter={0}", _lastUpdated.AddMinutes(-Constants.webServiceUpdateOffsetByMinutes).ToString("u")));
                                     _entriesToDeleteWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _entriesToDeleteWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _entriesToDeleteWebService.StartOperation();
@@ -558,7 +558,7 @@ namespace AroundMe
                                 if (_eventWebService == null 
                                     && _eventResult == null)
                                 {
-                                    _eventWebService = new WebService("dmsXiPhoneGetEvents", "Getting new event details", string.Format("IDs={0}&UpdatedAfter=0",string.Join(",", _newEventIds)));
+                                    _eventWebService = new WebService(Constants.webServiceEvents, Constants.webServiceEventsNice, string.Format("IDs={0}&UpdatedAfter=0",string.Join(",", _newEventIds)));
                                     _eventWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _eventWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _eventWebService.StartOperation();
@@ -567,7 +567,7 @@ namespace AroundMe
                                 if (_eventDatesWebService == null
                                     && _eventDatesResult == null)
                                 {
-                                    _eventDatesWebService = new WebService("dmsXiPhoneGetEventDates", "Getting new event dates", string.Format("EventIDs={0}", string.Join(",", _newEventIds)));
+                                    _eventDatesWebService = new WebService(Constants.webServiceEventsDates, Constants.webServiceEventsDatesNice, string.Format("EventIDs={0}", string.Join(",", _newEventIds)));
                                     _eventDatesWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _eventDatesWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _eventDatesWebService.StartOperation();
@@ -576,7 +576,7 @@ namespace AroundMe
                                 if (_eventFilterSubsWebService == null
                                     && _eventFilterSubsResult == null)
                                 {
-                                    _eventFilterSubsWebService = new WebService("dmsXiPhoneGetEventFilterSubs", "Getting new event sub filters", string.Format("EventIDs={0}", string.Join(",", _newEventIds)));
+                                    _eventFilterSubsWebService = new WebService(Constants.webServiceEventsFilterSubs, Constants.webServiceEventsFilterSubsNice, string.Format("EventIDs={0}", string.Join(",", _newEventIds)));
                                     _eventFilterSubsWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _eventFilterSubsWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _eventFilterSubsWebService.StartOperation();
@@ -585,7 +585,7 @@ namespace AroundMe
                                 if (_eventDetailWebService == null
                                     && _eventDetailResult == null)
                                 {
-                                    _eventDetailWebService = new WebService("dmsXiPhoneGetEventDetails", "Getting event details", string.Format("EventIDs={0}", string.Join(",", _newEventIds)));
+                                    _eventDetailWebService = new WebService(Constants.webServiceEventDetail, Constants.webServiceEventDetailNice, string.Format("EventIDs={0}", string.Join(",", _newEventIds)));
                                     _eventDetailWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _eventDetailWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _eventDetailWebService.StartOperation();
@@ -594,7 +594,7 @@ namespace AroundMe
                                 if (_eventsToDeleteWebService == null
                                     && _eventsToDeleteResult == null)
                                 {
-                                    _eventsToDeleteWebService = new WebService("dmsXiPhoneGetDeletedEvents", "dmsXiPhoneGetDeletedEvents", string.Format("DeletedAfter={0}", _lastUpdated.AddMinutes(-1440).ToString("u")));
+                                    _eventsToDeleteWebService = new WebService(Constants.webServiceEventsToDelete, Constants.webServiceEventsToDelete, string.Format("DeletedAfter={0}", _lastUpdated.AddMinutes(-Constants.webServiceUpdateOffsetByMinutes).ToString("u")));
                                     _eventsToDeleteWebService.OnWebserviceOperationComplete += WebServiceComplete;
                                     _eventsToDeleteWebService.OnWebServiceProgressChanged += WebServiceProgressChanged;
                                     _eventsToDeleteWebService.StartOperation();
@@ -689,69 +689,69 @@ namespace AroundMe
                         UpdateStageComplete(((WebService)sender).Name);
                         switch (((WebService)sender).Name)
                         {
-                            case "dmsXiPhoneGetAppConfig":
+                            case Constants.webServiceAppConfig:
                                 updateConfigurationCache(e.Result);
                                 break;
-                            case "dmsXiPhoneGetEntryIds":
+                            case Constants.webServiceEntryIds:
                                 _entryIdResult = e.Result;
                                 CheckEntriesToUpdate();
                                 sender = null;
                                 break;
-                            case "dmsXiPhoneGetAreas":
+                            case Constants.webServiceAreas:
                                 _areaResult = e.Result;
                                 _primaryDataItemsComplete++;
                                 sender = null;
                                 GetWebServiceXml();
                                 break;
-                            case "dmsXiPhoneGetTowns":
+                            case Constants.webServiceTowns:
                                 _townResult = e.Result;
                                 _primaryDataItemsComplete++;
                                 sender = null;
                                 GetWebServiceXml();
                                 break;
-                            case "dmsXiPhoneGetFilters":
+                            case Constants.webServiceFilters:
                                 _filterResult = e.Result;
                                 _primaryDataItemsComplete++;
                                 sender = null;
                                 GetWebServiceXml();
                                 break;
-                            case "dmsXiPhoneGetEntries":
+                            case Constants.webServiceEntries:
                                 _entryResult = e.Result;
                                 _primaryDataItemsComplete++;
                                 sender = null;
                                 GetWebServiceXml();
                                 break;
-                            case "dmsXiPhoneGetFilterSubs":
+                            case Constants.webServiceFilterSubs:
                                 _filterSubResult = e.Result;
                                 _primaryDataItemsComplete++;
                                 sender = null;
                                 GetWebServiceXml();
                                 break;
-                            case "dmsXiPhoneGetHomeSliders":
+                            case Constants.webServiceHomeSliders:
                                 _homeSliderResult = e.Result;
                                 _primaryDataItemsComplete++;
                                 sender = null;
                                 GetWebServiceXml();
                                 break;
-                            case "dmsXiPhoneGetAreaEntries":
+                            case Constants.webServiceAreaEntries:
                                 _entryAreaResult = e.Result;
                                 _primaryDataItemsComplete++;
                                 sender = null;
                                 GetWebServiceXml();
                                 break;
-                            case "dmsXiPhoneGetEntryFilterSubs":
+                            case Constants.webServiceEntryFilterSubs:
                                 _entryFilterSubResult = e.Result;
                                 _primaryDataItemsComplete++;
                                 sender = null;
                                 GetWebServiceXml();
                                 break;
-                            case "dmsXiPhoneGetEntryImages":
+                            case Constants.webServiceEntryImages:
                                 _entryImageResult = e.Result;
                                 _primaryDataItemsComplete++;
                                 sender = null;
                                 GetWebServiceXml();
                                 break;
-                            case "dmsXiPhoneGetDeletedEntries":
+                            case Constants.webServiceDeletedEntryIds:
                                 _entriesToDeleteResult = e.Result;
                                 _primaryDataItemsComplete++;
                                 sender = null;
@@ -760,36 +760,36 @@ namespace AroundMe
 
                             // The event id list goes through CheckEventsToUpdate instead of
                             // GetWebServiceXml, so the pair check decides when to continue.
-                            case "dmsXiPhoneGetEventIds":
+                            case Constants.webServiceEventsIds:
                                 _eventIdsResult = e.Result;
                                 sender = null;
                                 CheckEventsToUpdate();
                                 break;
-                            case "dmsXiPhoneGetEvents":
+                            case Constants.webServiceEvents:
                                 _eventResult = e.Result;
                                 _primaryDataItemsComplete++;
                                 sender = null;
                                 GetWebServiceXml();
                                 break;
-                            case "dmsXiPhoneGetEventDates":
+                            case Constants.webServiceEventsDates:
                                 _eventDatesResult = e.Result;
                                 _primaryDataItemsComplete++;
                                 sender = null;
                                 GetWebServiceXml();
                                 break;
-                            case "dmsXiPhoneGetEventFilterSubs":
+                            case Constants.webServiceEventsFilterSubs:
                                 _eventFilterSubsResult = e.Result;
                                 _primaryDataItemsComplete++;
                                 sender = null;
                                 GetWebServiceXml();
                                 break;
-                            case "dmsXiPhoneGetDeletedEvents":
+                            case Constants.webServiceEventsToDelete:
                                 _eventsToDeleteResult = e.Result;
                                 _primaryDataItemsComplete++;
                                 sender = null;
                                 GetWebServiceXml();
                                 break;
-                            case "dmsXiPhoneGetEventDetails":
+                            case Constants.webServiceEventDetail:
                                 _eventDetailResult = e.Result;
                                 _primaryDataItemsComplete++;
                                 sender = null;
@@ -956,8 +956,8 @@ namespace AroundMe
             {
                 foreach (XElement xe in xmlDocument.Root.Element(_ns + "ListOf").Descendants(_ns + "dmsXAppBasicEvent"))
                 {
-                    string entryId = GetXElementValueString(xe.Element(_ns + "Id"));
-                    _newEventIds.Add(entryId);
+                    string eventId = GetXElementValueString(xe.Element(_ns + "Id"));
+                    _newEventIds.Add(eventId);
                 }
             }
             // This mirrors CheckEntriesToUpdate. Whichever of the two finishes last moves the
@@ -1214,19 +1214,19 @@ namespace AroundMe
             List<HomeSlider_FilterSub> hsFilterSubs = new List<HomeSlider_FilterSub>();
             foreach (XElement x in xmlDocument.Root.Element(_nsblank + "ListOf").Descendants(_nsblank + "dmsXAppHomeSlider").Where(x => x != null) )
             {
-                string _filterSubIds = GetXElementValueString(x.Element(_nsblank + "SubFilterIDs"));
-                string _id = GetXElementValueString(x.Element(_nsblank + "Id"));
+                string subFilterIds = GetXElementValueString(x.Element(_nsblank + "SubFilterIDs"));
+                string homeSliderId = GetXElementValueString(x.Element(_nsblank + "Id"));
                 // SubFilterIDs is a comma-separated list, for example "3,7" gives links "id_3" and
                 // "id_7". Ids not found among the stored sub-filters are dropped.
-                if(!string.IsNullOrEmpty(_filterSubIds)){
-                    foreach (var filterSubId in _filterSubIds.Split(','))
+                if(!string.IsNullOrEmpty(subFilterIds)){
+                    foreach (var filterSubId in subFilterIds.Split(','))
                     {
                         if (filterSubIds.Contains(filterSubId))
                         {
                             hsFilterSubs.Add(new HomeSlider_FilterSub()
                             {
-                                Id = string.Format("{0}_{1}", _id, filterSubId),
-                                HomeSliderId = _id,
+                                Id = string.Format("{0}_{1}", homeSliderId, filterSubId),
+                                HomeSliderId = homeSliderId,
                                 FilterSubId = filterSubId
                             });
                         }
@@ -1269,10 +1269,10 @@ namespace AroundMe
         protected void ProcessEvents()
         {
             XDocument xmlEventsDocument = GetXDocumentFromBytes(_eventResult);
-            List<Event> eventss = new List<Event>();
+            List<Event> events = new List<Event>();
             if (xmlEventsDocument.Root.Element(_ns + "ListOf") != null)
             {
-                eventss = (from x in xmlEventsDocument.Root.Element(_ns + "ListOf").Descendants(_ns + "dmsXAppFullEvent")
+                events = (from x in xmlEventsDocument.Root.Element(_ns + "ListOf").Descendants(_ns + "dmsXAppFullEvent")
                            where x != null
                            select new Event
                            {
@@ -1290,10 +1290,10 @@ namespace AroundMe
             }
 
             XDocument xmlEventDatesDocument = GetXDocumentFromBytes(_eventDatesResult);
-            List<EventDates> eventDatess = new List<EventDates>();
+            List<EventDates> eventDates = new List<EventDates>();
             if (xmlEventDatesDocument.Root.Element(_ns + "ListOf") != null)
             {
-                eventDatess = (from x in xmlEventDatesDocument.Root.Element(_ns + "ListOf").Descendants(_ns + "dmsXAppEventDates").Elements(_ns + "EventDates").Descendants(_ns + "dmsXAppEventDate")
+                eventDates = (from x in xmlEventDatesDocument.Root.Element(_ns + "ListOf").Descendants(_ns + "dmsXAppEventDates").Elements(_ns + "EventDates").Descendants(_ns + "dmsXAppEventDate")
                                where x != null
                                select new EventDates
                                {
@@ -1309,7 +1309,7 @@ namespace AroundMe
 
                                }).ToList();
             }
-            foreach (var d in eventss)
+            foreach (var d in events)
             {
                 Log.Info("EVENT ID: ", d.Id);
             }
@@ -1317,16 +1317,16 @@ namespace AroundMe
             List<Event> onlyValidEvents = new List<Event>();
             // Only events that have at least one date in the date download are kept. The join
             // produces one copy per date, and Distinct reduces them by reference equality.
-            onlyValidEvents = (from x in eventss
-                               join y in eventDatess on x.Id equals y.EventId
+            onlyValidEvents = (from x in events
+                               join y in eventDates on x.Id equals y.EventId
                                select x).ToList();
             onlyValidEvents = onlyValidEvents.Distinct().ToList();
             InsertUpdateEntities<Event>(onlyValidEvents, "ProcessEvents", "Updating Events Calendar", false);
-            foreach (string eventId in eventDatess.Select(d => d.EventId).Distinct())
+            foreach (string eventId in eventDates.Select(d => d.EventId).Distinct())
             {
                 Repository.NonQuery("Delete from EventDates where EventId = ?", eventId);
             }
-            InsertUpdateEntities<EventDates>(eventDatess, "ProcessEvents", "Updating Calendar Dates", false);
+            InsertUpdateEntities<EventDates>(eventDates, "ProcessEvents", "Updating Calendar Dates", false);
         }
 
         public void ProcessEventDetail()
@@ -1868,7 +1868,7 @@ namespace AroundMe
                         // Rows absent from this download are removed. The caller chooses this per
                         // table, and it only makes sense when the download holds the complete set.
                         string sql = string.Format("delete from {0} where expirationdate <> ?", typeof(T).Name);
-                        int deleteCount = Repository.NonQuery(sql, new object[]{_expirationDate});
+                        Repository.NonQuery(sql, new object[]{_expirationDate});
                     }
                     catch { }
                 }
